@@ -1,0 +1,58 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using CYBERO.Zeiterfassung.Service.Entities;
+
+namespace CYBERO.Zeiterfassung.Service.Data.Configurations;
+
+/// <summary>
+///     EF Core Mapping
+/// </summary>
+public class ZeSchichtLandConfiguration : IEntityTypeConfiguration<ZeSchichtLand>
+{
+    /// <summary>
+    ///     Configure method
+    /// </summary>
+    public void Configure(EntityTypeBuilder<ZeSchichtLand> builder)
+    {
+        builder.HasKey(e => e.Id);
+
+        builder.ToTable("ZE_SCHICHT_LAND");
+
+        builder.HasIndex(e => e.Id).IsUnique();
+
+
+        builder.Property(e => e.Id)
+            .HasColumnName("ID");
+        builder.Property(e => e.SchichtId)
+            .HasColumnName("SCHICHT_ID");
+        builder.Property(e => e.IsoCode)
+            .HasColumnName("ISO_CODE");
+        builder.Property(e => e.Von)
+            .HasColumnName("VON");
+        builder.Property(e => e.Bis)
+            .HasColumnName("BIS");
+        builder.Property(e => e.Dauer)
+            .HasColumnName("DAUER");
+        builder.Property(e => e.BetragTag)
+            .HasColumnName("BETRAG_TAG");
+        builder.Property(e => e.BetragNacht)
+            .HasColumnName("BETRAG_NACHT");
+        builder.Property(e => e.Notizen)
+            .HasColumnName("NOTIZEN");
+        builder.Property(e => e.FlLeistung)
+            .HasColumnName("FL_LEISTUNG");
+        builder.Property(e => e.Created)
+            .HasColumnName("CREATED");
+        builder.Property(e => e.Updated)
+            .HasColumnName("UPDATED");
+        builder.Property(e => e.Deleted)
+            .HasColumnName("DELETED");
+        builder.Property(e => e.EditFahrerId).HasColumnName("EDIT_FAHRER_ID");
+        builder.Property(e => e.EditUserId).HasColumnName("EDIT_USER_ID");
+
+        builder.HasOne(d => d.Schicht)
+            .WithMany(m => m.Laender)
+            .HasForeignKey(d => d.SchichtId)
+            .OnDelete(DeleteBehavior.Cascade);
+    }
+}

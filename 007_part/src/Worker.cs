@@ -1,0 +1,279 @@
+using System.Net.Http.Headers;
+using System.Net.Security;
+using System.Threading.Tasks;
+
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+using CYBERO.ComCloud;
+using CYBERO.ComCloud.Push;
+using CYBERO.Utils;
+using CYBERO.Utils.Networking;
+
+
+namespace ComCloudService
+{
+    public class Worker : BackgroundService
+    {
+        private readonly ILogger<Worker> _logger;
+
+        private ComCloudServiceSettings Settings;
+
+        Logging main_log;
+        DbPool db_pool;
+
+        private ConnectionPool<ClientConnection> ClientConnections;
+        private List<ConnectionThread<ClientConnection>> ClientThreads;
+        
+        private ConnectionPool<ClientConnection> ClientSslConnections;
+
+        private List<ConnectionThread<CrossConnection>> CrossThreads;
+        private ConnectionPool<CrossConnection> CrossConnections;
+
+        private List<ConnectionThread<GatewayConnection>> GatewayThreads;
+        private ConnectionPool<GatewayConnection> GatewayConnections;
+        private System.Threading.Thread GatewayMonitorThread;
+
+        ServiceInstanceLogger sil;
+        ServiceInstanceConnectThread<CrossConnection>? c_thread;
+
+        protected ClientRegister? client_register;
+        protected DbManager? db_manager;
+        protected RestServer? restServ;
+        protected CloudPushSender? push_sender;
+
+        protected override async Task ExecuteAsync(CancellationToken stoppingToken)
+        {
+            main_log.WriteLog("Info", "Worker.ExecuteAsync", Settings.ToString(), 0);
+            main_log.WriteLog("Info", "Worker.ExecuteAsync", "ComService started", 0);
+
+            InitService();
+
+            while (!stoppingToken.IsCancellationRequested)
+            {
+                main_log.WriteLog("Debug", "Worker.ExecuteAsync", "Stil alive ", 1);
+                await Task.Delay(60 * 1000, stoppingToken);
+            }
+
+            main_log.WriteLog("Info", "Worker.ExecuteAsync", "ComService shut down", 0);
+        }
+
+        private async void InitService()
+        {
+            ConnectThreadStarter<ClientConnection>? starter;
+            Timer? queueTimer = null;
+
+            sil = new ServiceInstanceLogger();
+
+            #region Data Base Manager
+
+            db_manager = new DbManager();
+            db_manager.DatabaseManager?.Initialize("ComCloudDBManager.db", Settings.AttachmentDir);
+            db_manager.DatabaseManager?.Open();
+
+            #endregion
+
+            #region Rest Server
+
+            restServ = new RestServer();
+
+            #endregion
+
+            #region Firebase-Sender
+
+            push_sender = new CloudPushSender();
+            push_sender.dbManager = db_manager;
+            push_sender.Settings = Settings;
+
+            #endregion
+
+            #region Updater
+
+            if (Settings.MultiInstance)
+            {
+                c_thread = new ServiceInstanceConnectThread<CrossConnection>();
+                c_thread.Settings = Settings;
+                c_thread.InstanceConnectionInit = new ConnectThreadpoolExecutor(InitServiceInstanceConnection);
+                c_thread.PassiveConnectionInit = new ConnectThreadpoolExecutor(InitPassiveCrossConnection);
+                c_thread.DbManager = db_manager;
+                c_thread.DbPool = db_pool; 
+                c_thread.OwnServiceInstanceID = sil.ServiceLogID;
+                c_thread.StartServiceInstance();
+            }
+
+            #endregion
+        
+            #region Client from Sender / Cloud-Gateway
+
+            client_register = new ClientRegister();
+            client_register.ServiceInstanceID = sil.ServiceLogID;
+            client_register.DbManager = db_manager;
+
+            #endregion
+
+            #region Incoming connections
+
+            if (Settings.ListenAddr != String.Empty)
+            { 
+                starter = new ConnectThreadStarter<ClientConnection>();
+                starter.Address = Settings.ListenAddr;
+                starter.Port = Settings.ListenPort;
+                starter.ServicePointID = sil.ServiceLogID;
+                starter.Settings = Settings;
+                starter.ConnectionPool = ClientConnections;
+                starter.ConnectionThreads = ClientThreads;
+                starter.InitConnection = InitClientConnection;
+                starter.StartStarter();
+            }
+
+            if (Settings.SslListenAddr != String.Empty)
+            {
+                starter = new ConnectThreadStarter<ClientConnection>();
+                starter.Address = Settings.SslListenAddr;
+                starter.Port = Settings.SslListenPort;
+                starter.ServicePointID = sil.ServiceLogID;
+                starter.Settings = Settings;
+                starter.ConnectionPool = ClientSslConnections;
+                starter.ConnectionThreads = ClientThreads;
+                starter.UseSSL = true;
+                starter.InitConnection = InitClientConnection;
+                starter.StartStarter();
+            }
+
+            #endregion
+
+            queueTimer = new Timer(client_register.DeliverQueue, null, 10 * 1000, 10 * 1000);
+
+            await restServ.RunAsync();
+        }
+
+        private void InitServiceInstanceConnection(BaseConnection aConnection)
+        {
+            CrossConnection? cross_conn = aConnection as CrossConnection;
+
+            if (cross_conn != null)
+            {
+                cross_conn.Settings = Settings;
+                cross_conn.OnAbortConnection = RemoveCrossconnection; 
+
+                cross_conn.OwnServiceInstanceID = sil.ServiceLogID;
+                cross_conn.IsOwner = true;
+                cross_conn.clientRegister = client_register;
+                cross_conn.dbManager = db_manager;
+            }
+        }
+
+        private void InitPassiveCrossConnection(BaseConnection aConnection)
+        {
+            CrossConnection? cross_conn = aConnection as CrossConnection;
+
+            if (cross_conn != null)
+            {
+                cross_conn.OnAbortConnection = RemoveCrossconnection;
+                cross_conn.IsOwner = false;
+                cross_conn.clientRegister = client_register;
+                cross_conn.dbManager = db_manager;
+            }
+        }
+
+        private void InitClientConnection(BaseConnection aConnection)
+        {
+            ClientConnection? client_conn = aConnection as ClientConnection;
+
+            if (client_conn != null)
+            {
+                if (client_conn.SslCertificateFile == "")
+                {
+                    client_conn.OnAbortConnection = RemoveClientConnection;
+                }
+                else
+                { 
+                    client_conn.OnAbortConnection = RemoveClientSslConnection;
+                }
+
+                client_conn.clientRegister = client_register;
+                client_conn.dbManager = db_manager;
+                client_conn.OnBroadcastCrossPacket = BroadcastCrossPacket;
+            }
+        }
+
+        private void RemoveCrossconnection(BaseConnection aConnection)
+        {
+            CrossConnection cross_conn = (CrossConnection)aConnection;
+
+            CrossConnections.RemoveConnection( cross_conn );
+        }
+
+        private void RemoveClientConnection(BaseConnection aConnection)
+        {
+            
+            ClientConnection client_conn = (ClientConnection)aConnection;
+
+            ClientConnections.RemoveConnection( client_conn );
+            StoreEnqueuedClientPackets(client_conn);
+        }
+
+        private void RemoveClientSslConnection(BaseConnection aConnection)
+        {
+
+            ClientConnection client_conn = (ClientConnection)aConnection;
+
+            ClientSslConnections.RemoveConnection( client_conn );
+            StoreEnqueuedClientPackets(client_conn);
+        }
+
+        /// <summary>
+        /// For sender-connections only
+        /// </summary>
+        private void StoreEnqueuedClientPackets(ClientConnection aConnection)
+        {
+            List<CrossPacket> output_packets = aConnection.GetQueuedPacketsWithoutLock();
+
+            foreach (CrossPacket packet in output_packets)
+            {
+                switch (packet.Command)
+                {
+                    case (byte)CrossPacketCommands.cpcSendData:
+                    case (byte)CrossPacketCommands.cpcSendDataAsync:
+                    case (byte)CrossPacketCommands.cpcFunctionResult:
+                    case (byte)CrossPacketCommands.cpcFunctionResultAsync:
+                        db_manager.EnqueuePacket(packet);
+                        break;
+
+                }
+            }
+        }
+
+        private void RemoveGatewayConnection(BaseConnection aConnection)
+        {
+            GatewayConnection gateway_conn = (GatewayConnection)aConnection;
+
+            GatewayConnections.RemoveConnection( gateway_conn );
+        }
+
+        private void StopService()
+        {
+            main_log.WriteLog("Info", "Worker.StopService", "Stopping service ...", 1);
+
+            restServ.StopService();
+        }
+
+        /// <summary>
+        /// Broadcast CrossPacket to all known CloudInstances
+        /// </summary>
+        public void BroadcastCrossPacket(CrossPacket aPacket)
+        {
+            CrossConnections.Broadcast(aPacket);
+        }
+
+        /// <summary>
+        /// Send CrossPacket to CloudInstance with the specified Identifier 
+        /// (The connection with this Identifier SHOULD be a passive connection)
+        /// </summary>
+        public void SendCrossPacket(string aIdentifier, CrossPacket aPacket)
+        {
+            CrossConnections.Send(aIdentifier, aPacket);
+        }
+
+    }//### Worker
+}

@@ -1,0 +1,7 @@
+namespace CYBERO.ComCloud
+{
+    public class GuidChangedEventArgs
+    {
+        public string Guid { get; set; } = "";
+    }
+}

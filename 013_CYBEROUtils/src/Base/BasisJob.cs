@@ -1,0 +1,12 @@
+namespace CYBERO.Utils
+{
+    public abstract class BasisJob : BaseObject
+    {
+
+        protected BasisJob()
+        {
+        }
+
+        public abstract void Process();
+    }
+}
