@@ -1,20 +1,6 @@
 namespace CYBERO.Utils
 {
     /// <summary>
-    /// 	DO NOT USE THIS ENUM ANYMORE!!! USE "LogLevels" INSTEAD!!!
-    /// </summary>
-    public enum LogLevel : int
-    {
-        ERROR = 0,
-        SystemMsg = 1,
-        StatusMsg = 2,
-        Performance = 10,
-        DebugInfo = 25,
-        Verbose = 31,
-        SQL = 99
-    }
-
-    /// <summary>
     /// 	USE THIS CLASS!!!
     /// </summary>
     public class LogLevels
@@ -28,6 +14,16 @@ namespace CYBERO.Utils
         /// 	[0] ERROR: Fehler im System, Fehler Exceptions ect
         /// </summary>
         public static int ERROR = 0;
+
+        ///<summary>
+        /// 	[0] FatalERROR: schwere Fehler, die den Ablauf abbrechen
+        /// </summary>
+        public static int FatalERROR = 0;
+
+        ///<summary>
+        /// 	[1] WARNING: Warnungen, der Ablauf geht weiter
+        /// </summary>
+        public static int WARNING = 1;
 
         ///<summary>
         /// 	[1] SystemMsg: Systemmeldungen wie Starten / Verbindungsabbau / Neustart / Einlesung der Parameter-Cache / Gemeldicht ect.
@@ -66,5 +62,13 @@ namespace CYBERO.Utils
         /// </summary>
         public static int SQL = 99;
 
+    }
+
+    /// <summary>
+    /// 	Typen der Logeinträge (aType)
+    /// </summary>
+    public static class LogTypes
+    {
+        public const string Debug = "Debug";
     }
 }

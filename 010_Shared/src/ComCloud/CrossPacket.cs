@@ -53,6 +53,22 @@ namespace CYBERO.ComCloud {
 
         public bool IsFromGateway = false;
 
+        public static class CrossPacketTypes {
+            public const byte CrossSayHello = cmdSayHello;
+            public const byte CrossHeartbeat = cmdHeartbeat;
+            public const byte CrossSayBye = cmdClose;
+            public const byte CrossSetPushInformation = cmdPushInfo;
+            public const byte CrossSendData = cmdSendData;
+            public const byte CrossCallOnEndpoint = cmdCallOnEndpoint;
+            public const byte CrossCallOnEndpointAsync = cmdCallOnEndpointAsync;
+            public const byte CrossFunctionResult = cmdFunctionResult;
+            public const byte CrossFunctionResultAsync = cmdFunctionResultAsync;
+            public const byte CrossAsyncConfirm = cmdAsyncConfirm;
+            // aus der Queue an den Client zugestellte asynchrone Aufrufe und Ergebnisse
+            public const byte CrossCallOnClientAsync = cmdCallOnEndpointQueued;
+            public const byte CrossClientFunctionResultAsync = cmdFunctionResultQueued;
+        }
+
         public static CrossPacket CreateSayHello(int aSID) {
             var result = new CrossPacket(cmdSayHello);
             result.PreparePacket(4, BitConverter.GetBytes(aSID));
@@ -339,19 +355,19 @@ namespace CYBERO.ComCloud {
         }
 
         public override PacketParseResult Parse(byte[] aBuffer, int aLength) {
-            if (aLength < 6) return PacketParseResult.ppPacketIncomplete;
+            if (aLength < 6) return PacketParseResult.Incomplete;
             buffer[0] = aBuffer[0];
             var len = BitConverter.ToUInt32(aBuffer, 1);
 
-            if (aLength < 6 + len) return PacketParseResult.ppPacketIncomplete;
+            if (aLength < 6 + len) return PacketParseResult.Incomplete;
 
             Array.Resize(ref buffer, 6 + (int)len);
 
             if (CalcCheckSum(aBuffer, 5, len) != aBuffer[5 + len]) {
-                return PacketParseResult.ppErrorFormat;
+                return PacketParseResult.ParseError;
             }
             PreparePacket(len, aBuffer[5..(int)(5 + len)]);
-            return PacketParseResult.ppOK;
+            return PacketParseResult.OK;
         }
 
         /// <summary>
@@ -573,8 +589,8 @@ namespace CYBERO.ComCloud {
                     byte newLen = (byte)(bytes.Length - buffer[5]);
                     var buf = new byte[DataLength + newLen];
                     buf[0] = (byte)bytes.Length;
-                    Buffer.BlockCopy(bytes, 0, buf, 1, bytes.Length);
-                    Buffer.BlockCopy(buffer, 6 + buffer[5], buf, 1 + buf[0], buffer.Length - 7 - buffer[5]);
+                    System.Buffer.BlockCopy(bytes, 0, buf, 1, bytes.Length);
+                    System.Buffer.BlockCopy(buffer, 6 + buffer[5], buf, 1 + buf[0], buffer.Length - 7 - buffer[5]);
                     PreparePacket((uint)buf.Length, buf);
                 }
                 else result = frRoutingError;
@@ -594,13 +610,13 @@ namespace CYBERO.ComCloud {
                     if (bytes.Length <= Byte.MaxValue) {
                         int newLen = bytes.Length - buffer[6 + buffer[5]];
                         var buf = new byte[DataLength + newLen];
-                        Buffer.BlockCopy(buffer, 5, buf, 0, 1 + buffer[5]);
+                        System.Buffer.BlockCopy(buffer, 5, buf, 0, 1 + buffer[5]);
                         int j = 1 + buf[0];
                         buf[j] = (byte)bytes.Length;
 
-                        Buffer.BlockCopy(bytes, 0, buf, j + 1, bytes.Length);
+                        System.Buffer.BlockCopy(bytes, 0, buf, j + 1, bytes.Length);
                         j = j + 1 + buf[j];
-                        Buffer.BlockCopy(buffer, 5 + j - newLen, buf, j, buffer.Length - 6 - j + newLen);
+                        System.Buffer.BlockCopy(buffer, 5 + j - newLen, buf, j, buffer.Length - 6 - j + newLen);
                         PreparePacket((uint)buf.Length, buf);
                     }
                     else result = frRoutingError;

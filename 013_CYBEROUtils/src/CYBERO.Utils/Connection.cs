@@ -10,6 +10,11 @@ namespace CYBERO.Utils
 
 namespace CYBERO.Utils.Networking
 {
+    public static class ConnectionTypes
+    {
+        public const int CONN_T_POSTGRES = DbUtils.ctPostgres;
+    }
+
     public class ConnectionPool<T> : BaseObject where T : BaseConnection, new()
     {
         // ========================================================================================

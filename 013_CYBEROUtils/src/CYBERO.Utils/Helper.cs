@@ -83,6 +83,13 @@ namespace CYBERO.Utils
             Log.Write("ftrace", "ftrace", sb.ToString(), aLogLevel);
         }
     }
+    static class Log
+    {
+        public static void Write(string aType, string aFunction, string aMessage, LogLevel aLogLevel)
+        {
+            Trace.WriteLine("(" + aType + ") " + aFunction + ": " + aMessage, aLogLevel.ToString());
+        }
+    }
     static class DateTimeExentions
     {
         private static readonly DateTime Jan1st1970 = new DateTime

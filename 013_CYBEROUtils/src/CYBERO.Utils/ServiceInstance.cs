@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using TE.DBUtils;
 using System.Net;
 using System.Net.Sockets;
 using System;
@@ -10,8 +9,6 @@ using System.Net.NetworkInformation;
 
 namespace CYBERO.Utils
 {
-    public delegate void InitConnectionDelegate(Networking.BaseConnection aConnection);
-
     public class ServiceInstanceConnectThread<T> : BasisThread where T : Networking.BaseConnection, new()
     {
         public Networking.ConnectionPool<T> connection_pool;

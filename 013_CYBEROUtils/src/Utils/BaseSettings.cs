@@ -41,6 +41,7 @@ namespace CYBERO.Utils
         public int SslTimeout = 30;
         public string SslCertificate = "";
         public string SslCertificatePwd = "<certificate-password>";
+        public string ProgramDataPath = "";
 
 
         public BaseSettings()
@@ -327,6 +328,7 @@ namespace CYBERO.Utils
             {
                 return;
             }
+            ProgramDataPath = dataPath;
 
             if (CnStr == "")
             {

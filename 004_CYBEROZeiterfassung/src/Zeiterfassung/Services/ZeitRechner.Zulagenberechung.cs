@@ -12,7 +12,7 @@ namespace CYBERO.Zeiterfassung
         /// <param name="aSchicht"></param>
         private void UpdateDiaeten(ISchicht aSchicht)
         {
-            if (_profile.TgCalcMode != TgCalcMode.Ignorieren)
+            if (_profile.TgCalcMode != TgCalcMode.None)
             {
                 CalcTagesgeld(aSchicht);
             }

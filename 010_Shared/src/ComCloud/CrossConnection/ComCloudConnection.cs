@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Web;
+using CYBERO.Utils;
 using CYBERO.Utils.Networking;
 
 namespace CYBERO.ComCloud;
@@ -218,7 +219,7 @@ public class ComCloudConnection : BaseComCloudConnection
                     }
                     catch (Exception ex)
                     {
-                        WriteLog("Error", "ComCloudConnection.ProcessPacket", ex.Message);
+                        WriteLog("Error", "ComCloudConnection.ProcessPacket", ex.Message, LogLevels.ERROR);
                     }
                     break;
                 case 53:
@@ -540,7 +541,7 @@ public class ComCloudConnection : BaseComCloudConnection
         }
         catch (Exception ex)
         {
-            WriteLog("Error", "ComCloudConnection.MakeRestCall_Get", ex.Message);
+            WriteLog("Error", "ComCloudConnection.MakeRestCall_Get", ex.Message, LogLevels.ERROR);
             return string.Empty;
         }
     }
@@ -576,7 +577,7 @@ public class ComCloudConnection : BaseComCloudConnection
         }
         catch (Exception ex)
         {
-            WriteLog("Error", "ComCloudConnection.MakeRestCall_Post", ex.Message);
+            WriteLog("Error", "ComCloudConnection.MakeRestCall_Post", ex.Message, LogLevels.ERROR);
             return null;
         }
     }
@@ -609,7 +610,7 @@ public class ComCloudConnection : BaseComCloudConnection
         }
         catch (Exception ex)
         {
-            WriteLog("Error", "ComCloudConnection.MakeRestCall_Post", ex.Message);
+            WriteLog("Error", "ComCloudConnection.MakeRestCall_Post", ex.Message, LogLevels.ERROR);
             return null;
         }
     }
@@ -635,7 +636,7 @@ private async Task Rest_GetQueuedPackets()
         }
         catch(Exception ex)
         {
-            WriteLog("Error", "ComCloudConnection.Rest_GetQueuedPackets", ex.Message);
+            WriteLog("Error", "ComCloudConnection.Rest_GetQueuedPackets", ex.Message, LogLevels.ERROR);
         }
     }
     private async Task Rest_confirmReceipt(CrossPacket packet)
@@ -674,7 +675,7 @@ private async Task Rest_GetQueuedPackets()
         }
         catch (Exception ex)
         {
-            WriteLog("Error", "ComCloudConnection.Rest_confirmPacket", ex.Message);
+            WriteLog("Error", "ComCloudConnection.Rest_confirmPacket", ex.Message, LogLevels.ERROR);
         }
     }
 

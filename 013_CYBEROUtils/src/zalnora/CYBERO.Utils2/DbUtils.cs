@@ -10,6 +10,11 @@ using Microsoft.Data.Sqlite;
 
 namespace CYBERO.Utils
 {
+	public enum DbTypes
+	{
+		FIREBIRD = DbUtils.ctFirebird
+	}
+
 	public class DbUtils
 	{
 		public const int ctOleDB = 1;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using CYBERO.ComCloud;
-using CYBERO.ComCloud.Interfaces;
 
 using CYBERO.Utils;
 using CYBERO.Utils.Networking;
