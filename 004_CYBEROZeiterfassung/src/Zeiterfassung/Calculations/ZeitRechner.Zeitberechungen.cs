@@ -120,10 +120,7 @@ namespace CYBERO.Zeiterfassung
                                 firstAdd = trimZeitraum.Von > arbz.Von ? trimZeitraum.Von : arbz.Von;
                             }
 
-                            if (lastAdd == null)
-                            {
-                                lastAdd = trimZeitraum.Bis < arbz.Bis ? trimZeitraum.Bis : arbz.Bis;
-                            }
+                            lastAdd = trimZeitraum.Bis < arbz.Bis ? trimZeitraum.Bis : arbz.Bis;
                         }
                         minutenSumme += mins;
                     }

@@ -18,11 +18,11 @@ public class ZeSchichtConfiguration : IEntityTypeConfiguration<ZeSchicht>
         entity.Property(e => e.Bis).HasColumnName("BIS");
         entity.Property(e => e.Dauer).HasColumnName("DAUER");
         entity.Property(e => e.Notizen).HasColumnName("NOTIZEN")
-            .HasMaxLength(4096);
+            .HasMaxLength(4096).IsRequired(false);
         entity.Property(e => e.Orte).HasColumnName("ORTE")
-            .HasMaxLength(1024);
+            .HasMaxLength(1024).IsRequired(false);
         entity.Property(e => e.Source).HasColumnName("SOURCE");
-        entity.Property(e => e.Unterschrift).HasColumnName("UNTERSCHRIFT");
+        entity.Property(e => e.Unterschrift).HasColumnName("UNTERSCHRIFT").IsRequired(false);
         entity.Property(e => e.FlFixiert).HasColumnName("FL_FIXIERT");
         entity.Property(e => e.Naechtigung).HasColumnName("NAECHTIGUNG");
         entity.Property(e => e.Created).HasColumnName("CREATED");

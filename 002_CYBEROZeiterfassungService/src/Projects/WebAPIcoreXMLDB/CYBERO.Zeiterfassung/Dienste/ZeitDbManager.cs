@@ -77,12 +77,6 @@ namespace CYBERO.Zeiterfassung.Service
 			List<WorkSchicht> schichtList = DetectSchichtzeiten(fahrer, profile, activities);
 			_logging.WriteLog(fahrer.Id.ToString(), "Debug", "ZeitCalcService.CalculateDriver", $"Shifts detected: {schichtList.Count()}", LogLevels.DebugInfo1);
 
-			// Natcodes holen
-			if (_natcodes.Count == 0)
-			{
-				_natcodes = await context.Natcode.AsNoTracking().ToListAsync();
-			}
-
 			// Auslandseinsätze hinzufügen
 			AddCountries(fahrer, profile, schichtList, places, crossings, land);
 
@@ -349,6 +343,7 @@ namespace CYBERO.Zeiterfassung.Service
 			if (aBaseSchicht.Laender.Count > 0 && aAddSchicht.Laender.Count > 0 && aBaseSchicht.Laender.Last().IsoCode == aAddSchicht.Laender.First().IsoCode)
 			{
 				aBaseSchicht.Laender.Last().Bis = aAddSchicht.Laender.First().Bis;
+				aBaseSchicht.Laender.Last().Dauer = (int)(aBaseSchicht.Laender.Last().Bis - aBaseSchicht.Laender.Last().Von).TotalMinutes;
 				start = 1;
 			}
 			for (int i = start; i < aAddSchicht.Laender.Count; i++)
@@ -374,6 +369,12 @@ namespace CYBERO.Zeiterfassung.Service
 
 		public async Task<IConfigProfile> GetConfigProfile(ZeitDbContext context, Fahrer aFahrer, Mandant aMandant)
 		{
+			// Natcodes holen
+			if (_natcodes.Count == 0)
+			{
+				_natcodes = await context.Natcode.AsNoTracking().ToListAsync();
+			}
+
 			IConfigProfile? retValue = null;
 			int? profile_id = aFahrer.ZeConfigProfileId;
 			if (profile_id.HasValue == false && aMandant != null)
