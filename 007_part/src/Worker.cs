@@ -42,6 +42,26 @@ namespace ComCloudService
         protected RestServer? restServ;
         protected CloudPushSender? push_sender;
 
+        public Worker(ILogger<Worker> logger)
+        {
+            _logger = logger;
+
+            Settings = new ComCloudServiceSettings();
+            Settings.LoadAppConfig();
+
+            main_log = new Logging(Settings.LogPath, Settings.LogLevel, "ComCloudService", true, Settings.LogSize);
+            db_pool = new DbPool(Settings.CnPool, Settings.CnType, Settings.CnStr);
+            db_pool.OnLogV2 = main_log.WriteLog;
+
+            ClientConnections = new ConnectionPool<ClientConnection>("Client") { OnLogV2 = main_log.WriteLog };
+            ClientSslConnections = new ConnectionPool<ClientConnection>("ClientSsl") { OnLogV2 = main_log.WriteLog };
+            ClientThreads = new List<ConnectionThread<ClientConnection>>();
+            CrossConnections = new ConnectionPool<CrossConnection>("Cross") { Port = Settings.CrossPort, OnLogV2 = main_log.WriteLog };
+            CrossThreads = new List<ConnectionThread<CrossConnection>>();
+            GatewayConnections = new ConnectionPool<GatewayConnection>("Gateway") { OnLogV2 = main_log.WriteLog };
+            GatewayThreads = new List<ConnectionThread<GatewayConnection>>();
+        }
+
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             main_log.WriteLog("Info", "Worker.ExecuteAsync", Settings.ToString(), 0);
@@ -64,10 +84,18 @@ namespace ComCloudService
             Timer? queueTimer = null;
 
             sil = new ServiceInstanceLogger();
+            sil.OnLogV2 = main_log.WriteLog;
+            sil.DbPool = db_pool;
+            sil.ServiceName = "ComCloudService";
+            sil.InternalPort = Settings.CrossPort;
+            sil.StartLogging();
 
             #region Data Base Manager
 
             db_manager = new DbManager();
+            db_manager.OnLogV2 = main_log.WriteLog;
+            db_manager.Pool = db_pool;
+            db_manager.Settings = Settings;
             db_manager.DatabaseManager?.Initialize("ComCloudDBManager.db", Settings.AttachmentDir);
             db_manager.DatabaseManager?.Open();
 
@@ -82,6 +110,7 @@ namespace ComCloudService
             #region Firebase-Sender
 
             push_sender = new CloudPushSender();
+            push_sender.OnLogV2 = main_log.WriteLog;
             push_sender.dbManager = db_manager;
             push_sender.Settings = Settings;
 
@@ -93,8 +122,11 @@ namespace ComCloudService
             {
                 c_thread = new ServiceInstanceConnectThread<CrossConnection>();
                 c_thread.Settings = Settings;
-                c_thread.InstanceConnectionInit = new ConnectThreadpoolExecutor(InitServiceInstanceConnection);
-                c_thread.PassiveConnectionInit = new ConnectThreadpoolExecutor(InitPassiveCrossConnection);
+                c_thread.OnWriteLogV2 = main_log.WriteLog;
+                c_thread.connection_pool = CrossConnections;
+                c_thread.sil = sil;
+                c_thread.InstanceConnectionInit = new InitConnectionDelegate(InitServiceInstanceConnection);
+                c_thread.PassiveConnectionInit = new InitConnectionDelegate(InitPassiveCrossConnection);
                 c_thread.DbManager = db_manager;
                 c_thread.DbPool = db_pool; 
                 c_thread.OwnServiceInstanceID = sil.ServiceLogID;
@@ -106,8 +138,11 @@ namespace ComCloudService
             #region Client from Sender / Cloud-Gateway
 
             client_register = new ClientRegister();
+            client_register.OnLogV2 = main_log.WriteLog;
+            client_register.Settings = Settings;
+            client_register.pushSender = push_sender;
             client_register.ServiceInstanceID = sil.ServiceLogID;
-            client_register.DbManager = db_manager;
+            client_register.dbManager = db_manager;
 
             #endregion
 
@@ -116,8 +151,9 @@ namespace ComCloudService
             if (Settings.ListenAddr != String.Empty)
             { 
                 starter = new ConnectThreadStarter<ClientConnection>();
+                starter.OnLogV2 = main_log.WriteLog;
                 starter.Address = Settings.ListenAddr;
-                starter.Port = Settings.ListenPort;
+                starter.Port = Settings.ClientPort;
                 starter.ServicePointID = sil.ServiceLogID;
                 starter.Settings = Settings;
                 starter.ConnectionPool = ClientConnections;
@@ -129,8 +165,9 @@ namespace ComCloudService
             if (Settings.SslListenAddr != String.Empty)
             {
                 starter = new ConnectThreadStarter<ClientConnection>();
+                starter.OnLogV2 = main_log.WriteLog;
                 starter.Address = Settings.SslListenAddr;
-                starter.Port = Settings.SslListenPort;
+                starter.Port = Settings.ClientSslPort;
                 starter.ServicePointID = sil.ServiceLogID;
                 starter.Settings = Settings;
                 starter.ConnectionPool = ClientSslConnections;
@@ -144,6 +181,10 @@ namespace ComCloudService
 
             queueTimer = new Timer(client_register.DeliverQueue, null, 10 * 1000, 10 * 1000);
 
+            restServ.OnLogV2 = main_log.WriteLog;
+            restServ.settings = Settings;
+            restServ.clientRegister = client_register;
+            restServ.dbManager = db_manager;
             await restServ.RunAsync();
         }
 

@@ -410,7 +410,7 @@ namespace CYBERO.ComCloud {
 
         public string SrcIdentifier {
             get {
-                if (((Command == cmdSendData) && (DataLength >= 6)) ||
+                if (((Command == cmdSendData || Command == cmdSendDataQueued) && (DataLength >= 6)) ||
                     ((Command == cmdCallOnEndpoint || Command == cmdCallOnEndpointAsync || (Command == cmdCallOnEndpointQueued) || Command == cmdFunctionResult || Command == cmdFunctionResultAsync || Command == cmdFunctionResultQueued || Command == cmdAsyncConfirm) &&
                       (DataLength >= 8))) {
                     var srcLen = buffer[5];
@@ -487,7 +487,7 @@ namespace CYBERO.ComCloud {
 
         public ulong MessageID {
             get {
-                if ((Command == cmdAsyncConfirm) || (Command == cmdCallOnEndpointQueued) || (Command == cmdFunctionResultQueued)) {
+                if ((Command == cmdAsyncConfirm) || (Command == cmdSendDataQueued) || (Command == cmdCallOnEndpointQueued) || (Command == cmdFunctionResultQueued)) {
                     return BitConverter.ToUInt64(buffer, buffer.Length - 9);
                 }
                 return 0;

@@ -50,6 +50,7 @@ namespace CYBERO.ComCloud
         protected Dictionary<string, ClientInfo> clientList = new Dictionary<string, ClientInfo>();
 
         public ComCloudServiceSettings Settings { get; set; }
+        public int ServiceInstanceID { get; set; } = -1;
         public DbManager? dbManager { get; set; }
         public CloudPushSender? pushSender { get; set; }
         public ConnectionPool<GatewayConnection>? GatewayPool { get; set; }
@@ -167,6 +168,26 @@ namespace CYBERO.ComCloud
                         byte appt = Convert.ToByte(clientstr[0]);
                         SetClient(clientstr[1], appt, aServiceID, aConnection);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Zeitgesteuert: die in der Datenbank gespeicherten Packete an die lokal verbundenen Clients zustellen
+        /// </summary>
+        public void DeliverQueue(object? state)
+        {
+            List<ClientInfo> clients;
+            lock (clientList)
+            {
+                clients = clientList.Values.Where(e => e.ServiceID == 0 && e.connection != null).ToList();
+            }
+            foreach (var client in clients)
+            {
+                foreach (CrossPacket packet in dbManager!.GetQueue(client.GUID))
+                {
+                    WriteLog("Debug", "ClientRegister.DeliverQueue", "Deliver queued packet to " + client.GUID + ": " + packet, LogLevels.DebugInfo1);
+                    client.connection!.EnqueuePacket(packet);
                 }
             }
         }

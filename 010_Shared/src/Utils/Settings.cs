@@ -109,6 +109,11 @@ namespace CYBERO.ComCloud
         public string DefaultGateway = "comservice.example";
         public int GatewayPort = 7029;
 
+        public string ListenAddr = "";
+        public string SslListenAddr = "";
+        public bool MultiInstance = false;
+        public string AttachmentDir = "";
+
         public override void LoadAppConfig()
         {
             base.LoadAppConfig();
@@ -123,6 +128,10 @@ namespace CYBERO.ComCloud
             GUID = ReadConfigParam("GUID", "")?.ToString() ?? "";
             DefaultGateway = ReadConfigParam("DefaultGateway", "comservice.example")?.ToString() ?? "comservice.example";
             GatewayPort = Convert.ToInt32(ReadConfigParam("GatewayPort", 7030));
+            ListenAddr = ReadConfigParam("ListenAddr", "")?.ToString() ?? "";
+            SslListenAddr = ReadConfigParam("SslListenAddr", "")?.ToString() ?? "";
+            MultiInstance = Convert.ToBoolean(ReadConfigParam("MultiInstance", false));
+            AttachmentDir = ReadConfigParam("AttachmentDir", "")?.ToString() ?? "";
         }
 
         public override string ToString()
@@ -140,6 +149,9 @@ namespace CYBERO.ComCloud
             sb.Append("GUID: ").Append(GUID).AppendLine();
             sb.Append("DefaultGateway: ").Append(DefaultGateway).AppendLine();
             sb.Append("GatewayPort: ").Append(GatewayPort).AppendLine();
+            sb.Append("ListenAddr: ").Append(ListenAddr).AppendLine();
+            sb.Append("SslListenAddr: ").Append(SslListenAddr).AppendLine();
+            sb.Append("MultiInstance: ").Append(MultiInstance).AppendLine();
             return sb.ToString();
         }
 

@@ -19,6 +19,7 @@ namespace CYBERO.Utils.Networking
     {
         // ========================================================================================
         public int Port { get; set; }
+        public string? Address { get; set; } = "";
         public string? SslCertificate { get; set; } = "";
         public string? SslCertificatePwd { get; set; } = "<certificate-password>";
         public InitConnectionDelegate? OnInitConnection { get; set; }
@@ -295,7 +296,7 @@ namespace CYBERO.Utils.Networking
             {
                 while (true)
                 {
-                    TcpListener serverSocket = new TcpListener(System.Net.IPAddress.Any, Port);
+                    TcpListener serverSocket = new TcpListener(string.IsNullOrEmpty(Address) ? System.Net.IPAddress.Any : System.Net.IPAddress.Parse(Address), Port);
                     try
                     {
                         serverSocket.Start();

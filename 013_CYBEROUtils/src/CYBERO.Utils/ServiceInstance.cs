@@ -24,6 +24,29 @@ namespace CYBERO.Utils
 
         private string fService = "";
 
+        public BaseSettings? Settings { get; set; }
+        public BaseObject? DbManager { get; set; }
+        public DbPool? DbPool { get; set; }
+        public int OwnServiceInstanceID { get; set; } = -1;
+
+        /// <summary>
+        /// Initialisierung der Verbindungen, die dieser Service zu den anderen Instanzen aufbaut
+        /// </summary>
+        public InitConnectionDelegate InstanceConnectionInit
+        {
+            get { return fOnInitConnection; }
+            set { fOnInitConnection = value; }
+        }
+
+        /// <summary>
+        /// Initialisierung der Verbindungen, die andere Instanzen zu diesem Service aufbauen
+        /// </summary>
+        public InitConnectionDelegate? PassiveConnectionInit { get; set; }
+
+        public ServiceInstanceConnectThread() : base()
+        {
+        }
+
         public ServiceInstanceConnectThread(string aService) : base()
         {
             fService = aService;
@@ -32,6 +55,28 @@ namespace CYBERO.Utils
         public ServiceInstanceConnectThread(string aService, InitConnectionDelegate aInitDelegate) : this(aService)
         {
             fOnInitConnection = aInitDelegate;
+        }
+
+        /// <summary>
+        /// Nimmt die Verbindungen der anderen Instanzen im Verbindungspool an, verarbeitet die Verbindungen
+        /// und sucht regelmäßig nach neuen Instanzen
+        /// </summary>
+        public void StartServiceInstance()
+        {
+            if (fService == "")
+            {
+                fService = sil.ServiceName;
+            }
+
+            connection_pool.OnInitConnection = PassiveConnectionInit;
+            connection_pool.StartListenerThread();
+
+            var worker = new Networking.ConnectionThread<T>(fService + "-Instances", true);
+            worker.connection_pool = connection_pool;
+            worker.OnWriteLogV2 = OnWriteLogV2;
+            worker.Start();
+
+            Start();
         }
 
         protected override void Run()

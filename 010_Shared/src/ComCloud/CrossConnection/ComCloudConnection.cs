@@ -792,7 +792,7 @@ private async Task Rest_GetQueuedPackets()
         {
             var info = new
             {
-                FcmToken = FcmData.DeviceToken
+                FirebaseToken = FcmData.DeviceToken
             };
             var info2 = JsonSerializer.Serialize(info);
             if(await IsConnectedAsync(true))

@@ -14,6 +14,8 @@ public class CloudPushSender : BaseObject
 {
     public string FcmSenderID { get; set; }
     public string FcmServerKey { get; set; }
+    public DbManager? dbManager { get; set; }
+    public ComCloudServiceSettings? Settings { get; set; }
 
     public CloudPushSender() : base()
     {

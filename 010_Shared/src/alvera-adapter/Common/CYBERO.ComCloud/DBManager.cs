@@ -10,6 +10,7 @@ namespace CYBERO.ComCloud
     {
         public DbPool Pool { get; set; }
         public ComCloudServiceSettings Settings { get; set; }
+        public DatabaseManager? DatabaseManager { get; set; }
 
         private static void AddParameter(IDbCommand aCmd, string aName, object aValue)
         {

@@ -1,0 +1,137 @@
+using System.Net.Http.Json;
+using CYBERO.ComCloud;
+
+namespace CYBERO.Tests;
+
+public class ComCloudServiceTests
+{
+    internal static ProgramRun StartService(Dictionary<string, object?>? aSettings = null)
+    {
+        var run = new ProgramRun("007_part", "ComCloudService", aSettings ?? new());
+        ProgramRun.Sql(Path.Combine(run.Dir, "comcloud.db"), File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "007_part", "comcloud.sql")));
+        run.Start();
+        Assert.True(ProgramRun.WaitFor(() => run.Output.Contains("Now listening on")), run.Output);
+        return run;
+    }
+
+    internal static List<string> Db(ProgramRun aRun, string aSql) => ProgramRun.Query(Path.Combine(aRun.Dir, "comcloud.db"), aSql);
+
+    [Fact]
+    public void EndpointSession_HelloRegistersTheEndpoint_HeartbeatIsAnswered_ByeRecordsTheDisconnect()
+    {
+        using var run = StartService();
+        var a = new Endpoint("EP-A");
+
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select ident, active from endpoint").Contains("EP-A|1")), run.Output);
+
+        DateTime before = a.Connection.GetLastHeartbeat();
+        a.Connection.SendPacketAsync(CrossPacket.CreateHeartbeat()).Wait();
+        Assert.True(ProgramRun.WaitFor(() => a.Connection.GetLastHeartbeat() > before), "no heartbeat response");
+
+        a.Dispose();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select disconnect_code from endpoint where last_disconnect is not null").Contains("1")), run.Output);
+    }
+
+    [Fact]
+    public void Relay_SendsDataAndCallsFunctionsSyncAndAsync_BetweenConnectedEndpoints()
+    {
+        using var run = StartService();
+        using var a = new Endpoint("EP-A");
+        using var b = new Endpoint("EP-B");
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "2"), run.Output);
+
+        a.Connection.SendData("EP-B", "hallo B").Wait();
+        Assert.True(b.Has(b.Data, d => d == "hallo B"));
+
+        a.Connection.CallOnEndpoint("EP-B", "Echo", "sync").Wait();
+        Assert.True(a.Has(a.Results, r => r == (1, "echo:sync")));
+        Assert.Contains(a.Results, r => r.Status == CrossPacket.frTransmitted);
+
+        b.Connection.CallOnEndpointA("EP-A", "Echo", "async").Wait();
+        Assert.True(b.Has(b.Results, r => r == (1, "echo:async")));
+        Assert.Equal(["async"], a.Calls);
+    }
+
+    [Fact]
+    public void OfflineDelivery_QueuesForAKnownOfflineEndpoint_DeliversAtHello_DeletesOnConfirmation()
+    {
+        using var run = StartService();
+        using var a = new Endpoint("EP-A");
+        var b = new Endpoint("EP-B");
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "2"), run.Output);
+        b.Dispose();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint where last_disconnect is not null")[0] == "1"), run.Output);
+
+        a.Connection.SendData("EP-B", "offline data").Wait();
+        a.Connection.CallOnEndpointA("EP-B", "Echo", "offline call").Wait();
+        a.Connection.SendData("EP-X", "unknown").Wait();
+        Assert.True(a.Has(a.Results, r => r.Status == CrossPacket.frQueued));
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue where dest = 'EP-B'")[0] == "2"), run.Output);
+        Assert.Empty(Db(run, "select * from packet_queue where dest = 'EP-X'"));
+
+        using var b2 = new Endpoint("EP-B");
+        Assert.True(b2.Has(b2.Data, d => d == "offline data"));
+        Assert.True(a.Has(a.Results, r => r == (1, "echo:offline call")));
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "0"), run.Output);
+        Assert.Single(b2.Data);
+    }
+
+    [Fact]
+    public void RestApi_AnswersEveryRoute()
+    {
+        using var run = StartService();
+        using var b = new Endpoint("EP-B");
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "1"), run.Output);
+        using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true })
+        {
+            BaseAddress = new Uri("https://localhost:7032/")
+        };
+
+        Assert.Equal("alive", http.GetStringAsync("").Result);
+
+        Assert.True(http.PostAsync("sendDataPlain/REST/EP-B?aData=plain", null).Result.IsSuccessStatusCode);
+        Assert.True(http.PostAsync("sendData/REST/EP-B?aData=" + Convert.ToBase64String("bytes"u8.ToArray()), null).Result.IsSuccessStatusCode);
+        Assert.True(b.Has(b.Data, d => d == "plain") && b.Has(b.Data, d => d == "bytes"));
+
+        var call = new CallOnEndpointParams { Function = "Echo", RawData = "rest", ResultIdent = "R1" };
+        Assert.Equal("5", http.PostAsJsonAsync("callOnEndpointPlain/REST/EP-B", call).Result.Content.ReadAsStringAsync().Result);
+        Assert.True(b.Has(b.Calls, c => c == "rest"));
+        call.RawData = Convert.ToBase64String("rest2"u8.ToArray());
+        Assert.Equal("5", http.PostAsJsonAsync("callOnEndpointAsync/REST/EP-B", call).Result.Content.ReadAsStringAsync().Result);
+        Assert.True(b.Has(b.Calls, c => c == "rest2"));
+
+        // an das nicht verbundene REST-Gerät: Ergebnisse und Daten landen in der Queue
+        Assert.True(http.PutAsJsonAsync("setPushInfo/REST?AppType=3", new PushData("")).Result.IsSuccessStatusCode);
+        var result = new FunctionResultParams { ResultIdent = "R9", ResultCode = 1, RawData = "ergebnis" };
+        Assert.Equal("6", http.PostAsJsonAsync("sendFunctionResultAsyncPlain/EP-B/REST", result).Result.Content.ReadAsStringAsync().Result);
+        var queued = http.GetFromJsonAsync<List<RestPacketEnvelopeHelper>>("getQueuedPackets/REST").Result!;
+        var packet = Assert.Single(queued).GetPacket()!;
+        Assert.Equal(CrossPacket.cmdFunctionResultQueued, packet.Command);
+        Assert.Equal("ergebnis", System.Text.Encoding.UTF8.GetString(packet.GetData()));
+
+        Assert.True(http.PostAsync("confirmReceipt/REST/EP-B/R9?aOriginalPacket=64&aMessageID=" + packet.MessageID, null).Result.IsSuccessStatusCode);
+        Assert.Empty(http.GetFromJsonAsync<List<RestPacketEnvelopeHelper>>("getQueuedPackets/REST").Result!);
+    }
+
+    [Fact]
+    public void Push_OfflineEndpointWithPushToken_GetsThePacketThroughFcm()
+    {
+        using var run = StartService();
+        using var a = new Endpoint("EP-A");
+        var b = new Endpoint("EP-B");
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "2"), run.Output);
+        b.Connection.FcmData.DeviceToken = "device-token-b";
+        b.Connection.SendPushInformation().Wait();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select firebase_token from endpoint where ident = 'EP-B'").Contains("device-token-b")), run.Output);
+        b.Dispose();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint where last_disconnect is not null")[0] == "1"), run.Output);
+
+        a.Connection.SendData("EP-B", "wake up").Wait();
+
+        Assert.True(ProgramRun.WaitFor(() => run.Output.Contains("FCM push to device-token-b: Type=packet, Content=")), run.Output);
+        string content = run.Output.Split("Content=")[1].Split('\n')[0].Trim();
+        var pushed = new CrossPacket(Convert.FromBase64String(content));
+        Assert.Equal(CrossPacket.cmdSendDataQueued, pushed.Command);
+        Assert.Equal("wake up", System.Text.Encoding.UTF8.GetString(pushed.GetData()));
+    }
+}
