@@ -74,6 +74,18 @@ public class ComCloudServiceTests
         Assert.True(a.Has(a.Results, r => r == (1, "echo:offline call")));
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "0"), run.Output);
         Assert.Single(b2.Data);
+
+        // was eine andere Instanz in die gemeinsame Queue schreibt, stellt der Queue-Timer zu
+        var packet = CrossPacket.CreateSendData("EP-A", "EP-B", "from the queue");
+        using (var con = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(run.Dir, "comcloud.db")))
+        {
+            con.Open();
+            var cmd = new Microsoft.Data.Sqlite.SqliteCommand("insert into packet_queue (src, dest, packet_typ, res_ident, raw_packet) values ('EP-A', 'EP-B', 50, '', @raw)", con);
+            cmd.Parameters.AddWithValue("@raw", packet.Buffer);
+            cmd.ExecuteNonQuery();
+        }
+        Assert.True(b2.Has(b2.Data, d => d == "from the queue"));
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "0"), run.Output);
     }
 
     [Fact]
