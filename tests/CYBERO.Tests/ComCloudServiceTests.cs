@@ -44,12 +44,12 @@ public class ComCloudServiceTests
         Assert.True(b.Has(b.Data, d => d == "hallo B"));
 
         a.Connection.CallOnEndpoint("EP-B", "Echo", "sync").Wait();
-        Assert.True(a.Has(a.Results, r => r == (1, "echo:sync")));
+        Assert.True(a.Has(a.Results, r => r == ("Echo", 1, "echo:sync")));
         Assert.Contains(a.Results, r => r.Status == CrossPacket.frTransmitted);
 
         b.Connection.CallOnEndpointA("EP-A", "Echo", "async").Wait();
-        Assert.True(b.Has(b.Results, r => r == (1, "echo:async")));
-        Assert.Equal(["async"], a.Calls);
+        Assert.True(b.Has(b.Results, r => r == ("Echo", 1, "echo:async")));
+        Assert.Equal([("Echo", "async")], a.Calls);
     }
 
     [Fact]
@@ -71,7 +71,7 @@ public class ComCloudServiceTests
 
         using var b2 = new Endpoint("EP-B");
         Assert.True(b2.Has(b2.Data, d => d == "offline data"));
-        Assert.True(a.Has(a.Results, r => r == (1, "echo:offline call")));
+        Assert.True(a.Has(a.Results, r => r == ("Echo", 1, "echo:offline call")));
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "0"), run.Output);
         Assert.Single(b2.Data);
 
@@ -107,10 +107,10 @@ public class ComCloudServiceTests
 
         var call = new CallOnEndpointParams { Function = "Echo", RawData = "rest", ResultIdent = "R1" };
         Assert.Equal("5", http.PostAsJsonAsync("callOnEndpointPlain/REST/EP-B", call).Result.Content.ReadAsStringAsync().Result);
-        Assert.True(b.Has(b.Calls, c => c == "rest"));
+        Assert.True(b.Has(b.Calls, c => c.Data == "rest"));
         call.RawData = Convert.ToBase64String("rest2"u8.ToArray());
         Assert.Equal("5", http.PostAsJsonAsync("callOnEndpointAsync/REST/EP-B", call).Result.Content.ReadAsStringAsync().Result);
-        Assert.True(b.Has(b.Calls, c => c == "rest2"));
+        Assert.True(b.Has(b.Calls, c => c.Data == "rest2"));
 
         // an das nicht verbundene REST-Gerät: Ergebnisse und Daten landen in der Queue
         Assert.True(http.PutAsJsonAsync("setPushInfo/REST?AppType=3", new PushData("")).Result.IsSuccessStatusCode);
@@ -145,5 +145,25 @@ public class ComCloudServiceTests
         var pushed = new CrossPacket(Convert.FromBase64String(content));
         Assert.Equal(CrossPacket.cmdSendDataQueued, pushed.Command);
         Assert.Equal("wake up", System.Text.Encoding.UTF8.GetString(pushed.GetData()));
+    }
+
+    [Fact]
+    public void PendingCalls_ArePersisted_AndEndWithATimeoutResultAfterARestart()
+    {
+        using var run = StartService();
+        string register = Path.Combine(run.Dir, "a_functioncalls.json");
+        var a = new Endpoint("EP-A", aFunctionRegister: register);
+        var b = new Endpoint("EP-B");
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "2"), run.Output);
+        b.Dispose();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint where last_disconnect is not null")[0] == "1"), run.Output);
+
+        a.Connection.CallOnEndpoint("EP-B", "Echo", "wartet", new FunctionCallOptions(2) { TagString = "tag" }).Wait();
+        Assert.True(a.Has(a.Results, r => r.Status == CrossPacket.frQueued));
+        a.Dispose();
+        Assert.Contains("\"TagString\": \"tag\"", File.ReadAllText(register));
+
+        using var restarted = new Endpoint("EP-A", aFunctionRegister: register);
+        Assert.True(restarted.Has(restarted.Results, r => r.Status == 11, 30));
     }
 }

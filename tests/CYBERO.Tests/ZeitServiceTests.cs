@@ -48,3 +48,29 @@ INSERT INTO FAHRER_AKT_DETAIL (FAHRER_ID, REC_DATUM_START_UTC, REC_DATUM_ENDE_UT
         Assert.Equal(["2|23.62"], ProgramRun.Query(db, "select ZULAGE_ID, BETRAG from ZE_SCHICHT_ZULAGE"));
     }
 }
+
+public class ZeitServiceRestTests
+{
+    [Fact]
+    public void Functions_WorkOverRest_WhenTcpIsOff()
+    {
+        using var relay = ComCloudServiceTests.StartService();
+        ProgramRun.Sql(Path.Combine(relay.Dir, "comcloud.db"), "insert into endpoint (ident, app_type) values ('ZeitService', 2), ('APP-R', 3)");
+        using var zeit = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 3600, ["ComsConnectMode"] = 4 });
+        ProgramRun.Sql(ZeitServiceTests.CreateDb(zeit), @"
+INSERT INTO COMS_PAIRING VALUES (1, 'pair-1', 1, 1, 1, 0, 1);
+INSERT INTO COMS_PAIRING_DETAIL VALUES (1, 1, 'APP-R', 'tok-r');
+INSERT INTO ZE_SCHICHT (ID, FAHRER_ID, VON, BIS, DAUER, SOURCE, FL_FIXIERT, NAECHTIGUNG, CREATED, ROW_VERSION) VALUES
+ (1, 1, '2026-03-02 06:00:00', '2026-03-02 16:00:00', 600, 1, 0, 0, '2026-03-02 16:00:00', 1);");
+        zeit.Start();
+        using var app = new Endpoint("APP-R", aConnectMode: 4);
+
+        app.Connection.CallOnEndpointA("ZeitService", "Zeiterfassung_GetSchicht",
+            ZeitServiceFixture.Request("tok-r", new { Von = new DateTime(2026, 3, 1), Bis = new DateTime(2026, 3, 5) })).Wait();
+
+        Assert.True(app.Has(app.Results, r => r.Function == "Zeiterfassung_GetSchicht" && r.Status == 1, 60), relay.Output + zeit.Output);
+        var result = app.Results.First(r => r.Function == "Zeiterfassung_GetSchicht" && r.Status == 1);
+        Assert.Equal(1, System.Text.Json.JsonSerializer.Deserialize<CYBERO.Zeiterfassung.Interface.Common.GetSchichtResponse>(result.Data)!.Data.Single().Id);
+        Assert.False(app.Connection.IsConnected());
+    }
+}

@@ -251,7 +251,7 @@ namespace VelvoDex
                 });
                 if (lres.FahrerID != null)
                 {
-                    await Notify_SchichtAttachmentAdded(context, lres.FahrerID.Value, aDescriptor.Source, request.Params.SchichtId, request.Params.ZulageId.Value, request.Params.FileName, request.Params.Content);
+                    await Notify_SchichtAttachmentAdded(context, lres.FahrerID.Value, aDescriptor.Source, request.Params.SchichtId, request.Params.ZulageId.GetValueOrDefault(), request.Params.FileName, request.Params.Content);
                 }
             });
         }

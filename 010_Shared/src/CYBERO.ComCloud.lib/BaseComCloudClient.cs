@@ -174,7 +174,7 @@ namespace CYBERO.ComCloud
 
     public class CalledFunction
     {
-        public FunctionCallOptions Options { get; private set; } = new (60);
+        public FunctionCallOptions Options { get; set; } = new (60);
 
         public string Destination { get; set; } = "";
         public string ResultIdent { get; set; } = "";

@@ -6,6 +6,8 @@ namespace CYBERO.ComCloud {
     }
 
     public class FunctionCallOptions(int aTimeout = 60) {
+        public FunctionCallOptions() : this(60) { }
+
         public int Timeout { get; set; } = aTimeout;
 
         public int Tag { get; set; }

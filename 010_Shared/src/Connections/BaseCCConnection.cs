@@ -54,6 +54,8 @@ namespace CYBERO.ComCloud
         /// </summary>
         public override void AbortConnection()
         {
+            SaidHello = false;
+            SayHelloSendingState = SendingState.None;
             base.AbortConnection();
         }
 

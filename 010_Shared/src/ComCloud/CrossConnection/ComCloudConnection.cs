@@ -709,8 +709,8 @@ private async Task Rest_GetQueuedPackets()
         var payload = new
         {
             Function = aFunction,
-            Data = aData,
-            ResIdent = aResultIdent
+            RawData = aData,
+            ResultIdent = aResultIdent
         };
 
         var body=JsonSerializer.Serialize(payload);
@@ -750,9 +750,9 @@ private async Task Rest_GetQueuedPackets()
         var call = $"{aMethod}/{OwnGUID}/{aDest}/";
         var payload = new
         {
-            Ident=aResultIdent,
-            Code=aCode,
-            Data=aData
+            ResultIdent=aResultIdent,
+            ResultCode=aCode,
+            RawData=aData
         };
         var body = JsonSerializer.Serialize(payload);
         var x = await MakeRestCall_Post(call, body);
@@ -774,7 +774,7 @@ private async Task Rest_GetQueuedPackets()
     private async Task Rest_sendFunctionResult(string aDest, string aResultIdent, byte aCode, byte[] aData)
     {
         var b = Convert.ToBase64String(aData);
-        await Rest_sendFunctionResult("sendFunctionResultPlain", aDest, aResultIdent, aCode, b);
+        await Rest_sendFunctionResult("sendFunctionResult", aDest, aResultIdent, aCode, b);
     }
     private async Task Rest_sendFunctionResultA(string aDest, string aResultIdent, byte aCode, String aData)
     {
@@ -784,7 +784,7 @@ private async Task Rest_GetQueuedPackets()
     private async Task Rest_sendFunctionResultA(string aDest, string aResultIdent, byte aCode, byte[] aData)
     {
         var b = Convert.ToBase64String(aData);
-        await Rest_sendFunctionResult("sendFunctionResultAsyncPlain", aDest, aResultIdent, aCode, b);
+        await Rest_sendFunctionResult("sendFunctionResultAsync", aDest, aResultIdent, aCode, b);
     }
     public async Task SendPushInformation()
     {
