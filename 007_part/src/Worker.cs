@@ -146,6 +146,25 @@ namespace ComCloudService
 
             #endregion
 
+            #region Hub: connection to the default gateway
+
+            if (Settings.operationMode == OperationMode.Hub)
+            {
+                client_register.GatewayPool = GatewayConnections;
+
+                var gateway_thread = new ConnectionThread<GatewayConnection>("Gateway", true);
+                gateway_thread.connection_pool = GatewayConnections;
+                gateway_thread.OnWriteLogV2 = main_log.WriteLog;
+                gateway_thread.Start();
+                GatewayThreads.Add(gateway_thread);
+
+                GatewayMonitorThread = new System.Threading.Thread(MonitorGatewayConnection);
+                GatewayMonitorThread.IsBackground = true;
+                GatewayMonitorThread.Start();
+            }
+
+            #endregion
+
             #region Incoming connections
 
             if (Settings.ListenAddr != String.Empty)
@@ -282,6 +301,35 @@ namespace ComCloudService
                         break;
 
                 }
+            }
+        }
+
+        /// <summary>
+        /// Hub mode: keeps the connection to the default gateway open
+        /// </summary>
+        private void MonitorGatewayConnection()
+        {
+            while (true)
+            {
+                if (GatewayConnections.GetConnectionCount() == 0)
+                {
+                    try
+                    {
+                        GatewayConnection gateway_conn = new GatewayConnection();
+                        gateway_conn.Client = new System.Net.Sockets.TcpClient(Settings.DefaultGateway, Settings.GatewayPort);
+                        gateway_conn.Settings = Settings;
+                        gateway_conn.OnLogV2 = main_log.WriteLog;
+                        gateway_conn.OnAbortConnection = RemoveGatewayConnection;
+                        gateway_conn.clientRegister = client_register;
+                        gateway_conn.dbManager = db_manager;
+                        GatewayConnections.AddConnection(gateway_conn);
+                    }
+                    catch (Exception ex)
+                    {
+                        main_log.WriteLog("Error", "Worker.MonitorGatewayConnection", ex.Message, LogLevels.ERROR);
+                    }
+                }
+                System.Threading.Thread.Sleep(10 * 1000);
             }
         }
 

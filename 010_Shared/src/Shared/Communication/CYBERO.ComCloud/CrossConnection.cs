@@ -14,6 +14,7 @@ namespace CYBERO.ComCloud
 
         public CrossConnection()
         {
+            LastHeartbeat = DateTime.MinValue;
         }
 
         protected override void SetSettings(BaseSettings aSettings)

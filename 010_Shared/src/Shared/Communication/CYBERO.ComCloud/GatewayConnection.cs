@@ -37,7 +37,7 @@ namespace CYBERO.ComCloud
             LastHeartbeat = DateTime.Now;
             packet.IsFromGateway = true;
 
-            if (packet.Command == ComCloudConst.CLOUDE_SAY_HELLO)
+            if (packet.Command == CrossPacket.cmdSayHelloResponse)
             {
                 WriteLog("Debug", "GatewayConnection.ProcessPacket", "SayHallo: Server Response OK", LogLevels.DebugInfo1);
                 SayHelloSendingState = SendingState.Sent;
