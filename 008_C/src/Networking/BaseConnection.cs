@@ -11,12 +11,6 @@ using System.Threading.Tasks;
 
 namespace CYBERO.Utils.Networking
 {
-    #region delegates
-
-    public delegate void OnAbortConnectionDelegate(BaseConnection aConnection);
-
-    #endregion
-
     #region BaseConnection
 
     public abstract class BaseConnection : BaseObject

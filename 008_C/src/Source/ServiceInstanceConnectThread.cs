@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using CYBERO.Delegates;
-using TE.Libraries;
 using CYBERO.Utils.Networking;
 
 namespace CYBERO.Utils

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using TE.Libraries;
 
 namespace CYBERO.Utils
 {

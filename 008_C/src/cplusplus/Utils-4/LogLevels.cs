@@ -4,6 +4,8 @@ namespace CYBERO.Utils
     public class LogLevels
     {
         public static int ERROR=     0;
+        public static int Error=     0;
+        public static int exceptions= 0;
         public static int SystemMsg= 1;
         public static int StatusMsg1= 2;
         public static int StatusMsg2= 3;
@@ -11,6 +13,7 @@ namespace CYBERO.Utils
         public static int StatusMsg4= 5;
         public static int Performance= 10;
         public static int DebugInfo1 = 25;
+        public static int Debug = 25;
         public static int DebugInfo2 = 26;
         public static int DebugInfo3 = 27;
         public static int Verbose1 = 31;

@@ -1,0 +1,28 @@
+using System.Windows.Forms;
+using CYBERO.AutoUpdate;
+
+namespace LanteRex
+{
+    /// <summary>
+    /// Basisklasse der Wizardseiten
+    /// </summary>
+    public class BasisPage : UserControl
+    {
+        public UpdateManager update = null;
+        public bool Inited = false;
+
+        /// <summary>
+        /// Wird bei jedem Anzeigen der Seite aufgerufen
+        /// </summary>
+        public void Init()
+        {
+            if (DoInit())
+                Inited = true;
+        }
+
+        protected virtual bool DoInit()
+        {
+            return true;
+        }
+    }
+}

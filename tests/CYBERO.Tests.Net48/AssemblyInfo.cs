@@ -1,0 +1,2 @@
+// LanteRex-Tests teilen sich die appSettings und das Fenster: nacheinander ausführen
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using LanteRex;
+
+namespace CYBERO.Tests.Net48
+{
+    /// <summary>
+    /// LanteRex in einer eigenen AppDomain mit eigener Konfigurationsdatei (LanteRex.exe.config des Tests),
+    /// gestartet wie Program.Main mit Argumenten; der Test fragt das Fenster über den Agenten ab.
+    /// </summary>
+    public sealed class LanteRexRun : IDisposable
+    {
+        private readonly AppDomain _domain;
+        public WizardAgent Agent { get; }
+        public string Dir { get; }
+
+        public LanteRexRun(params string[] aKeyValues)
+        {
+            Dir = NewDir();
+            string bin = Path.GetDirectoryName(new Uri(typeof(LanteRexRun).Assembly.CodeBase).LocalPath);
+            XDocument config = XDocument.Load(Path.Combine(bin, "CYBERO.Tests.Net48.dll.config"));
+            XElement settings = config.Root.Element("appSettings");
+            settings.RemoveNodes();
+            for (int i = 0; i < aKeyValues.Length; i += 2)
+            {
+                settings.Add(new XElement("add", new XAttribute("key", aKeyValues[i]), new XAttribute("value", aKeyValues[i + 1].Replace("%DIR%", Dir))));
+            }
+            string configFile = Path.Combine(Dir, "LanteRex.exe.config");
+            config.Save(configFile);
+            _domain = AppDomain.CreateDomain("LanteRex-" + Path.GetFileName(Dir), null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = configFile });
+            Agent = (WizardAgent)_domain.CreateInstanceAndUnwrap(typeof(WizardAgent).Assembly.FullName, typeof(WizardAgent).FullName);
+        }
+
+        public static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "lanterex-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static void Assert(Func<bool> aCondition, int aSeconds = 30)
+        {
+            DateTime end = DateTime.Now.AddSeconds(aSeconds);
+            while (!Try(aCondition))
+            {
+                if (DateTime.Now > end) throw new TimeoutException("condition not met within " + aSeconds + " s");
+                Thread.Sleep(200);
+            }
+        }
+
+        private static bool Try(Func<bool> aCondition)
+        {
+            try { return aCondition(); } catch (Exception) { return false; }
+        }
+
+        public void Dispose()
+        {
+            Agent.Close();
+            AppDomain.Unload(_domain);
+        }
+    }
+
+    /// <summary>
+    /// Läuft in der AppDomain von LanteRex
+    /// </summary>
+    public class WizardAgent : MarshalByRefObject
+    {
+        private Thread _thread;
+        private string _error = "";
+
+        /// <summary>Program.Main, blockiert bis zum Ende (ohne Fenster bei /SCRIPT)</summary>
+        public void Main(params string[] aArgs)
+        {
+            typeof(MainForm).Assembly.GetType("LanteRex.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { aArgs });
+        }
+
+        /// <summary>Program.Main mit dem Wizard in eigenem Thread; kehrt zurück, sobald das Fenster da ist</summary>
+        public void Start(params string[] aArgs)
+        {
+            _thread = new Thread(() =>
+            {
+                try { Main(aArgs); } catch (Exception ex) { _error = ex.ToString(); }
+            });
+            _thread.SetApartmentState(ApartmentState.STA);
+            _thread.Start();
+            LanteRexRun.Assert(() => _error != "" || (Form() != null && Form().IsHandleCreated));
+            if (_error != "") throw new InvalidOperationException(_error);
+        }
+
+        public bool Running => _thread != null && _thread.IsAlive;
+
+        private MainForm Form() => Application.OpenForms.OfType<MainForm>().FirstOrDefault();
+
+        private T OnForm<T>(Func<MainForm, T> aFunc)
+        {
+            MainForm frm = Form();
+            return (T)frm.Invoke(new Func<T>(() => aFunc(frm)));
+        }
+
+        private Control Find(MainForm aForm, string aName) => aForm.Controls.Find(aName, true)[0];
+
+        public string Text(string aControl) => OnForm(f => Find(f, aControl).Text);
+
+        public bool Visible(string aControl) => OnForm(f => Find(f, aControl).Visible);
+
+        public string[] Items(string aControl) => OnForm(f => ((ListBox)Find(f, aControl)).Items.Cast<object>().Select(o => o.ToString()).ToArray());
+
+        public void Click(string aControl) => OnForm(f => { ((Button)Find(f, aControl)).PerformClick(); return true; });
+
+        /// <summary>Schließt das Fenster wie der Benutzer und wartet auf das Ende von Program.Main</summary>
+        public void Close()
+        {
+            if (Running && Form() != null)
+            {
+                OnForm(f => { f.Close(); return true; });
+            }
+            _thread?.Join(30000);
+        }
+
+        public override object InitializeLifetimeService() => null;
+    }
+}

@@ -1,0 +1,65 @@
+using System.IO;
+using Xunit;
+
+namespace CYBERO.Tests.Net48
+{
+    public class LanteRexTests
+    {
+        [Fact]
+        public void Start_OpensTheWizard_AndHoldsTheLockUntilClosed()
+        {
+            using (var run = new LanteRexRun("BASE_PATH", "%DIR%", "TEMP_PATH", "%DIR%", "LOCK_PATH", "%DIR%", "LOGPATH", "%DIR%", "LOGLEVEL", "10"))
+            {
+                run.Agent.Start();
+                LanteRexRun.Assert(() => File.Exists(Path.Combine(run.Dir, "update.lck")));
+                LanteRexRun.Assert(() => run.Agent.Visible("btnNext"));
+
+                run.Agent.Close();
+
+                Assert.False(run.Agent.Running);
+                Assert.False(File.Exists(Path.Combine(run.Dir, "update.lck")));
+                Assert.Contains("LanteRex started", File.ReadAllText(Path.Combine(run.Dir, "LanteRex.log")));
+            }
+        }
+
+        [Fact]
+        public void CheckCon_ListsTheUsersStillLoggedIn_AndGoesOnOnceThereAreNone()
+        {
+            string db = Firebird.CreateDatabase(
+                "create table user_log (user_name varchar(50), ip varchar(50), session_time timestamp, logout_time timestamp)",
+                "insert into user_log values ('anna', 'pc-anna', current_timestamp, null)",
+                "insert into user_log values ('bert', 'pc-bert', current_timestamp, current_timestamp)");
+            int posted = 0;
+            using (var events = new FirebirdSql.Data.FirebirdClient.FbRemoteEvent(db))
+            using (var run = new LanteRexRun("BASE_PATH", "%DIR%", "TEMP_PATH", "%DIR%", "LOCK_PATH", "%DIR%", "CHECK_CON", "true", "DB_TYPE", "2", "CNSTR", db))
+            {
+                events.RemoteEventCounts += (s, e) => posted += e.Counts;
+                events.Open();
+                events.QueueEvents(new[] { "EV_UPDATE" });
+
+                run.Agent.Start();
+
+                LanteRexRun.Assert(() => run.Agent.Visible("lstCon") && run.Agent.Items("lstCon")[0] == "anna (pc-anna)");
+                Assert.Equal(new[] { "anna (pc-anna)", "" }, run.Agent.Items("lstCon"));
+                Assert.False(run.Agent.Visible("btnNext"));
+                LanteRexRun.Assert(() => posted > 0);
+
+                Firebird.Execute(db, "update user_log set logout_time = current_timestamp");
+                LanteRexRun.Assert(() => !run.Agent.Visible("lstCon") && run.Agent.Visible("btnNext"));
+            }
+        }
+
+        [Theory]
+        [InlineData("en-GB", "Next > > >")]
+        [InlineData("de", "Weiter > > >")]
+        public void Lang_ShowsTheTextsOfTheLanguage(string aLang, string aNext)
+        {
+            using (var run = new LanteRexRun("BASE_PATH", "%DIR%", "TEMP_PATH", "%DIR%"))
+            {
+                run.Agent.Start("/LANG", aLang);
+
+                Assert.Equal(aNext, run.Agent.Text("btnNext"));
+            }
+        }
+    }
+}
