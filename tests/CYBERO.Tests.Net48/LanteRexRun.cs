@@ -20,10 +20,20 @@ namespace CYBERO.Tests.Net48
         public WizardAgent Agent { get; }
         public string Dir { get; }
 
+        /// <summary>Das Programmverzeichnis der Kopie von LanteRex (mit ihrer LanteRex.exe.config)</summary>
+        public string App { get; }
+
         public LanteRexRun(params string[] aKeyValues)
         {
             Dir = NewDir();
+            App = Path.Combine(Dir, "app");
             string bin = Path.GetDirectoryName(new Uri(typeof(LanteRexRun).Assembly.CodeBase).LocalPath);
+            foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
+            {
+                string dest = Path.Combine(App, file.Substring(bin.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(dest));
+                File.Copy(file, dest);
+            }
             XDocument config = XDocument.Load(Path.Combine(bin, "CYBERO.Tests.Net48.dll.config"));
             XElement settings = config.Root.Element("appSettings");
             settings.RemoveNodes();
@@ -31,9 +41,9 @@ namespace CYBERO.Tests.Net48
             {
                 settings.Add(new XElement("add", new XAttribute("key", aKeyValues[i]), new XAttribute("value", aKeyValues[i + 1].Replace("%DIR%", Dir))));
             }
-            string configFile = Path.Combine(Dir, "LanteRex.exe.config");
+            string configFile = Path.Combine(App, "LanteRex.exe.config");
             config.Save(configFile);
-            _domain = AppDomain.CreateDomain("LanteRex-" + Path.GetFileName(Dir), null, new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = configFile });
+            _domain = AppDomain.CreateDomain("LanteRex-" + Path.GetFileName(Dir), null, new AppDomainSetup { ApplicationBase = App, ConfigurationFile = configFile });
             Agent = (WizardAgent)_domain.CreateInstanceAndUnwrap(typeof(WizardAgent).Assembly.FullName, typeof(WizardAgent).FullName);
         }
 
@@ -111,7 +121,21 @@ namespace CYBERO.Tests.Net48
 
         public string[] Items(string aControl) => OnForm(f => ((ListBox)Find(f, aControl)).Items.Cast<object>().Select(o => o.ToString()).ToArray());
 
+        public int Value(string aControl) => OnForm(f => ((ProgressBar)Find(f, aControl)).Value);
+
         public void Click(string aControl) => OnForm(f => { ((Button)Find(f, aControl)).PerformClick(); return true; });
+
+        /// <summary>Beantwortet die offene Meldung (MessageBox) und gibt ihren Titel zurück; "" wenn keine offen ist</summary>
+        public string AnswerMessage(DialogResult aResult)
+        {
+            Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && f.Visible);
+            if (box == null) return "";
+            return (string)box.Invoke(new Func<string>(() =>
+            {
+                box.DialogResult = aResult;
+                return box.Text;
+            }));
+        }
 
         /// <summary>Schließt das Fenster wie der Benutzer und wartet auf das Ende von Program.Main</summary>
         public void Close()

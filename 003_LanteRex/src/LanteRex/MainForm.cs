@@ -296,6 +296,7 @@ namespace LanteRex
 			pg_pakete = new PagePaket();
 			pg_pakete.update = update;
 			pg_pakete.SW = SW;
+			pg_pakete.OnScanned = new NotifyBoolDelegate(DoOnScanned);
 
 			pg_process = new PageProcess();
 			pg_process.update = update;
@@ -468,7 +469,7 @@ namespace LanteRex
 					os.Close();
 
 					Process newProcess = new Process();
-					newProcess.StartInfo.FileName = "\"" + exepath + "\"";
+					newProcess.StartInfo.FileName = exepath;
 					newProcess.StartInfo.Arguments = "\"" + Assembly.GetExecutingAssembly().Location + "\"";
 					newProcess.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
 					newProcess.Start();
@@ -748,7 +749,7 @@ namespace LanteRex
 						try
 						{
 							Process newProcess = new Process();
-							newProcess.StartInfo.FileName = "\"" + ConfigurationSettings.AppSettings["START_APP"] + "\"";
+							newProcess.StartInfo.FileName = ConfigurationSettings.AppSettings["START_APP"];
 							WriteLog("Starte Anwendung: " + newProcess.StartInfo.FileName, 0);
 							newProcess.Start();
 						}
