@@ -35,7 +35,7 @@ namespace CYBERO.Utils
         {
             string result = "";
             char[] ops = { '+', '-', '/', '*' };
-            if (Array.Exists(ops, Element => Element == FExpression[FPos]))
+            if ((FPos < FMax) && Array.Exists(ops, Element => Element == FExpression[FPos]))
             {
                 result = FExpression[FPos].ToString();
                 FPos++;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using FirebirdSql.Data.FirebirdClient;
 
-namespace CYBERO.Tests.Net48
+namespace CYBERO.Tests
 {
     /// <summary>
     /// Datenbanken auf dem Firebird-Server dieses Rechners (.ci/run legt den Benutzer CYBERO an)
