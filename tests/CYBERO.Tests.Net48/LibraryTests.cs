@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using CYBERO.AutoUpdate;
+using CYBERO.Base;
+using CYBERO.Base.Liz;
+using CYBERO.Utils;
+using CYBERO.Utils.Crypt;
+using FirebirdSql.Data.FirebirdClient;
+using Xunit;
+
+namespace CYBERO.Tests.Net48
+{
+    /// <summary>
+    /// Die net48-Bibliotheken: Einstellungen aus app.config, DBScript, CYBERO.Utils.Crypt und CYBERO.Base
+    /// </summary>
+    public class LibraryTests
+    {
+        // ein RSA-Testschlüssel (PKCS#1, base64) nur für diesen Test
+        private const string TestKey = "MIICXQIBAAKBgQDefi2R9L6cWSgANXQQ0YXwHbKEvcu7PWBwpCMsWl3jmEPkct1xAjQtE5v9Eg00DDnfbXsCf0zNwdoHCsAlyizPV8PTQEGbeDc6J0l6R3WWvQS3TcdSr+c8RS5+9QDMNfY4hHwg34Ipz0pCnLJCT/kODf7N37+SMZz3KOhMGLeOwwIDAQABAoGAUuFT3mP6QUmg8fr3gnBaYWjeoD4HT3d8nlk2VQZQpUCKQeZcAQXeI9CDMhFwY6wOPuGMihCbrqYArtDdZPZcHCreouOYfDcwdEcyVy83Xm9GGp9rY7+doZtS0GRN5hxVq2Bfxy7skEe1BW1LXYHfk8XnaPI5LihQNm/dJyKXYYECQQD3CkP9DlZ11mPvyGq/ZMDEu6l/q4TZmea4llt7Qhkly5NzM/b7sajVgk8/PybzAxByWMJpHwl+yKk0qEPAKaeDAkEA5o/+qmbVD9XmZpStJ4t5zL2uxgYLG6doj6mPJZRaDb8fRf6WJGmG6yZN4PWe04nEIMTq8xDQ/u80SySp4NaXwQJBAKB/KOC1efKg0Nit6rxh5uNp0JtDgdIlrMHr3Y9cyB3H/wnvjtzC9Z+RQ48hplpneT3w8I1/PpoCH/w3/ZxQ86UCQC0neEWhHAsc5iGi7oJ3I2SApZDssBI7aBPyrjE666QTkSlhIcCB1kWJW+k50WA2c+3DAwyVd4jmCgTJame5P0ECQQDRHhL5obw+Wb+eyDOKl6ZUmRuJHwjpYe2GJd7kP+HBzMKqHhNGYnB65sZ8kN/gShgipptehL8IDJxBEhR2NWSC";
+
+        private static readonly byte[] Key = Encoding.ASCII.GetBytes("0123456789abcdef");
+
+        private static string Encrypt(string aText, byte[] aKey)
+        {
+            var stream = new CryptStream();
+            stream.InitCryptStream(new byte[Global.BlockLen], aText, true, false);
+            return stream.EnCrypt(aKey);
+        }
+
+        [Fact]
+        public void AutoUpdateSettings_AreReadFromAppConfig_WithTheOldKeyNames()
+        {
+            var settings = new AutoUpdateSettings();
+            settings.LoadAppConfig();
+
+            Assert.Equal(("Database=update", 3, "logs", 1), (settings.CnStr, settings.CnType, settings.LogPath, settings.LogLevel));
+            Assert.Equal(("proxy", 8080), (settings.ProxyHost, settings.ProxyPort));
+            Assert.Equal((".", "LanteRex", 2, true), (settings.BasePath, settings.SW, settings.UpdateMode, settings.NoVersionCheck));
+        }
+
+        [Fact]
+        public void DbScript_RunsTheSqlScript_AndImportsTheData_InsertingNewRowsAndUpdatingExistingOnes()
+        {
+            string db = Firebird.CreateDatabase("create table kunde (id integer not null primary key, name varchar(40), seit date, notiz blob sub_type 1)");
+            string dir = LanteRexRun.NewDir();
+            File.WriteAllText(Path.Combine(dir, "paket.xml"), "<Paket><Script filename=\"tabellen.xml\" /><Import filename=\"daten.xml\" /></Paket>");
+            File.WriteAllText(Path.Combine(dir, "tabellen.xml"), "<Script><SQL>create table ort (plz varchar(10))</SQL><SQL>insert into kunde (id, name) values (2, 'Alt')</SQL></Script>");
+            File.WriteAllText(Path.Combine(dir, "notiz.txt"), "Grüße aus Wien");
+            File.WriteAllText(Path.Combine(dir, "daten.xml"),
+                "<Import><Definition><Table name=\"KUNDE\" encoding=\"UTF8\"><Column name=\"ID\" type=\"integer\" /><Column name=\"NAME\" type=\"string\" />" +
+                "<Column name=\"SEIT\" type=\"date\" /><Column name=\"NOTIZ\" type=\"memo\" /></Table></Definition>" +
+                "<Data><Table name=\"KUNDE\">" +
+                "<Row><Column name=\"ID\" value=\"1\" /><Column name=\"NAME\" value=\"Huber &amp; O'Brien\" /><Column name=\"SEIT\" value=\"2020-01-02\" /><Column name=\"NOTIZ\" value=\"notiz.txt\" /></Row>" +
+                "<Row><Column name=\"ID\" value=\"2\" /><Column name=\"NAME\" value=\"Neu\" /></Row>" +
+                "</Table></Data></Import>");
+
+            var script = new DBScript(Path.Combine(dir, "paket.xml")) { CnStr = db, DB_Type = DbUtils.ctFirebird };
+
+            Assert.True(script.StartScript());
+            Assert.Equal(0, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from ort")));
+            Assert.Equal("Huber & O'Brien", Firebird.Scalar(db, "select name from kunde where id = 1"));
+            Assert.Equal(new DateTime(2020, 1, 2), Firebird.Scalar(db, "select seit from kunde where id = 1"));
+            Assert.Equal("Grüße aus Wien", Firebird.Scalar(db, "select notiz from kunde where id = 1"));
+            Assert.Equal("Neu", Firebird.Scalar(db, "select name from kunde where id = 2"));
+            Assert.Equal(DBNull.Value, Firebird.Scalar(db, "select notiz from kunde where id = 2"));
+            Assert.Equal(2, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from kunde")));
+        }
+
+        [Fact]
+        public void CryptStream_Blowfish_EncryptedTextComesBack_OnlyWithTheSameKey()
+        {
+            string text = "Geheimer Text über mehrere Blöcke";
+            string encrypted = Encrypt(text, Key);
+            Assert.NotEqual(text, encrypted);
+
+            var stream = new CryptStream();
+            stream.InitCryptStream(new byte[Global.BlockLen], encrypted, false, false);
+            Assert.Equal(text, stream.DeCrypt(Key));
+            Assert.Equal(text, new Blowfish().DecodeBL(encrypted, Key));
+            Assert.NotEqual(text, new Blowfish().DecodeBL(encrypted, new byte[16]));
+        }
+
+        [Fact]
+        public void Blowfish_CreateLMD_DerivesAKeyOfTheLength_ThatDependsOnTheText()
+        {
+            var blowfish = new Blowfish();
+            byte[] key = blowfish.CreateLMD("Kennwort", 16);
+
+            Assert.Equal(16, key.Length);
+            Assert.Equal(key, blowfish.CreateLMD("Kennwort", 16));
+            Assert.NotEqual(key, blowfish.CreateLMD("Kennwort2", 16));
+            Assert.Equal(32, blowfish.CreateLMD("Kennwort", 32).Length);
+            Assert.Equal("mit abgeleitetem Schlüssel", blowfish.DecodeBL(Encrypt("mit abgeleitetem Schlüssel", key), key));
+        }
+
+        [Fact]
+        public void Rijndael_DecryptsWhatItEncrypted()
+        {
+            var rijndael = new Rijndael();
+            byte[] data = Encoding.UTF8.GetBytes("Daten mit 23 Zeichen...");
+
+            byte[] encrypted = rijndael.Encrypt(data, Key);
+            Assert.Equal(48, encrypted.Length);
+            Assert.Equal(data, rijndael.Decrypt(encrypted, Key));
+            Assert.Equal(data, rijndael.Decrypt(rijndael.Encrypt(data, Key, 256), Key, 256));
+        }
+
+        [Fact]
+        public void Rsa_WithThePemKey_PublicKeyEncrypts_PrivateKeyDecrypts()
+        {
+            var pem = new PemData();
+            Assert.True(pem.LoadPemData(TestKey));
+            var publicRsa = new RSA();
+            publicRsa.SetKey(pem.GetPublicKey());
+            var privateRsa = new RSA();
+            privateRsa.SetKey(pem.GetPrivateKey());
+
+            string encrypted = publicRsa.EnCrypt("Hallo RSA");
+            Assert.NotEqual("Hallo RSA", encrypted);
+            Assert.Equal("Hallo RSA", privateRsa.DeCrypt(encrypted));
+
+            Assert.False(new PemData().LoadPemData(Convert.ToBase64String(Encoding.ASCII.GetBytes("kein Schlüssel"))));
+        }
+
+        [Fact]
+        public void Info_ReadsTheNewestVersion_AndTheStoredKey()
+        {
+            string db = Firebird.CreateDatabase(
+                "create table CC$VERSION (version varchar(20), up_datum timestamp)",
+                "insert into CC$VERSION values ('2.0.1', '2024-01-01')",
+                "insert into CC$VERSION values ('2.1.0', '2025-01-01')",
+                "create table CC$LIZ (id integer, \"01\" varchar(10), \"02\" varchar(10), \"03\" varchar(10), \"04\" varchar(10), \"05\" blob sub_type 0, \"06\" varchar(200))",
+                "insert into CC$LIZ (id, \"06\") values (2, '" + Encrypt("gespeicherter Schlüssel", new byte[16]) + "')");
+            var info = new Info { CnStr = db };
+
+            Assert.Equal("2.1.0", info.GetVersion());
+            Assert.Equal("gespeicherter Schlüssel", info.GetKey());
+        }
+
+        [Fact]
+        public void LizParser_RefusesAMissingOrInvalidLicence()
+        {
+            string db = Firebird.CreateDatabase(
+                "create table CC$LIZ (id integer, \"01\" varchar(10), \"02\" varchar(10), \"03\" varchar(10), \"04\" varchar(10), \"05\" blob sub_type 0, \"06\" varchar(200))");
+            var keine = new LizParser(db);
+            keine.ReadLizKey();
+            Assert.False(keine.Liz_OK);
+            Assert.False(keine.GetRight("ZE", 0));
+
+            using (var con = new FbConnection(db))
+            {
+                con.Open();
+                var cmd = new FbCommand("insert into CC$LIZ (id, \"05\", \"06\") values (2, @liz, @key)", con);
+                cmd.Parameters.Add("@liz", Encoding.UTF8.GetBytes(Encrypt("nur;drei;Felder", Key) + "\r\n"));
+                cmd.Parameters.Add("@key", Encrypt("ein Schlüssel mit mehr als 16 Zeichen", new byte[16]));
+                cmd.ExecuteNonQuery();
+            }
+            var log = new List<string>();
+            var ungueltig = new LizParser(db) { OnWriteLog = (m, l) => log.Add(m) };
+            ungueltig.ReadLizKey();
+
+            Assert.False(ungueltig.Liz_OK);
+            Assert.Equal("", ungueltig.Lizkey);
+            Assert.False(ungueltig.GetRight("ZE", 0));
+            Assert.Contains(log, m => m.StartsWith("(LizObject): Ungültige Lizenz"));
+        }
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using CYBERO.Utils;
+using Xunit;
+
+namespace CYBERO.Tests
+{
+    /// <summary>
+    /// Datenbankzugriff von CYBERO.Utils auf den Firebird- und PostgreSQL-Servern dieses Rechners
+    /// </summary>
+    public class DbTests
+    {
+        public class Artikel
+        {
+            public int id;
+            public string name;
+            public double preis;
+        }
+
+        private static string Database(int aType, string aSql)
+        {
+#if NET
+            if (aType == DbUtils.ctSQLite)
+            {
+                string cnStr = "Data Source=" + Path.Combine(Path.GetTempPath(), "cybero-" + Guid.NewGuid().ToString("N") + ".db");
+                using (IDbConnection con = DbUtils.GetDbConnection(aType, cnStr))
+                {
+                    con.Open();
+                    DbUtils.GetDbCommand(aSql, con).ExecuteNonQuery();
+                }
+                return cnStr;
+            }
+#endif
+            return aType == DbUtils.ctFirebird ? Firebird.CreateDatabase(aSql) : Postgres.CreateSchema(aSql);
+        }
+
+        [Theory]
+        [InlineData(DbUtils.ctFirebird)]
+        [InlineData(DbUtils.ctPostgres)]
+        public void SqlHelper_InsertsSelectsUpdatesAndDeletesRows(int aType)
+        {
+            var sql = new SQLHelper(Database(aType, "create table artikel (id integer primary key, name varchar(40), preis double precision)"));
+
+            Assert.Equal(1, sql.INSERT(aType, "artikel", "id, name, preis", "1, 'Schraube', 0.5"));
+            Assert.Equal(1, sql.INSERT(aType, "artikel", new Artikel { id = 2, name = "O'Ring", preis = 1.25 }));
+            DataTable teuer = sql.SELECT(aType, "artikel", "id, name", "preis > 0.1", "id desc", 1);
+            Assert.Equal("O'Ring", Assert.Single(teuer.Rows.Cast<DataRow>())[1]);
+            Assert.Equal(1.75, Convert.ToDouble(sql.SELECT_AGGREGATE(aType, "artikel", "sum", "preis")));
+
+            Assert.Equal(1, sql.UPDATE(aType, "artikel", new Artikel { id = 2, name = "Mutter", preis = 2 }, "id=2"));
+            Assert.True(sql.EXISTS(aType, "artikel", "name='Mutter' and preis=2"));
+            Assert.Equal(1, sql.DELETE(aType, "artikel", "id=1"));
+            Assert.False(sql.EXISTS(aType, "artikel", "id=1"));
+        }
+
+        [Theory]
+        [InlineData(DbUtils.ctFirebird)]
+        [InlineData(DbUtils.ctPostgres)]
+        public void DbWorker_RunsAPreparedStatement_CommitsEveryCommitCountRows_AndRollsBackTheRest(int aType)
+        {
+            string cnStr = Database(aType, "create table artikel (id integer primary key, name varchar(40), preis double precision)");
+            var worker = new DbWorker(cnStr, (ConnectionType)aType, true, IsolationLevel.ReadCommitted, 2);
+            worker.Append("insert into artikel (id, name, preis) values (@id, @name, @preis)");
+            worker.AddParameter(typeof(int), "@id");
+            worker.AddParameter(typeof(string), "@name");
+            worker.AddParameter(typeof(double), "@preis");
+            worker.OpenConnection();
+            worker.Prepare();
+            for (int i = 1; i <= 3; i++)
+            {
+                worker.SetParameters(i, "Teil " + i, i * 1.5);
+                Assert.Equal(1, worker.ExecuteNonQuery());
+            }
+            worker.Close(false);
+
+            DataTable rows = new SQLHelper(cnStr).SELECT(aType, "artikel", "name, preis", "", "id");
+            Assert.Equal(new object[] { "Teil 2", 3.0 }, rows.Rows[1].ItemArray);
+            Assert.Equal(2, rows.Rows.Count);
+        }
+
+        [Theory]
+        [InlineData(DbUtils.ctFirebird, "blob sub_type 0")]
+        [InlineData(DbUtils.ctPostgres, "bytea")]
+#if NET
+        [InlineData(DbUtils.ctSQLite, "blob")]
+#endif
+        public void DbPool_HandsOutFreeConnections_OpensMoreWhenAllAreBusy_AndBlobsGoInAndOut(int aType, string aBlobType)
+        {
+            var pool = new DbPool(1, aType, Database(aType, "create table datei (id integer, daten " + aBlobType + ")"));
+            IDbConnection first = pool.GetDbConnection();
+            IDbConnection second = pool.GetDbConnection();
+            Assert.NotSame(first, second);
+            Assert.Equal(2, pool.GetConnectionCount());
+
+            byte[] data = { 0, 1, 2, 250, 255 };
+            IDbCommand insert = DbUtils.GetDbCommand("insert into datei (id, daten) values (1, @daten)", second);
+            DbUtils.SetBlobParameter(insert, "@daten", data);
+            insert.ExecuteNonQuery();
+            pool.ReleaseConnection(second);
+            pool.ReleaseConnection(first);
+
+            IDbConnection again = pool.GetDbConnection();
+            Assert.Same(first, again);
+            using (IDataReader reader = DbUtils.GetDbCommand("select daten from datei", again).ExecuteReader())
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(data, DbUtils.GetByteArray(reader, "daten"));
+            }
+            pool.ReleaseConnection(again);
+            pool.CloseConnections();
+        }
+
+        [Fact]
+        public void ServiceInstanceLogger_RegistersTheInstance_FindsIt_AndDeletesItOnStop()
+        {
+            var pool = new DbPool(1, DbUtils.ctPostgres, Postgres.CreateSchema("create table service_instance (id serial primary key, service varchar(256), " +
+                "host_adr varchar(256), int_port integer, info_port integer, ext_port varchar(256), start_time timestamp, heartbeat timestamp)"));
+            var sil = new ServiceInstanceLogger { DbPool = pool, ServiceName = "Test", HostAddress = "localhost", InternalPort = 13001, ExternalPorts = "{ \"port\": 13000 }" };
+
+            Assert.True(sil.StartLogging());
+            ServiceInstance instance = Assert.Single(sil.GetServiceInstances("Test"));
+            Assert.Equal(sil.ServiceLogID, instance.ID);
+            Assert.Equal(13001, instance.IntPort);
+            Assert.Empty(sil.GetServiceInstances("Andere"));
+
+            sil.StopLogging();
+            Assert.Empty(sil.GetServiceInstances("Test"));
+        }
+    }
+}
