@@ -55,10 +55,11 @@ public class ComCloudInstanceTests
         Assert.True(ProgramRun.WaitFor(() => FirstStatus(x, "EP-Y") == CrossPacket.frQueued), a.Output + b.Output);
     }
 
+    // eigener Funktionsname: das spätere Endergebnis dieses Aufrufs zählt nicht als Ergebnis eines folgenden Call
     private static int FirstStatus(Endpoint aEndpoint, string aDest)
     {
         int count = aEndpoint.Results.Count;
-        aEndpoint.Connection.CallOnEndpointA(aDest, "Echo", "status").Wait();
+        aEndpoint.Connection.CallOnEndpointA(aDest, "Status", "status").Wait();
         Assert.True(ProgramRun.WaitFor(() => aEndpoint.Results.Count > count, 10));
         return aEndpoint.Results.Skip(count).First().Status;
     }
