@@ -6,7 +6,7 @@ namespace CYBERO.Tests;
 public class ComCloudInstanceTests
 {
     // PostgreSQL auf diesem Rechner (.ci/run legt Rolle und Datenbank an)
-    private const string PgCnStr = "Host=localhost;Username=cybero;Password=cybero;Database=comcloud";
+    private const string PgCnStr = Postgres.CnStr;
 
     private static void CreatePgSchema()
     {

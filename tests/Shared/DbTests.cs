@@ -24,13 +24,9 @@ namespace CYBERO.Tests
 #if NET
             if (aType == DbUtils.ctSQLite)
             {
-                string cnStr = "Data Source=" + Path.Combine(Path.GetTempPath(), "cybero-" + Guid.NewGuid().ToString("N") + ".db");
-                using (IDbConnection con = DbUtils.GetDbConnection(aType, cnStr))
-                {
-                    con.Open();
-                    DbUtils.GetDbCommand(aSql, con).ExecuteNonQuery();
-                }
-                return cnStr;
+                string file = Path.Combine(Path.GetTempPath(), "cybero-" + Guid.NewGuid().ToString("N") + ".db");
+                ProgramRun.Sql(file, aSql);
+                return "Data Source=" + file;
             }
 #endif
             return aType == DbUtils.ctFirebird ? Firebird.CreateDatabase(aSql) : Postgres.CreateSchema(aSql);
