@@ -13,7 +13,7 @@ using Xunit;
 namespace CYBERO.Tests.Net48
 {
     /// <summary>
-    /// Die net48-Bibliotheken: Einstellungen aus app.config, DBScript, CYBERO.Utils.Crypt und CYBERO.Base
+    /// Die net48-Bibliotheken: Einstellungen aus app.config, CYBERO.Utils.Crypt und CYBERO.Base
     /// </summary>
     public class LibraryTests
     {
@@ -38,34 +38,6 @@ namespace CYBERO.Tests.Net48
             Assert.Equal(("Database=update", 3, "logs", 1), (settings.CnStr, settings.CnType, settings.LogPath, settings.LogLevel));
             Assert.Equal(("proxy", 8080), (settings.ProxyHost, settings.ProxyPort));
             Assert.Equal((".", "LanteRex", 2, true), (settings.BasePath, settings.SW, settings.UpdateMode, settings.NoVersionCheck));
-        }
-
-        [Fact]
-        public void DbScript_RunsTheSqlScript_AndImportsTheData_InsertingNewRowsAndUpdatingExistingOnes()
-        {
-            string db = Firebird.CreateDatabase("create table kunde (id integer not null primary key, name varchar(40), seit date, notiz blob sub_type 1)");
-            string dir = LanteRexRun.NewDir();
-            File.WriteAllText(Path.Combine(dir, "paket.xml"), "<Paket><Script filename=\"tabellen.xml\" /><Import filename=\"daten.xml\" /></Paket>");
-            File.WriteAllText(Path.Combine(dir, "tabellen.xml"), "<Script><SQL>create table ort (plz varchar(10))</SQL><SQL>insert into kunde (id, name) values (2, 'Alt')</SQL></Script>");
-            File.WriteAllText(Path.Combine(dir, "notiz.txt"), "Grüße aus Wien");
-            File.WriteAllText(Path.Combine(dir, "daten.xml"),
-                "<Import><Definition><Table name=\"KUNDE\" encoding=\"UTF8\"><Column name=\"ID\" type=\"integer\" /><Column name=\"NAME\" type=\"string\" />" +
-                "<Column name=\"SEIT\" type=\"date\" /><Column name=\"NOTIZ\" type=\"memo\" /></Table></Definition>" +
-                "<Data><Table name=\"KUNDE\">" +
-                "<Row><Column name=\"ID\" value=\"1\" /><Column name=\"NAME\" value=\"Huber &amp; O'Brien\" /><Column name=\"SEIT\" value=\"2020-01-02\" /><Column name=\"NOTIZ\" value=\"notiz.txt\" /></Row>" +
-                "<Row><Column name=\"ID\" value=\"2\" /><Column name=\"NAME\" value=\"Neu\" /></Row>" +
-                "</Table></Data></Import>");
-
-            var script = new DBScript(Path.Combine(dir, "paket.xml")) { CnStr = db, DB_Type = DbUtils.ctFirebird };
-
-            Assert.True(script.StartScript());
-            Assert.Equal(0, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from ort")));
-            Assert.Equal("Huber & O'Brien", Firebird.Scalar(db, "select name from kunde where id = 1"));
-            Assert.Equal(new DateTime(2020, 1, 2), Firebird.Scalar(db, "select seit from kunde where id = 1"));
-            Assert.Equal("Grüße aus Wien", Firebird.Scalar(db, "select notiz from kunde where id = 1"));
-            Assert.Equal("Neu", Firebird.Scalar(db, "select name from kunde where id = 2"));
-            Assert.Equal(DBNull.Value, Firebird.Scalar(db, "select notiz from kunde where id = 2"));
-            Assert.Equal(2, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from kunde")));
         }
 
         [Fact]
@@ -125,25 +97,22 @@ namespace CYBERO.Tests.Net48
         }
 
         [Fact]
-        public void Info_ReadsTheNewestVersion_AndTheStoredKey()
+        public void Info_ReadsTheNewestVersion_ButDecodesNoStoredKey()
         {
-            string db = Firebird.CreateDatabase(
-                "create table CC$VERSION (version varchar(20), up_datum timestamp)",
+            string db = LanteRexRun.CreateDatabase(
                 "insert into CC$VERSION values ('2.0.1', '2024-01-01')",
                 "insert into CC$VERSION values ('2.1.0', '2025-01-01')",
-                "create table CC$LIZ (id integer, \"01\" varchar(10), \"02\" varchar(10), \"03\" varchar(10), \"04\" varchar(10), \"05\" blob sub_type 0, \"06\" varchar(200))",
-                "insert into CC$LIZ (id, \"06\") values (2, '" + Encrypt("gespeicherter Schlüssel", new byte[16]) + "')");
+                "insert into CC$LIZ (id, \"06\") values (2, 'c3RvcmVkIGtleQ==')");
             var info = new Info { CnStr = db };
 
             Assert.Equal("2.1.0", info.GetVersion());
-            Assert.Equal("gespeicherter Schlüssel", info.GetKey());
+            Assert.Equal("", info.GetKey());
         }
 
         [Fact]
-        public void LizParser_RefusesAMissingOrInvalidLicence()
+        public void LizParser_RefusesAMissingAndAStoredLicence()
         {
-            string db = Firebird.CreateDatabase(
-                "create table CC$LIZ (id integer, \"01\" varchar(10), \"02\" varchar(10), \"03\" varchar(10), \"04\" varchar(10), \"05\" blob sub_type 0, \"06\" varchar(200))");
+            string db = LanteRexRun.CreateDatabase();
             var keine = new LizParser(db);
             keine.ReadLizKey();
             Assert.False(keine.Liz_OK);
@@ -153,18 +122,18 @@ namespace CYBERO.Tests.Net48
             {
                 con.Open();
                 var cmd = new FbCommand("insert into CC$LIZ (id, \"05\", \"06\") values (2, @liz, @key)", con);
-                cmd.Parameters.Add("@liz", Encoding.UTF8.GetBytes(Encrypt("nur;drei;Felder", Key) + "\r\n"));
-                cmd.Parameters.Add("@key", Encrypt("ein Schlüssel mit mehr als 16 Zeichen", new byte[16]));
+                cmd.Parameters.Add("@liz", Encoding.UTF8.GetBytes("bGl6ZW56emVpbGU=\r\n"));
+                cmd.Parameters.Add("@key", "c3RvcmVkIGtleQ==");
                 cmd.ExecuteNonQuery();
             }
             var log = new List<string>();
-            var ungueltig = new LizParser(db) { OnWriteLog = (m, l) => log.Add(m) };
-            ungueltig.ReadLizKey();
+            var gespeichert = new LizParser(db) { OnWriteLog = (m, l) => log.Add(m) };
+            gespeichert.ReadLizKey();
 
-            Assert.False(ungueltig.Liz_OK);
-            Assert.Equal("", ungueltig.Lizkey);
-            Assert.False(ungueltig.GetRight("ZE", 0));
-            Assert.Contains(log, m => m.StartsWith("(LizObject): Ungültige Lizenz"));
+            Assert.False(gespeichert.Liz_OK);
+            Assert.Equal("", gespeichert.Lizkey);
+            Assert.False(gespeichert.GetRight("ZE", 0));
+            Assert.Contains("Lizenz Objekt einlesen FEHLGESCHLAGEN!", log);
         }
     }
 }

@@ -9,16 +9,12 @@ namespace CYBERO.Utils.Crypt
     public class Blowfish
     {
         /// <summary>
-        /// Standard-Schlüssel, wenn keiner übergeben wird (der echte Schlüssel steht nicht in den Quellen)
-        /// </summary>
-        private static readonly byte[] DefaultKey = new byte[Global.KeyLen];
-
-        /// <summary>
-        /// entschlüsselt einen base64-Text mit dem Standard-Schlüssel
+        /// entschlüsselt einen base64-Text mit dem eingebauten Schlüssel; dieser steht nicht in den Quellen,
+        /// daher wird nichts entschlüsselt
         /// </summary>
         public string DecodeBL(string aData)
         {
-            return DecodeBL(aData, DefaultKey);
+            return "";
         }
 
         /// <summary>
