@@ -54,6 +54,15 @@ namespace CYBERO.Tests.Net48
             return dir;
         }
 
+        /// <summary>Eine neue Firebird-Datenbank mit dem Schema von LanteRex (003_LanteRex/lanterex.sql), dann aSql</summary>
+        public static string CreateDatabase(params string[] aSql)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "CYBERO.slnx"))) dir = dir.Parent;
+            string schema = string.Join("\n", File.ReadAllLines(Path.Combine(dir.FullName, "003_LanteRex", "lanterex.sql")).Where(l => !l.StartsWith("--")));
+            return Firebird.CreateDatabase(schema.Split(';').Where(s => s.Trim() != "").Concat(aSql).ToArray());
+        }
+
         public static void Assert(Func<bool> aCondition, int aSeconds = 30)
         {
             DateTime end = DateTime.Now.AddSeconds(aSeconds);

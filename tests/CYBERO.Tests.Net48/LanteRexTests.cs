@@ -25,8 +25,7 @@ namespace CYBERO.Tests.Net48
         [Fact]
         public void CheckCon_ListsTheUsersStillLoggedIn_AndGoesOnOnceThereAreNone()
         {
-            string db = Firebird.CreateDatabase(
-                "create table user_log (user_name varchar(50), ip varchar(50), session_time timestamp, logout_time timestamp)",
+            string db = LanteRexRun.CreateDatabase(
                 "insert into user_log values ('anna', 'pc-anna', current_timestamp, null)",
                 "insert into user_log values ('bert', 'pc-bert', current_timestamp, current_timestamp)");
             int posted = 0;

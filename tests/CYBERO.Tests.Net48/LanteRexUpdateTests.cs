@@ -18,15 +18,15 @@ namespace CYBERO.Tests.Net48
         }
 
         [Fact]
-        public void LocalUpdate_ListsTheChainedPackages_RunsThem_LogsSwUpdate_AndStartsTheAppOnClose()
+        public void LocalUpdate_ListsThePackagesChainedFromCcVersion_RunsThem_LogsSwUpdate_AndStartsTheAppOnClose()
         {
-            string db = Firebird.CreateDatabase(
-                "create table sw_update (sw_version varchar(20), fl_finished integer, update_time timestamp, status integer)",
+            string db = LanteRexRun.CreateDatabase(
+                "insert into CC$VERSION values ('1.0.0', current_timestamp)",
                 "insert into sw_update values ('1.1.0', 0, null, 0)",
                 "insert into sw_update values ('1.2.0', 0, null, 0)");
             string key = @"HKEY_CURRENT_USER\Software\CYBERO-Test\" + Guid.NewGuid().ToString("N");
             using (var run = new LanteRexRun("BASE_PATH", "%DIR%/base", "TEMP_PATH", "%DIR%/temp", "PAKET_PATH", "%DIR%/pakete",
-                                             "EXE_VERSION", "%DIR%/app/LanteRex.exe", "DBLOG", "true", "DB_TYPE", "2", "CNSTR", db,
+                                             "EXE_VERSION", "", "DBLOG", "true", "DB_TYPE", "2", "CNSTR", db,
                                              "START_APP", "%DIR%/start.sh", "LOGPATH", "%DIR%", "LOGLEVEL", "10"))
             {
                 string pakete = Path.Combine(run.Dir, "pakete");
