@@ -51,6 +51,34 @@ namespace CYBERO.Tests
             Assert.False(sql.EXISTS(aType, "artikel", "id=1"));
         }
 
+        [Fact]
+        public void DbScript_RunsTheSqlScript_AndImportsTheData_InsertingNewRowsAndUpdatingExistingOnes()
+        {
+            string db = Firebird.CreateDatabase("create table kunde (id integer not null primary key, name varchar(40), seit date, notiz blob sub_type 1)");
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cybero-" + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(dir, "paket.xml"), "<Paket><Script filename=\"tabellen.xml\" /><Import filename=\"daten.xml\" /></Paket>");
+            File.WriteAllText(Path.Combine(dir, "tabellen.xml"), "<Script><SQL>create table ort (plz varchar(10))</SQL><SQL>insert into kunde (id, name) values (2, 'Alt')</SQL></Script>");
+            File.WriteAllText(Path.Combine(dir, "notiz.txt"), "Grüße aus Wien");
+            File.WriteAllText(Path.Combine(dir, "daten.xml"),
+                "<Import><Definition><Table name=\"KUNDE\" encoding=\"UTF8\"><Column name=\"ID\" type=\"integer\" /><Column name=\"NAME\" type=\"string\" />" +
+                "<Column name=\"SEIT\" type=\"date\" /><Column name=\"NOTIZ\" type=\"memo\" /></Table></Definition>" +
+                "<Data><Table name=\"KUNDE\">" +
+                "<Row><Column name=\"ID\" value=\"1\" /><Column name=\"NAME\" value=\"Huber &amp; O'Brien\" /><Column name=\"SEIT\" value=\"2020-01-02\" /><Column name=\"NOTIZ\" value=\"notiz.txt\" /></Row>" +
+                "<Row><Column name=\"ID\" value=\"2\" /><Column name=\"NAME\" value=\"Neu\" /></Row>" +
+                "</Table></Data></Import>");
+
+            var script = new DBScript(Path.Combine(dir, "paket.xml")) { CnStr = db, DB_Type = DbUtils.ctFirebird };
+
+            Assert.True(script.StartScript());
+            Assert.Equal(0, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from ort")));
+            Assert.Equal("Huber & O'Brien", Firebird.Scalar(db, "select name from kunde where id = 1"));
+            Assert.Equal(new DateTime(2020, 1, 2), Firebird.Scalar(db, "select seit from kunde where id = 1"));
+            Assert.Equal("Grüße aus Wien", Firebird.Scalar(db, "select notiz from kunde where id = 1"));
+            Assert.Equal("Neu", Firebird.Scalar(db, "select name from kunde where id = 2"));
+            Assert.Equal(DBNull.Value, Firebird.Scalar(db, "select notiz from kunde where id = 2"));
+            Assert.Equal(2, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from kunde")));
+        }
+
         [Theory]
         [InlineData(DbUtils.ctFirebird)]
         [InlineData(DbUtils.ctPostgres)]

@@ -45,10 +45,10 @@ namespace CYBERO.Tests
         [Fact]
         public void RfidParser_ChecksTheUid_AndReadsTheNdefText()
         {
-            // NTAG: UID 04 A1 B2 | BCC0 | C3 D4 E5 F6 | BCC1, CC ab Byte 12, NDEF-TLV ab 0x10: Text "en" "Hallo"
+            // NTAG: UID 04 A1 B2 | BCC0 | C3 D4 E5 F6 | BCC1, CC ab Byte 12, NDEF-TLV ab 0x10: Text "en" "Grüße" (UTF-8)
             byte bcc0 = 0x04 ^ 0xA1 ^ 0xB2 ^ 0x88, bcc1 = 0xC3 ^ 0xD4 ^ 0xE5 ^ 0xF6;
             string dump = "04A1B2" + bcc0.ToString("X2") + "C3D4E5F6" + bcc1.ToString("X2") + "000000" + "E1106D00"
-                          + "030CD101085402656E48616C6C6F" + "FE";
+                          + "030ED1010A5402656E4772C3BCC39F65" + "FE";
             var parser = new RfidParser();
             parser.ReadFromHex(dump);
 
@@ -58,7 +58,7 @@ namespace CYBERO.Tests
             var msg = new NdefMessage();
             Assert.True(parser.GetNdefMessage(ref msg));
             Assert.Equal("en", msg.records[0].language);
-            Assert.Equal("Hallo", msg.records[0].decoded_data);
+            Assert.Equal("Grüße", msg.records[0].decoded_data);
 
             parser.ReadFromHex(dump.Substring(0, 6) + "00" + dump.Substring(8));
             Assert.False(parser.GetUid(ref uid));

@@ -478,7 +478,7 @@ namespace CYBERO.Utils
             Array.Copy(aNdefRec.payload, lang_length + 1, data, 0, data_length);
             
             aNdefRec.language = ConvertHex(ByteArrayToString(language));
-            aNdefRec.decoded_data = ConvertHex(ByteArrayToString(data));
+            aNdefRec.decoded_data = System.Text.Encoding.UTF8.GetString(data);
             return true;
         }
 

@@ -454,7 +454,7 @@ namespace CYBERO.Utils
             Array.Copy(aNdefRec.payload, (langLength + 1), content, 0, contenLength);
 
             aNdefRec.language = ConvertHex(ByteArrayToString(lang));
-            aNdefRec.decoded_data = ConvertHex(ByteArrayToString(content));
+            aNdefRec.decoded_data = System.Text.Encoding.UTF8.GetString(content);
 
             return true;
         }

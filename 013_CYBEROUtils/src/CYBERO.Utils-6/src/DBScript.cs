@@ -246,6 +246,14 @@ namespace CYBERO.Utils
 		private ArrayList columns = new ArrayList(30);
 		public Encoding encoding = Encoding.GetEncoding(1252);
 
+#if NET
+		// .NET (nicht Framework) kennt die Codepage 1252 erst mit dem CodePages-Provider
+		static ImportTable()
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
+#endif
+
         public void SetEncoding(String aEncoding)
         {
             if (aEncoding == "UTF8")
