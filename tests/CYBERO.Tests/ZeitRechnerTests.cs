@@ -38,7 +38,7 @@ public class ZeitRechnerTests
     }
 
     [Fact]
-    public void BerechneSchicht_OnASaturdayEvening_AllIsOvertime_WithNightHoursFromEightOClock_AndTheDaySurcharge()
+    public void BerechneSchicht_OnASaturdayEvening_AllIsOvertime_WithNightHoursFromEightOClock_TheirHundredPercentClass_AndTheDaySurcharge()
     {
         // Samstag, 14.3.2026, 17:00-22:00 UTC = 18:00-23:00 in Wien
         var schicht = new ZeSchicht { Von = new DateTime(2026, 3, 14, 17, 0, 0), Bis = new DateTime(2026, 3, 14, 22, 0, 0) };
@@ -50,7 +50,39 @@ public class ZeitRechnerTests
         Assert.Equal(300, schicht.GetZeitgruppenZeit((int)Zeitgruppen.UebstAllgemein));
         Assert.Equal(new DateTime(2026, 3, 14, 19, 0, 0), schicht.GetZeitgruppe((int)Zeitgruppen.Nachtarbeit, false).Von);
         Assert.Equal(180, schicht.GetZeitgruppenZeit((int)Zeitgruppen.Nachtarbeit));
+        Assert.Equal(180, schicht.GetZeitgruppenZeit((int)Zeitgruppen.Zuschlag100));
         Assert.Equal(120, schicht.GetZeitgruppenZeit((int)Zeitgruppen.Zuschlag50));
+    }
+
+    [Fact]
+    public void BerechneSchicht_SetsTagesgeld_AliquotPerStartedHour_OrPauschal_ButNotBelowTheThreshold()
+    {
+        var profil = CalculationProfileFactory.CreateDefaultProfile();
+        decimal? Tagesgeld(int aMinuten)
+        {
+            var schicht = MontagsSchicht();
+            schicht.Bis = schicht.Von.AddMinutes(aMinuten);
+            new ZeitRechner(profil).BerechneSchicht(schicht);
+            return schicht.Zulagen.SingleOrDefault(z => z.ZulageId == (int)ZulagenTyp.Tagesgeld)?.Betrag;
+        }
+
+        Assert.Equal(14.90m, Tagesgeld(330));
+        Assert.Equal(29.80m, Tagesgeld(900));
+        Assert.Null(Tagesgeld(179));
+        profil.TgCalcMode = TgCalcMode.Pauschal;
+        Assert.Equal(29.80m, Tagesgeld(330));
+    }
+
+    [Fact]
+    public void BerechneSchicht_OnASunday_TheLaterRulesOfTheSameGroupKeepTheSundayHours()
+    {
+        // Sonntag, 15.3.2026, 07:00-11:00 UTC = 08:00-12:00 in Wien
+        var schicht = new ZeSchicht { Von = new DateTime(2026, 3, 15, 7, 0, 0), Bis = new DateTime(2026, 3, 15, 11, 0, 0) };
+        schicht.AddLand("AT", schicht.Von, schicht.Bis.Value);
+
+        new ZeitRechner(CalculationProfileFactory.CreateDefaultProfile()).BerechneSchicht(schicht);
+
+        Assert.Equal(240, schicht.GetZeitgruppenZeit((int)Zeitgruppen.Zuschlag100));
     }
 
     [Fact]

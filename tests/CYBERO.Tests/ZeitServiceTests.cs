@@ -35,6 +35,7 @@ INSERT INTO FAHRER_BORDER_CROSSING (FAHRER_ID, ZEITPUNKT_UTC, COUNTRY_LEFT, COUN
         Assert.Equal(["AT|240", "DE|360"], ProgramRun.Query(db, "select ISO_CODE, DAUER from ZE_SCHICHT_LAND order by VON"));
         Assert.Equal(["1|2026-03-02 08:10:00|2026-03-02 08:40:00"], ProgramRun.Query(db, "select ZTYP, VON, BIS from ZE_SCHICHT_ZEIT"));
         Assert.Equal(["0|30", "2|250", "3|320", "10|480", "20|90", "150|90"], ProgramRun.Query(db, "select ZGRP_ID, DAUER from ZE_SCHICHT_ZGRP order by ZGRP_ID"));
+        Assert.Equal(["1|24.83"], ProgramRun.Query(db, "select ZULAGE_ID, BETRAG from ZE_SCHICHT_ZULAGE"));
 
         // Nächtigung in der App gesetzt, dann kommen neue Aktivitäten nach einer kurzen Pause
         ProgramRun.Sql(db, @"BEGIN; UPDATE ZE_SCHICHT SET NAECHTIGUNG = 1;
@@ -45,7 +46,7 @@ INSERT INTO FAHRER_AKT_DETAIL (FAHRER_ID, REC_DATUM_START_UTC, REC_DATUM_ENDE_UT
         Assert.Equal(["AT|240", "DE|480"], ProgramRun.Query(db, "select ISO_CODE, DAUER from ZE_SCHICHT_LAND order by VON"));
         Assert.Equal(["20|2026-03-02 14:30:00|2026-03-02 18:00:00|180", "150|2026-03-02 14:30:00|2026-03-02 18:00:00|180"],
             ProgramRun.Query(db, "select ZGRP_ID, VON, BIS, DAUER from ZE_SCHICHT_ZGRP where ZGRP_ID in (20, 150) order by ZGRP_ID"));
-        Assert.Equal(["2|23.62"], ProgramRun.Query(db, "select ZULAGE_ID, BETRAG from ZE_SCHICHT_ZULAGE"));
+        Assert.Equal(["1|29.8", "2|23.62"], ProgramRun.Query(db, "select ZULAGE_ID, BETRAG from ZE_SCHICHT_ZULAGE order by ZULAGE_ID"));
     }
 }
 

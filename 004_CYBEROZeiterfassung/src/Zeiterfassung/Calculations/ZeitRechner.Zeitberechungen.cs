@@ -44,13 +44,15 @@ namespace CYBERO.Zeiterfassung
         private void ProcessRules(ISchicht aSchicht)
         {
             var arbzeiten = aSchicht.GetArbeitszeiten();
+            // Zielgruppen, die eine Regel dieser Berechnung geschrieben hat: eine spätere Regel ohne Minuten löscht sie nicht
+            var geschrieben = new HashSet<int>();
 
             foreach (var rule in _profile.Regeln)
             {
-                ProcessRule(aSchicht, arbzeiten, rule);
+                ProcessRule(aSchicht, arbzeiten, rule, geschrieben);
             }
         }
-        private void ProcessRule(ISchicht aSchicht, List<Zeitraum> aArbeitszeiten, IProfileRule aRule)
+        private void ProcessRule(ISchicht aSchicht, List<Zeitraum> aArbeitszeiten, IProfileRule aRule, HashSet<int> aGeschrieben)
         {
             Zeitraum zeitraum = new Zeitraum();
             if (aRule.ZeitgruppeSrcID != null)
@@ -85,7 +87,8 @@ namespace CYBERO.Zeiterfassung
                 }
                 else
                 {
-                    aSchicht.DeleteZeitgruppe(aRule.ZeitgruppeDestId);
+                    if (!aGeschrieben.Contains(aRule.ZeitgruppeDestId))
+                        aSchicht.DeleteZeitgruppe(aRule.ZeitgruppeDestId);
                     return;
                 }
             }
@@ -145,8 +148,9 @@ namespace CYBERO.Zeiterfassung
             if (minutenSumme > 0)
             {
                 aSchicht.SetZeitgruppe(aRule.ZeitgruppeDestId, firstAdd, lastAdd, minutenSumme);
+                aGeschrieben.Add(aRule.ZeitgruppeDestId);
             }
-            else
+            else if (!aGeschrieben.Contains(aRule.ZeitgruppeDestId))
             {
                 aSchicht.DeleteZeitgruppe(aRule.ZeitgruppeDestId);
             }
@@ -155,7 +159,7 @@ namespace CYBERO.Zeiterfassung
             {
                 foreach (var childrule in aRule.Regeln)
                 {
-                    ProcessRule(aSchicht, aArbeitszeiten, childrule);
+                    ProcessRule(aSchicht, aArbeitszeiten, childrule, aGeschrieben);
                 }
             }
         }

@@ -27,6 +27,38 @@ namespace CYBERO.Zeiterfassung
                 aSchicht.DeleteZulage(ZulagenTyp.Tagesgeld);
                 return;
             }
+
+            IProfileDiaeten? diaeten = null;
+            var lLand = aSchicht.Laender.LastOrDefault();
+            if (lLand != null)
+            {
+                diaeten = GetDiaetenSatz(lLand.IsoCode);
+            }
+
+            if (diaeten == null)
+            {
+                aSchicht.DeleteZulage(ZulagenTyp.Tagesgeld);
+                return;
+            }
+
+            // ab der Schwelle 2 (falls gesetzt) gilt der zweite Tagessatz
+            decimal satz = (_profile.TgSchwelle2 != null && aSchicht.Dauer >= _profile.TgSchwelle2) ? diaeten.Tagesgeld2 : diaeten.Tagesgeld;
+
+            if (_profile.TgCalcMode == TgCalcMode.Pauschal)
+            {
+                aSchicht.SetZulage(ZulagenTyp.Tagesgeld, satz);
+            }
+            else if (_profile.TgCalcMode == TgCalcMode.Aliquot12)
+            {
+                // aliquot erst ab der aliquoten Schwelle: je angefangene Stunde ein Zwölftel, höchstens zwölf Zwölftel
+                if (aSchicht.Dauer < _profile.TgSchwelleA)
+                {
+                    aSchicht.DeleteZulage(ZulagenTyp.Tagesgeld);
+                    return;
+                }
+                int zwoelftel = Math.Min(12, (aSchicht.Dauer.GetValueOrDefault() + 59) / 60);
+                aSchicht.SetZulage(ZulagenTyp.Tagesgeld, Math.Round(satz * zwoelftel / 12, 2));
+            }
         }
 
         /// <summary>
