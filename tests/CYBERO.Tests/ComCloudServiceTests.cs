@@ -75,17 +75,24 @@ public class ComCloudServiceTests
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "0"), run.Output);
         Assert.Single(b2.Data);
 
-        // was eine andere Instanz in die gemeinsame Queue schreibt, stellt der Queue-Timer zu
-        var packet = CrossPacket.CreateSendData("EP-A", "EP-B", "from the queue");
-        using (var con = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(run.Dir, "comcloud.db")))
+        // was eine andere Instanz in die gemeinsame Queue schreibt, stellt der Queue-Timer zu, jedes Paket einmal,
+        // auch wenn seine Bestätigung aussteht (hier passt res_ident nicht zur Bestätigung)
+        void Enqueue(string aData, string aResIdent)
         {
+            var packet = CrossPacket.CreateSendData("EP-A", "EP-B", aData);
+            using var con = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(run.Dir, "comcloud.db"));
             con.Open();
-            var cmd = new Microsoft.Data.Sqlite.SqliteCommand("insert into packet_queue (src, dest, packet_typ, res_ident, raw_packet) values ('EP-A', 'EP-B', 50, '', @raw)", con);
+            var cmd = new Microsoft.Data.Sqlite.SqliteCommand("insert into packet_queue (src, dest, packet_typ, res_ident, raw_packet) values ('EP-A', 'EP-B', 50, @res, @raw)", con);
+            cmd.Parameters.AddWithValue("@res", aResIdent);
             cmd.Parameters.AddWithValue("@raw", packet.Buffer);
             cmd.ExecuteNonQuery();
         }
+        Enqueue("unconfirmed", "wartet");
+        Assert.True(b2.Has(b2.Data, d => d == "unconfirmed"));
+        Enqueue("from the queue", "");
         Assert.True(b2.Has(b2.Data, d => d == "from the queue"));
-        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "0"), run.Output);
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from packet_queue")[0] == "1"), run.Output);
+        Assert.Single(b2.Data, d => d == "unconfirmed");
     }
 
     [Fact]
@@ -126,14 +133,16 @@ public class ComCloudServiceTests
     }
 
     [Fact]
-    public void Push_OfflineEndpointWithPushToken_GetsThePacketThroughFcm()
+    public void Push_OfflineEndpointWithARefreshedPushToken_GetsThePacketThroughFcm()
     {
         using var run = StartService();
         using var a = new Endpoint("EP-A");
         var b = new Endpoint("EP-B");
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "2"), run.Output);
-        b.Connection.FcmData.DeviceToken = "device-token-b";
-        b.Connection.SendPushInformation().Wait();
+        var device = new PushDevice { Token = "old-token-b" };
+        b.Connection.InitPush(device).Wait();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select firebase_token from endpoint where ident = 'EP-B'").Contains("old-token-b")), run.Output);
+        device.Refresh("device-token-b");
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select firebase_token from endpoint where ident = 'EP-B'").Contains("device-token-b")), run.Output);
         b.Dispose();
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint where last_disconnect is not null")[0] == "1"), run.Output);
@@ -165,5 +174,20 @@ public class ComCloudServiceTests
 
         using var restarted = new Endpoint("EP-A", aFunctionRegister: register);
         Assert.True(restarted.Has(restarted.Results, r => r.Status == 11, 30));
+    }
+}
+
+/// <summary>Das Push-Plugin des Geräts, wie es die App der Bibliothek übergibt</summary>
+public class PushDevice : Plugin.FirebasePushNotifications.IFirebasePushNotification
+{
+    public string Token { get; set; } = "";
+    public event EventHandler<Plugin.FirebasePushNotifications.FirebasePushNotificationTokenEventArgs>? TokenRefreshed;
+    public event EventHandler<Plugin.FirebasePushNotifications.FirebasePushNotificationDataEventArgs>? NotificationReceived { add { } remove { } }
+    public Task RegisterForPushNotificationsAsync() => Task.CompletedTask;
+
+    public void Refresh(string aToken)
+    {
+        Token = aToken;
+        TokenRefreshed?.Invoke(this, new(aToken));
     }
 }

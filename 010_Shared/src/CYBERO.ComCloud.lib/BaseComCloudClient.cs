@@ -32,6 +32,7 @@ namespace CYBERO.ComCloud
                 if (_connection.FcmData.DeviceToken != value)
                 {
                     _connection.FcmData.DeviceToken = value;
+                    _connection.FcmData.Transferred = false;
                     _connection.SendPushInformation();
                 }                
             }

@@ -180,12 +180,13 @@ namespace CYBERO.ComCloud
             List<ClientInfo> clients;
             lock (clientList)
             {
-                clients = clientList.Values.Where(e => e.ServiceID == 0 && e.connection != null).ToList();
+                clients = clientList.Values.Where(e => e.ServiceID == 0 && e.connection is ClientConnection).ToList();
             }
             foreach (var client in clients)
             {
                 foreach (CrossPacket packet in dbManager!.GetQueue(client.GUID))
                 {
+                    if (!((ClientConnection)client.connection!).MarkQueuedPacketSent(packet)) continue;
                     WriteLog("Debug", "ClientRegister.DeliverQueue", "Deliver queued packet to " + client.GUID + ": " + packet, LogLevels.DebugInfo1);
                     client.connection!.EnqueuePacket(packet);
                 }

@@ -75,6 +75,7 @@ public class ComCloudConnection : BaseComCloudConnection
                 _pushNotification.TokenRefreshed += (object? s, FirebasePushNotificationTokenEventArgs p) =>
                 {
                     FcmData.DeviceToken = p.Token;
+                    FcmData.Transferred = false;
                     SendPushInformation();
                 };
 

@@ -21,6 +21,12 @@ namespace CYBERO.ComCloud
         // applicationtype
         int AppType;
 
+        // login of the endpoint at hello (push information waits for it)
+        Task loginTask = Task.CompletedTask;
+
+        // queued packets sent on this connection (they wait for their confirmation)
+        readonly HashSet<ulong> sentQueuedPackets = new HashSet<ulong>();
+
 
         /// <summary>
         /// Callback to broadcast Clientconnected packet.
@@ -87,13 +93,14 @@ namespace CYBERO.ComCloud
                 if (OnBroadcastCrossPacket != null) OnBroadcastCrossPacket(CrossPacket.CreateClientConnected(Name, packet.AppType));
 
                 // Clientconnected database entry and queues
-                Task.Run(() =>
+                loginTask = Task.Run(() =>
                 {
                     dbManager.EndpointLogin(Name, packet.AppType);
                     // Search queued packets
                     WriteLog(LogTypes.Debug, "ClientConnection.ProcessPacket", "Search for queued packets", LogLevels.DebugInfo1);
                     foreach (CrossPacket p in dbManager.GetQueue(packet.Identifier))
                     {
+                        if (!MarkQueuedPacketSent(p)) continue;
                         WriteLog(LogTypes.Debug, "ClientConnection.ProcessPacket", "Processing queued packet: " + p, LogLevels.DebugInfo1);
                         WriteOutput(p);
                     }
@@ -117,6 +124,7 @@ namespace CYBERO.ComCloud
             else if (packet.Command == CrossPacket.CrossPacketTypes.CrossSetPushInformation)
             {
                 WriteLog(LogTypes.Debug, "ClientConnection.ProcessPacket", "Set PUSH information", LogLevels.DebugInfo1);
+                loginTask.Wait();
                 dbManager.SetPushInformation(Name, packet.DataString);
             }
 
@@ -172,6 +180,19 @@ namespace CYBERO.ComCloud
             }
 
             return res;
+        }
+
+
+        /// <summary>
+        /// Marks a queued packet as sent on this connection.
+        /// </summary>
+        /// <returns>false if it was sent before and still waits for its confirmation</returns>
+        public bool MarkQueuedPacketSent(CrossPacket aPacket)
+        {
+            lock (sentQueuedPackets)
+            {
+                return sentQueuedPackets.Add(aPacket.MessageID);
+            }
         }
 
 
