@@ -24,6 +24,7 @@ namespace CYBERO.Tests.Net48
                 run.Agent.Click("btnNext");
 
                 Assert.Equal(new[] { "Update not allowed|-1|1" }, run.Agent.Items("lstDownload"));
+                Assert.True(run.Agent.LaidOut("lstDownload"));
                 Assert.False(run.Agent.Visible("btnNext"));
                 Assert.False(run.Agent.Visible("btnBack"));
             }

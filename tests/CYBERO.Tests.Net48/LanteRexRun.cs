@@ -128,6 +128,9 @@ namespace CYBERO.Tests.Net48
 
         public bool Visible(string aControl) => OnForm(f => Find(f, aControl).Visible);
 
+        /// <summary>Das Steuerelement liegt ganz im Inhaltsbereich seiner Seite (die Seite ist ausgelegt)</summary>
+        public bool LaidOut(string aControl) => OnForm(f => Find(f, aControl).Parent.ClientRectangle.Contains(Find(f, aControl).Bounds));
+
         public string[] Items(string aControl) => OnForm(f => ((ListBox)Find(f, aControl)).Items.Cast<object>().Select(o => o.ToString()).ToArray());
 
         public int Value(string aControl) => OnForm(f => ((ProgressBar)Find(f, aControl)).Value);

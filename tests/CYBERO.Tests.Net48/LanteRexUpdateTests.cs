@@ -73,7 +73,7 @@ namespace CYBERO.Tests.Net48
 
                 run.Agent.Click("btnNext");
                 LanteRexRun.Assert(() => File.Exists(Path.Combine(run.Dir, "gestartet")));
-                Assert.False(run.Agent.Running);
+                LanteRexRun.Assert(() => !run.Agent.Running);
             }
         }
     

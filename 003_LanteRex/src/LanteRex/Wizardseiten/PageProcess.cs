@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using CYBERO.AutoUpdate;
 using CYBERO.Delegates;
@@ -10,210 +9,144 @@ namespace LanteRex.Wizardseiten
     /// <summary>
     /// Startet das Update und zeigt Pakete, Aktionen und Fortschritt über die Ereignisse des UpdateManagers
     /// </summary>
-    public class PageProcess : BasisTitlePage
+    public partial class PageProcess : BasisTitlePage
     {
-        public string SW = "";
-        public Button btnStart;
-        public Label lblTotalProgress;
-        public Label lblProgress;
-        public Label lblAktivity;
-        private ProgressBar pgbTotal;
-        private ProgressBar pgbPaket;
-        private ListBox lstAktivity;
-
-        public string str_start_paket = "Starte Paket";
-        public string str_success = "Erfolgreich";
-        public string str_error = "Fehler";
-        public string str_filecopy = "Kopiere nach";
-        public string str_makedir = "Verzeichnis angelegt";
-        public string str_deletefile = "Lösche Datei";
-        public string str_unzip = "Entpacke";
-        public string str_exec = "Starte";
-        public string str_script = "Starte Updatescript";
-        public string str_srv_start = "Starte Service";
-        public string str_srv_stop = "Stoppe Service";
-        public string str_selfupdate = "Selbst-Update";
-        public string str_wait = "Warten...";
-        public string str_dircopy = "Kopiere Ordner";
-        public string str_setparam = "Schreibe Registry-Schlüssel";
-        public string str_getparam = "Lese Registry-Schlüssel";
-        public string str_create_shortcut = "Verknüpfung erstellt";
-        public string str_check_registry = "Registry-Schlüssel";
-        public string str_check_file = "Prüfe";
-
-        public PageProcess()
+      public string SW = "";
+      public string str_start_paket = "Starte Paket";
+      public string str_success = "Erfolgreich";
+      public string str_error = "Fehler";
+      public string str_filecopy = "Kopiere nach";
+      public string str_makedir = "Verzeichnis angelegt";
+      public string str_deletefile = "Lösche Datei";
+      public string str_unzip = "Entpacke";
+      public string str_exec = "Starte";
+      public string str_script = "Starte Updatescript";
+      public string str_srv_start = "Starte Service";
+      public string str_srv_stop = "Stoppe Service";
+      public string str_selfupdate = "Selbst-Update";
+      public string str_wait = "Warten...";
+      public string str_dircopy = "Kopiere Ordner";
+      public string str_setparam = "Schreibe Registry-Schlüssel";
+      public string str_getparam = "Lese Registry-Schlüssel";
+      public string str_create_shortcut = "Verknüpfung erstellt";
+      public string str_check_registry = "Registry-Schlüssel";
+      public string str_check_file = "Prüfe";
+      public PageProcess()
+      {
+        InitializeComponent();
+      }
+      protected override bool DoInit()
+      {
+        if (!Inited)
         {
-            InitializeComponent();
+          update.OnStartPaket += new NotifyStringDelegate(DoStartPaket);
+          update.OnBeforeAction += new NotifyIntStrDelegate(DoBeforeAction);
+          update.OnAfterAction += new NotifyIntIntStrDelegate(DoAfterAction);
+          update.OnPaketLength += new NotifyIntDelegate(DoPaketLength);
+          update.OnPaketStep += new NotifyIntDelegate(DoPaketStep);
+          update.OnShowMessage += new NotifyStrStrDelegate(DoShowMessage);
+          pgbTotal.Maximum = Math.Max(1, update.Count);
         }
-
-        protected override bool DoInit()
+        return true;
+      }
+      private void btnStart_Click(object sender, EventArgs e)
+      {
+        btnStart.Enabled = false;
+        update.StartUpdate();
+      }
+      private string ActionText(int aCode)
+      {
+        switch (aCode)
         {
-            if (!Inited)
-            {
-                update.OnStartPaket += new NotifyStringDelegate(DoStartPaket);
-                update.OnBeforeAction += new NotifyIntStrDelegate(DoBeforeAction);
-                update.OnAfterAction += new NotifyIntIntStrDelegate(DoAfterAction);
-                update.OnPaketLength += new NotifyIntDelegate(DoPaketLength);
-                update.OnPaketStep += new NotifyIntDelegate(DoPaketStep);
-                update.OnShowMessage += new NotifyStrStrDelegate(DoShowMessage);
-                pgbTotal.Maximum = Math.Max(1, update.Count);
-            }
-            return true;
+          case UpdateAktion.FileCopy: return str_filecopy;
+          case UpdateAktion.Unzip: return str_unzip;
+          case UpdateAktion.Execute: return str_exec;
+          case UpdateAktion.Script: return str_script;
+          case UpdateAktion.FileDelete: return str_deletefile;
+          case UpdateAktion.MakeDir: return str_makedir;
+          case UpdateAktion.DirCopy: return str_dircopy;
+          case UpdateAktion.ServiceStart: return str_srv_start;
+          case UpdateAktion.ServiceStop: return str_srv_stop;
+          case UpdateAktion.Selfupdate: return str_selfupdate;
+          case UpdateAktion.Wait: return str_wait;
+          case UpdateAktion.SetParam: return str_setparam;
+          case UpdateAktion.GetParam: return str_getparam;
+          case UpdateAktion.CreateShortcut: return str_create_shortcut;
+          case UpdateAktion.CheckRegistry: return str_check_registry;
+          case UpdateAktion.CheckFile: return str_check_file;
         }
-
-        private void btnStart_Click(object sender, EventArgs e)
+        return "";
+      }
+      private void AddLine(string aText)
+      {
+        lstAktivity.Items.Add(aText);
+        lstAktivity.TopIndex = lstAktivity.Items.Count - 1;
+      }
+      private void DoStartPaket(string aVersion)
+      {
+        if (InvokeRequired)
         {
-            btnStart.Enabled = false;
-            update.StartUpdate();
+          Invoke(new NotifyStringDelegate(DoStartPaket), new object[]{aVersion});
         }
-
-        private string ActionText(int aCode)
+        else
         {
-            switch (aCode)
-            {
-                case UpdateAktion.FileCopy: return str_filecopy;
-                case UpdateAktion.Unzip: return str_unzip;
-                case UpdateAktion.Execute: return str_exec;
-                case UpdateAktion.Script: return str_script;
-                case UpdateAktion.FileDelete: return str_deletefile;
-                case UpdateAktion.MakeDir: return str_makedir;
-                case UpdateAktion.DirCopy: return str_dircopy;
-                case UpdateAktion.ServiceStart: return str_srv_start;
-                case UpdateAktion.ServiceStop: return str_srv_stop;
-                case UpdateAktion.Selfupdate: return str_selfupdate;
-                case UpdateAktion.Wait: return str_wait;
-                case UpdateAktion.SetParam: return str_setparam;
-                case UpdateAktion.GetParam: return str_getparam;
-                case UpdateAktion.CreateShortcut: return str_create_shortcut;
-                case UpdateAktion.CheckRegistry: return str_check_registry;
-                case UpdateAktion.CheckFile: return str_check_file;
-            }
-            return "";
+          pgbPaket.Value = 0;
+          AddLine(str_start_paket + " " + aVersion);
         }
-
-        private void AddLine(string aText)
+      }
+      private void DoBeforeAction(int aCode, string aMsg)
+      {
+        if (InvokeRequired)
         {
-            lstAktivity.Items.Add(aText);
-            lstAktivity.TopIndex = lstAktivity.Items.Count - 1;
+          Invoke(new NotifyIntStrDelegate(DoBeforeAction), new object[]{aCode, aMsg});
         }
-
-        private void DoStartPaket(string aVersion)
+        else
         {
-            if (InvokeRequired) { Invoke(new NotifyStringDelegate(DoStartPaket), aVersion); return; }
-            pgbPaket.Value = 0;
-            AddLine(str_start_paket + " " + aVersion);
+          AddLine("  " + ActionText(aCode) + " " + aMsg);
         }
-
-        private void DoBeforeAction(int aCode, string aMsg)
+      }
+      private void DoAfterAction(int aCode, int aStatus, string aMsg)
+      {
+        if (InvokeRequired)
         {
-            if (InvokeRequired) { Invoke(new NotifyIntStrDelegate(DoBeforeAction), aCode, aMsg); return; }
-            AddLine("  " + ActionText(aCode) + " " + aMsg);
+          Invoke(new NotifyIntIntStrDelegate(DoAfterAction), new object[]{aCode, aStatus, aMsg});
         }
-
-        private void DoAfterAction(int aCode, int aStatus, string aMsg)
+        else
         {
-            if (InvokeRequired) { Invoke(new NotifyIntIntStrDelegate(DoAfterAction), aCode, aStatus, aMsg); return; }
-            if (aStatus == 1)
-                AddLine("    " + str_success);
-            else
-                AddLine("    " + str_error + ": " + aMsg);
+          if (aStatus == 1)
+            AddLine("    " + str_success);
+          else
+            AddLine("    " + str_error + ": " + aMsg);
         }
-
-        private void DoPaketLength(int aLength)
+      }
+      private void DoPaketLength(int aLength)
+      {
+        if (InvokeRequired)
         {
-            if (InvokeRequired) { Invoke(new NotifyIntDelegate(DoPaketLength), aLength); return; }
-            pgbPaket.Maximum = Math.Max(1, aLength);
-            pgbPaket.Value = 0;
+          Invoke(new NotifyIntDelegate(DoPaketLength), new object[]{aLength});
         }
-
-        private void DoPaketStep(int aStep)
+        else
         {
-            if (InvokeRequired) { Invoke(new NotifyIntDelegate(DoPaketStep), aStep); return; }
-            pgbPaket.Value = Math.Min(aStep, pgbPaket.Maximum);
-            if (aStep == pgbPaket.Maximum && pgbTotal.Value < pgbTotal.Maximum)
-                pgbTotal.Value++;
+          pgbPaket.Maximum = Math.Max(1, aLength);
+          pgbPaket.Value = 0;
         }
-
-        private bool DoShowMessage(string aModus, string aMessage)
+      }
+      private void DoPaketStep(int aStep)
+      {
+        if (InvokeRequired)
         {
-            return MessageBox.Show(aMessage, "Update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+          Invoke(new NotifyIntDelegate(DoPaketStep), new object[]{aStep});
         }
-
-        private void InitializeComponent()
+        else
         {
-            this.btnStart = new Button();
-            this.lblTotalProgress = new Label();
-            this.lblProgress = new Label();
-            this.lblAktivity = new Label();
-            this.pgbTotal = new ProgressBar();
-            this.pgbPaket = new ProgressBar();
-            this.lstAktivity = new ListBox();
-            this.pnlContent.SuspendLayout();
-            this.SuspendLayout();
-            // 
-            // btnStart
-            // 
-            this.btnStart.Location = new Point(20, 10);
-            this.btnStart.Name = "btnStart";
-            this.btnStart.Size = new Size(100, 23);
-            this.btnStart.Text = "Start";
-            this.btnStart.Click += new EventHandler(this.btnStart_Click);
-            // 
-            // lblTotalProgress
-            // 
-            this.lblTotalProgress.AutoSize = true;
-            this.lblTotalProgress.Location = new Point(20, 45);
-            this.lblTotalProgress.Name = "lblTotalProgress";
-            this.lblTotalProgress.Text = "Gesamt";
-            // 
-            // pgbTotal
-            // 
-            this.pgbTotal.Location = new Point(90, 42);
-            this.pgbTotal.Name = "pgbTotal";
-            this.pgbTotal.Size = new Size(320, 18);
-            // 
-            // lblProgress
-            // 
-            this.lblProgress.AutoSize = true;
-            this.lblProgress.Location = new Point(20, 70);
-            this.lblProgress.Name = "lblProgress";
-            this.lblProgress.Text = "Paket";
-            // 
-            // pgbPaket
-            // 
-            this.pgbPaket.Location = new Point(90, 67);
-            this.pgbPaket.Name = "pgbPaket";
-            this.pgbPaket.Size = new Size(320, 18);
-            // 
-            // lblAktivity
-            // 
-            this.lblAktivity.AutoSize = true;
-            this.lblAktivity.Location = new Point(20, 95);
-            this.lblAktivity.Name = "lblAktivity";
-            this.lblAktivity.Text = "Aktion";
-            // 
-            // lstAktivity
-            // 
-            this.lstAktivity.Location = new Point(20, 112);
-            this.lstAktivity.Name = "lstAktivity";
-            this.lstAktivity.Size = new Size(390, 160);
-            // 
-            // pnlContent
-            // 
-            this.pnlContent.Controls.Add(this.btnStart);
-            this.pnlContent.Controls.Add(this.lblTotalProgress);
-            this.pnlContent.Controls.Add(this.pgbTotal);
-            this.pnlContent.Controls.Add(this.lblProgress);
-            this.pnlContent.Controls.Add(this.pgbPaket);
-            this.pnlContent.Controls.Add(this.lblAktivity);
-            this.pnlContent.Controls.Add(this.lstAktivity);
-            // 
-            // PageProcess
-            // 
-            this.Name = "PageProcess";
-            this.pnlContent.ResumeLayout(false);
-            this.pnlContent.PerformLayout();
-            this.ResumeLayout(false);
+          pgbPaket.Value = Math.Min(aStep, pgbPaket.Maximum);
+          if (aStep == pgbPaket.Maximum && pgbTotal.Value < pgbTotal.Maximum)
+            pgbTotal.Value++;
         }
+      }
+      private bool DoShowMessage(string aModus, string aMessage)
+      {
+        return MessageBox.Show(aMessage, "Update", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+      }
     }
 }
