@@ -36,6 +36,7 @@ namespace ComCloudService
 
         ServiceInstanceLogger sil;
         ServiceInstanceConnectThread<CrossConnection>? c_thread;
+        Timer? queueTimer;
 
         protected ClientRegister? client_register;
         protected DbManager? db_manager;
@@ -81,7 +82,6 @@ namespace ComCloudService
         private async void InitService()
         {
             ConnectThreadStarter<ClientConnection>? starter;
-            Timer? queueTimer = null;
 
             sil = new ServiceInstanceLogger();
             sil.OnLogV2 = main_log.WriteLog;

@@ -418,6 +418,7 @@ namespace CYBERO.Utils
 			{
 				if (!Convert.IsDBNull(aReader[aField]))
 				{
+					if (aReader[aField] is TimeSpan time) return time;
 					DateTime value = Convert.ToDateTime(aReader[aField]);
 					return value.TimeOfDay;
 				}
@@ -435,6 +436,7 @@ namespace CYBERO.Utils
 			{
 				if (!Convert.IsDBNull(aRow[aField]))
 				{
+					if (aRow[aField] is TimeSpan time) return time;
 					DateTime value = Convert.ToDateTime(aRow[aField]);
 					return value.TimeOfDay;
 				}

@@ -257,7 +257,11 @@ namespace CYBERO.Utils
 				}
 				catch (Exception e)
 				{
-					if (UseTransaktion) Transaktion.Rollback();
+					if (UseTransaktion)
+					{
+						Transaktion.Rollback();
+						Transaktion = null;
+					}
 					RaiseFehler("Ausführungsfehler: " + e.Message, e);
 				}
 
@@ -277,7 +281,11 @@ namespace CYBERO.Utils
 				}
 				catch (Exception e)
 				{
-					if (UseTransaktion) Transaktion.Rollback();
+					if (UseTransaktion)
+					{
+						Transaktion.Rollback();
+						Transaktion = null;
+					}
 					RaiseFehler("Ausführungsfehler: " + e.Message, e);
 				}
 
@@ -298,7 +306,11 @@ namespace CYBERO.Utils
 				}
 				catch (Exception e)
 				{
-					if (UseTransaktion) Transaktion.Rollback();
+					if (UseTransaktion)
+					{
+						Transaktion.Rollback();
+						Transaktion = null;
+					}
 					RaiseFehler("Ausführungsfehler: " + e.Message, e);
 				}
 

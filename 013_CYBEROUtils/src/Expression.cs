@@ -306,6 +306,9 @@ namespace CYBERO.Utils
             if (IsDigit(FExpression[FPos]) || FExpression[FPos] == '-')
             {
                 value1 = GetZahl();
+                // Punkt vor Strich: value1 ist das laufende Produkt, summe die Summe davor
+                double summe = 0;
+                string summe_op = "+";
 
                 for (op = IsCalcOp(); op != ""; op = IsCalcOp())
                 {
@@ -315,7 +318,6 @@ namespace CYBERO.Utils
                         value2 = ParseCalcExpression();
                         if (FExpression[FPos] == ')')
                         {
-                            value1 = CalcOperation(value1, value2, op);
                             FPos++;
                         }
                         else
@@ -324,11 +326,18 @@ namespace CYBERO.Utils
                     else
                     {
                         value2 = GetZahl();
-                        value1 = CalcOperation(value1, value2, op);
                     }
 
+                    if (op == "+" || op == "-")
+                    {
+                        summe = CalcOperation(summe, value1, summe_op);
+                        summe_op = op;
+                        value1 = value2;
+                    }
+                    else
+                        value1 = CalcOperation(value1, value2, op);
                 }
-                returnResult = value1;
+                returnResult = CalcOperation(summe, value1, summe_op);
             }
             else
                 RaiseException("Syntax error: number expected ");
@@ -393,7 +402,7 @@ namespace CYBERO.Utils
                 zahl = zahl + c;
             }
             FPos = FPos + i;
-            return double.Parse(zahl);
+            return double.Parse(zahl.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public bool ParseBool(string aExp)
@@ -402,6 +411,7 @@ namespace CYBERO.Utils
             {
                 FExpression = aExp.Replace(" ", "");
                 FMax = FExpression.Length;
+                FPos = 0;
                 return ParseBoolExpression();
             }
             return false;

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace CYBERO.Utils
@@ -85,7 +86,8 @@ namespace CYBERO.Utils
 		private string ReplaceParams(string aString)
 		{
 			string result = aString;
-			for (var i = 0; i < FParaNames.Count; i++)
+			// längere Namen zuerst, damit :SPEED nicht einen Teil von :SPEEDMAX ersetzt
+			foreach (int i in Enumerable.Range(0, FParaNames.Count).OrderByDescending(x => FParaNames[x].Length))
 			{
 				result = StrReplace(result, FParaNames[i], FParaValues[i], StringComparison.OrdinalIgnoreCase);
 			}
@@ -129,7 +131,7 @@ namespace CYBERO.Utils
 					{
 						exp_vorher = aString.Substring(0, posKlammerauf);
 						exp_params = aString.Substring(i1, posKlammerzu - i1 + 1);//interessante Expression + Param'd extrahieren
-						exp_vorher += FParseFunctions[i2].Fu(exp_params);//hier wird die Funktion aufgerufen, Parameter: Param'd
+						exp_vorher += FParseFunctions[i2].Fu(ParseFunctions(exp_params));//innere Funktionen zuerst, hier wird die Funktion aufgerufen, Parameter: Param'd
 						exp_vorher += aString.Substring(posKlammerzu + 2);//den vorher noch abgetrennten Rest draufhängen ;)
 						aString = exp_vorher;
 						found = true;
@@ -144,7 +146,7 @@ namespace CYBERO.Utils
 			// count itemindex in (items) => count of matching itemindex
 			// count(items) => count of items
 			string[] splitted;
-			String[] sep = new String[] { "in" };
+			String[] sep = new String[] { " in " };
 
 			string foundStr;
 			string[] group;
@@ -156,7 +158,7 @@ namespace CYBERO.Utils
 			if (splitted.Length == 2)
 			{
 				foundStr = splitted[0].Trim().Replace("\"", "");
-				splitted[1] = splitted[1].Replace("\"", "");
+				splitted[1] = splitted[1].Replace("\"", "").Trim().TrimStart('(').TrimEnd(')');
 				group = splitted[1].Split(';');
 				for (i = 0; i < group.Length; i++)
 				{
@@ -178,12 +180,12 @@ namespace CYBERO.Utils
 
 			foreach (string item in aParam.Split(';'))
 			{
-				if (double.TryParse(item.Trim(), out zahl))
+				if (double.TryParse(item.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out zahl))
 				{
 					result += zahl;
 				}
 			}
-			return result.ToString();
+			return result.ToString(CultureInfo.InvariantCulture);
 		}
 
 		private string Fu_Max(string aParam)
@@ -193,13 +195,13 @@ namespace CYBERO.Utils
 
 			foreach (string item in aParam.Split(';'))
 			{
-				if (double.TryParse(item.Trim(), out zw))
+				if (double.TryParse(item.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out zw))
 				{
 					if (zw > result)
 						result = zw;
 				}
 			}
-			return result.ToString();
+			return result.ToString(CultureInfo.InvariantCulture);
 		}
 
 		private string Fu_Min(string aParam)
@@ -209,13 +211,13 @@ namespace CYBERO.Utils
 
 			foreach (string item in aParam.Split(';'))
 			{
-				if (double.TryParse(item.Trim(), out zw))
+				if (double.TryParse(item.Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out zw))
 				{
 					if (zw < result)
 						result = zw;
 				}
 			}
-			return result.ToString();
+			return result.ToString(CultureInfo.InvariantCulture);
 		}
 
 
@@ -230,14 +232,14 @@ namespace CYBERO.Utils
 				for (int i = 0; i < items.Length; i++)
 				{
 					double zw;
-					if (double.TryParse(items[i].Trim(), out zw))
+					if (double.TryParse(items[i].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out zw))
 					{
 						result += zw;
 					}
 				}
 				result /= items.Length;
 			}
-			return result.ToString();
+			return result.ToString(CultureInfo.InvariantCulture);
 		}
 
 		private string Fu_Last(string aParam)
@@ -246,7 +248,7 @@ namespace CYBERO.Utils
 			// last(itemindex in (items)) liefert den Index des letzten Eintrags in items, der mit itemindex uebereinstimmt, sonst -1
 			// last(items) liefert den letzten Eintrag von items, oder 0 wenn er keine Zahl ist.
 			string[] splitted;
-			String[] sep = new String[] { "in" };
+			String[] sep = new String[] { " in " };
 			string foundStr;
 			string[] group;
 			double result = -1;
@@ -256,7 +258,7 @@ namespace CYBERO.Utils
 			if (splitted.Length == 2)
 			{
 				foundStr = splitted[0].Trim().Replace("\"", "");
-				splitted[1] = splitted[1].Replace("\"", "");
+				splitted[1] = splitted[1].Replace("\"", "").Trim().TrimStart('(').TrimEnd(')');
 				group = splitted[1].Split(';');
 				for (i = group.Length - 1; i >= 0; i--)
 				{
@@ -274,8 +276,8 @@ namespace CYBERO.Utils
 				group = aParam.Trim().Split(';');
 				if (group.Length != 0)
 				{
-					double.TryParse(group[group.Length - 1].Trim(), out result);
-					return result.ToString();
+					double.TryParse(group[group.Length - 1].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+					return result.ToString(CultureInfo.InvariantCulture);
 				}
 			}
 			return result.ToString();
@@ -287,7 +289,7 @@ namespace CYBERO.Utils
 			// first(itemindex in (items)) liefert den Index des ersten Eintrags in items, der mit itemindex uebereinstimmt, sonst -1
 			// first(items) liefert den ersten Eintrag von items, oder 0 wenn er keine Zahl ist.
 			string[] splitted;
-			String[] sep = new String[] { "in" };
+			String[] sep = new String[] { " in " };
 			string foundStr;
 			string[] group;
 			double result = -1;
@@ -297,7 +299,7 @@ namespace CYBERO.Utils
 			if (splitted.Length == 2)
 			{
 				foundStr = splitted[0].Trim().Replace("\"", "");
-				splitted[1] = splitted[1].Replace("\"", "");
+				splitted[1] = splitted[1].Replace("\"", "").Trim().TrimStart('(').TrimEnd(')');
 				group = splitted[1].Split(';');
 				for (i = 0; i < group.Length; i++)
 				{
@@ -315,8 +317,8 @@ namespace CYBERO.Utils
 				group = aParam.Trim().Split(';');
 				if (group.Length != 0)
 				{
-					double.TryParse(group[0].Trim(), out result);
-					return result.ToString();
+					double.TryParse(group[0].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+					return result.ToString(CultureInfo.InvariantCulture);
 				}
 			}
 			return result.ToString();

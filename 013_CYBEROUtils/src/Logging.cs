@@ -249,14 +249,18 @@ namespace CYBERO.Utils
                         foreach (var loentr in locks2)
                         {
                             LogObjekt lo = loentr.Value;
-                            lock (lo.LockObj)
+                            try
                             {
-                                if (lo.Cache.Length > 0)
+                                lock (lo.LockObj)
                                 {
-                                    _WriteFile(lo, lo.Cache.ToString());
-                                    lo.Cache.Clear();
+                                    if (lo.Cache.Length > 0)
+                                    {
+                                        _WriteFile(lo, lo.Cache.ToString());
+                                        lo.Cache.Clear();
+                                    }
                                 }
                             }
+                            catch (Exception) { } // die anderen Fahrzeuge trotzdem schreiben
                         }
                     }
                     else
@@ -355,7 +359,7 @@ namespace CYBERO.Utils
 
         public string GetCurrentLogFilename()
         {
-            return GetLogFileName(globallock);
+            return GetLogFileName(globallock ?? new LogObjekt("")); // Datei-pro-Fahrzeug: allgemeine Meldungen gehen an Fahrzeug ""
         }
 
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using CYBERO.AutoUpdate;
 using Xunit;
 
@@ -72,6 +73,13 @@ namespace CYBERO.Tests.Net48
             Assert.Contains("(1.1.0) Setze Download fort ...", log);
             Assert.DoesNotContain(log, l => l.StartsWith("(1.1.0) MD5 Prüfung nicht OK"));
             Assert.Contains("(1.2.0) MD5 Prüfung nicht OK", log);
+
+            // ein Paket, das der Dienst nicht liefert: der Download endet mit Fehler
+            var abgelehnt = new DownloadManager { TempPath = pakete, ServiceURL = server, LizKey = "anything" };
+            abgelehnt.AddPaket("1.3.0", 13, Md5(b), b.Length);
+            Task<int> ende = Task.Run(() => abgelehnt.StartDownload());
+            Assert.True(ende.Wait(30000));
+            Assert.Equal(-1, ende.Result);
 
             var update = new UpdateManager { PaketPath = pakete, ExeVersion = typeof(LanteRex.MainForm).Assembly.Location };
             Assert.True(update.FindUpdates());

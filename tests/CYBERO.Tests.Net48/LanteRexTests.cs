@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -45,6 +46,25 @@ namespace CYBERO.Tests.Net48
 
                 Firebird.Execute(db, "update user_log set logout_time = current_timestamp");
                 LanteRexRun.Assert(() => !run.Agent.Visible("lstCon") && run.Agent.Visible("btnNext"));
+            }
+        }
+
+        [Fact]
+        public void CheckCon_WaitsBeforeItAsksAgain_WhenTheQueryFails()
+        {
+            // eine Sitzung ohne session_time: das Lesen schlägt fehl; jede Anmeldung an der Datenbank wird gezählt
+            string db = LanteRexRun.CreateDatabase(
+                "insert into user_log values ('anna', 'pc-anna', null, null)",
+                "create table anmeldung (zeit timestamp)",
+                "create trigger anmeldung_zaehlen on connect as begin insert into anmeldung values (current_timestamp); end");
+            using (var run = new LanteRexRun("BASE_PATH", "%DIR%", "TEMP_PATH", "%DIR%", "CHECK_CON", "true", "DB_TYPE", "2", "CNSTR", db + ";Pooling=false"))
+            {
+                run.Agent.Start();
+                LanteRexRun.Assert(() => Convert.ToInt32(Firebird.Scalar(db, "select count(*) from anmeldung")) > 0);
+                int vorher = Convert.ToInt32(Firebird.Scalar(db, "select count(*) from anmeldung"));
+                System.Threading.Thread.Sleep(3000);
+
+                Assert.True(Convert.ToInt32(Firebird.Scalar(db, "select count(*) from anmeldung")) - vorher <= 1);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using CYBERO.AutoUpdate;
 using CYBERO.Base;
 using CYBERO.Base.Liz;
@@ -38,6 +39,7 @@ namespace CYBERO.Tests.Net48
             Assert.Equal(("Database=update", 3, "logs", 1), (settings.CnStr, settings.CnType, settings.LogPath, settings.LogLevel));
             Assert.Equal(("proxy", 8080), (settings.ProxyHost, settings.ProxyPort));
             Assert.Equal((".", "LanteRex", 2, true), (settings.BasePath, settings.SW, settings.UpdateMode, settings.NoVersionCheck));
+            Assert.Equal("client", new UpdateManager(settings).ClientPath);
         }
 
         [Fact]
@@ -52,6 +54,7 @@ namespace CYBERO.Tests.Net48
             Assert.Equal(text, stream.DeCrypt(Key));
             Assert.Equal(text, new Blowfish().DecodeBL(encrypted, Key));
             Assert.NotEqual(text, new Blowfish().DecodeBL(encrypted, new byte[16]));
+            Assert.Equal("", new Blowfish().DecodeBL(Encrypt("", Key), Key));
         }
 
         [Fact]
@@ -77,6 +80,7 @@ namespace CYBERO.Tests.Net48
             Assert.Equal(48, encrypted.Length);
             Assert.Equal(data, rijndael.Decrypt(encrypted, Key));
             Assert.Equal(data, rijndael.Decrypt(rijndael.Encrypt(data, Key, 256), Key, 256));
+            Assert.Equal("Grüße", Encoding.UTF8.GetString(rijndael.Decrypt(Convert.FromBase64String(rijndael.Encrypt("Grüße")), new byte[16])));
         }
 
         [Fact]
@@ -92,6 +96,8 @@ namespace CYBERO.Tests.Net48
             string encrypted = publicRsa.EnCrypt("Hallo RSA");
             Assert.NotEqual("Hallo RSA", encrypted);
             Assert.Equal("Hallo RSA", privateRsa.DeCrypt(encrypted));
+            // mit diesem Schlüssel beginnt der verschlüsselte Block mit einem Nullbyte
+            Assert.Equal("Text 232", privateRsa.DeCrypt(publicRsa.EnCrypt("Text 232")));
 
             Assert.False(new PemData().LoadPemData(Convert.ToBase64String(Encoding.ASCII.GetBytes("kein Schlüssel"))));
         }
@@ -107,6 +113,11 @@ namespace CYBERO.Tests.Net48
 
             Assert.Equal("2.1.0", info.GetVersion());
             Assert.Equal("", info.GetKey());
+
+            var leer = new Info { CnStr = LanteRexRun.CreateDatabase() };
+            Task<string> version = Task.Run(() => leer.GetVersion());
+            Assert.True(version.Wait(30000));
+            Assert.Equal("", version.Result);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net.Http.Json;
 using CYBERO.ComCloud;
 
@@ -30,6 +31,35 @@ public class ComCloudServiceTests
 
         a.Dispose();
         Assert.True(ProgramRun.WaitFor(() => Db(run, "select disconnect_code from endpoint where last_disconnect is not null").Contains("1")), run.Output);
+    }
+
+    [Fact]
+    public void TlsEndpoint_IsAcceptedUnderTheNameOfTheCertificate_AndRefusedUnderAnother()
+    {
+        string pfx = Path.Combine(Path.GetTempPath(), "cybero-" + Guid.NewGuid().ToString("N") + ".pfx");
+        Process.Start(new ProcessStartInfo("dotnet", ["dev-certs", "https", "-ep", pfx, "-p", "cybero"]) { RedirectStandardOutput = true })!.WaitForExit();
+        using var run = StartService(new() { ["SslListenAddr"] = "0.0.0.0", ["SslCertificate"] = pfx, ["SslCertificatePwd"] = "cybero" });
+
+        using var a = new Endpoint("EP-TLS", 7029, aSsl: true);
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select ident from endpoint").Contains("EP-TLS")), run.Output);
+
+        using var b = new Endpoint("EP-OTHER", 7029, aSsl: true, aHost: "127.0.0.2");
+        Assert.False(ProgramRun.WaitFor(() => Db(run, "select ident from endpoint").Contains("EP-OTHER"), 5), run.Output);
+    }
+
+    [Fact]
+    public void CrossPacket_CutsLongIdentifiersToWhatTheirLengthByteHolds()
+    {
+        string lang = new('x', 300);
+        var call = new CrossPacket(CrossPacket.CreateCallOnEndpoint("A", lang, lang, [1, 2], lang).Buffer);
+        Assert.Equal((lang[..255], lang[..255], lang[..255]), (call.DestIdentifier, call.FunctionName, call.ResultIdent));
+        Assert.Equal([1, 2], call.GetData());
+        var data = new CrossPacket(CrossPacket.CreateSendData(lang, "B", [3]).Buffer);
+        Assert.Equal((lang[..255], "B"), (data.SrcIdentifier, data.DestIdentifier));
+        Assert.Equal([3], data.GetData());
+        var result = new CrossPacket(CrossPacket.CreateFunctionResult("A", "B", lang, 1, [4]).Buffer);
+        Assert.Equal((lang[..255], 1), (result.ResultIdent, result.GetStatusCode()));
+        Assert.Equal([4], result.GetData());
     }
 
     [Fact]
@@ -154,6 +184,30 @@ public class ComCloudServiceTests
         var pushed = new CrossPacket(Convert.FromBase64String(content));
         Assert.Equal(CrossPacket.cmdSendDataQueued, pushed.Command);
         Assert.Equal("wake up", System.Text.Encoding.UTF8.GetString(pushed.GetData()));
+    }
+
+    [Fact]
+    public void Push_ATokenThatCouldNotBeSent_IsSentAtTheNextHello()
+    {
+        using var b = new Endpoint("EP-B");
+        b.Connection.InitPush(new PushDevice { Token = "early-token" }).Wait();
+
+        using var run = StartService();
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select firebase_token from endpoint where ident = 'EP-B'").Contains("early-token")), run.Output);
+    }
+
+    [Fact]
+    public void RestEndpoint_AnswersACall_AndGetsNoResultOfItsOwnForTheAnswer()
+    {
+        using var run = StartService();
+        ProgramRun.Sql(Path.Combine(run.Dir, "comcloud.db"), "insert into endpoint (ident, app_type) values ('EP-R', 3)");
+        using var a = new Endpoint("EP-A");
+        using var r = new Endpoint("EP-R", aConnectMode: 4);
+        Assert.True(ProgramRun.WaitFor(() => Db(run, "select count(*) from endpoint")[0] == "2"), run.Output);
+
+        a.Connection.CallOnEndpointA("EP-R", "Echo", "rest").Wait();
+        Assert.True(a.Has(a.Results, x => x == ("Echo", 1, "echo:rest"), 60), run.Output);
+        Assert.False(ProgramRun.WaitFor(() => !r.Results.IsEmpty, 3));
     }
 
     [Fact]

@@ -14,15 +14,15 @@ public sealed class Endpoint : IDisposable
     public ConcurrentQueue<(string Function, int Status, string Data)> Results { get; } = new();
     public ConcurrentQueue<(string Function, string Data)> Calls { get; } = new();
 
-    public Endpoint(string aGuid, int aPort = 7030, int aConnectMode = 1, string aRestUrl = "https://localhost:7032/", string? aFunctionRegister = null)
+    public Endpoint(string aGuid, int aPort = 7030, int aConnectMode = 1, string aRestUrl = "https://localhost:7032/", string? aFunctionRegister = null, bool aSsl = false, string aHost = "localhost")
     {
         var settings = new ComCloudClientSettings
         {
-            Host = "localhost", Port = aPort, UseSSL = false, GUID = aGuid, ConnectMode = aConnectMode, RestURL = aRestUrl,
+            Host = aHost, Port = aPort, UseSSL = aSsl, GUID = aGuid, ConnectMode = aConnectMode, RestURL = aRestUrl,
             PacketPullIntervall = 1,
             FunctionRegisterPath = aFunctionRegister ?? Path.Combine(Path.GetTempPath(), "cybero-" + aGuid + "-" + Guid.NewGuid() + ".json")
         };
-        Connection = new ComCloudConnection(settings) { IsServer = false };
+        Connection = new ComCloudConnection(settings) { IsServer = false, UseSSL = aSsl };
         Connection.OnDataReceived += (s, e) => Data.Enqueue(e.Data.GetDataString());
         Connection.OnFunctionCalledDefault = d =>
         {

@@ -21,5 +21,9 @@ public class SettingsTests
         Assert.Equal(("Database=alt", 3, logs, 9), (settings.CnStr, settings.CnType, settings.LogPath, settings.LogLevel));
         Assert.Equal(("proxy", 8080, 587, 1024), (settings.ProxyHost, settings.ProxyPort, settings.SmtpPort, settings.LogSize));
         Assert.True(Directory.Exists(logs));
+
+        settings.CnStr = "Server=localhost;Database=zeit.fdb;User=CYBERO;Password=geheim";
+        Assert.DoesNotContain("geheim", settings.ToString());
+        Assert.Contains("zeit.fdb", settings.ToString());
     }
 }

@@ -33,7 +33,13 @@ INSERT INTO COMS_PAIRING_DETAIL VALUES (1, 1, 'APP-1', 'tok-1'), (2, 1, 'APP-2',
 INSERT INTO ZE_SCHICHT (ID, FAHRER_ID, VON, BIS, DAUER, SOURCE, FL_FIXIERT, NAECHTIGUNG, CREATED, ROW_VERSION) VALUES
  (1, 1, '2026-03-02 06:00:00', '2026-03-02 16:00:00', 600, 1, 0, 0, '2026-03-02 16:00:00', 1),
  (2, 1, '2026-03-10 06:00:00', '2026-03-10 16:00:00', 600, 20, 1, 0, '2026-03-10 16:00:00', 1);
-INSERT INTO ZE_SCHICHT_ZGRP (SCHICHT_ID, ZGRP_ID, DAUER, CREATED) VALUES (1, 10, 480, '2026-03-02 16:00:00');");
+INSERT INTO ZE_SCHICHT_ZGRP (SCHICHT_ID, ZGRP_ID, DAUER, CREATED) VALUES (1, 10, 480, '2026-03-02 16:00:00');
+INSERT INTO FAHRER VALUES (2,'Eva','Extern',0,1,NULL);
+INSERT INTO ZE_SCHICHT (ID, FAHRER_ID, VON, BIS, DAUER, SOURCE, FL_FIXIERT, NAECHTIGUNG, CREATED, ROW_VERSION) VALUES
+ (3, 2, '2026-03-03 06:00:00', '2026-03-03 16:00:00', 600, 1, 0, 0, '2026-03-03 16:00:00', 1);
+INSERT INTO ATTACHMENT VALUES (90, 'fremd.txt', 'fremd.txt', '2026-03-03 16:00:00');
+INSERT INTO ZE_SCHICHT_ATTACHMENT VALUES (90, 3, 5, 90);");
+        File.WriteAllText(Path.Combine(Zeit.Dir, "fremd.txt"), "Beleg eines anderen Fahrers");
         Zeit.Start();
         Reports = new ProgramRun("stubs/ReportServicePX", "ReportServicePX", new());
         Reports.Start();
@@ -151,6 +157,14 @@ public class ZeitServiceFunctionTests : IClassFixture<ZeitServiceFixture>
         Assert.Equal((1, "beleg.txt", content), (attachment.Status, attachment.Filename, attachment.Content));
 
         res = _f.App2.Call("ZeitService", "Zeiterfassung_GetAttachment", ZeitServiceFixture.Request("tok-2", new { SchichtId = 1, ZulageId = 1 }));
+        Assert.Equal(0, Parse<GetAttachmentResponse>(res.Data).Status);
+
+        // ein Dateiname mit Verzeichnis bleibt im Ordner des Mandanten; die Schicht eines anderen Fahrers gibt nichts heraus
+        res = _f.App1.Call("ZeitService", "Zeiterfassung_AddAttachment",
+            ZeitServiceFixture.Request("tok-1", new { SchichtId = 1, ZulageId = 3, FileName = "../beleg2.txt", Content = content }));
+        Assert.Equal(1, res.Status);
+        Assert.Equal("Tankbeleg", File.ReadAllText(Path.Combine(_f.Zeit.Dir, "attachments", "4711", "beleg2.txt")));
+        res = _f.App1.Call("ZeitService", "Zeiterfassung_GetAttachment", ZeitServiceFixture.Request("tok-1", new { SchichtId = 3, ZulageId = 5 }));
         Assert.Equal(0, Parse<GetAttachmentResponse>(res.Data).Status);
     }
 

@@ -50,6 +50,41 @@ INSERT INTO FAHRER_AKT_DETAIL (FAHRER_ID, REC_DATUM_START_UTC, REC_DATUM_ENDE_UT
     }
 }
 
+public class ZeitServiceCalculationTests
+{
+    [Fact]
+    public void IgnoredTimeAndTheGapAfterIt_MakeOnePause_ThatEndsWhereTheNextActivityStarts()
+    {
+        using var run = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 1, ["ComsConnectMode"] = 0 });
+        string db = ZeitServiceTests.CreateDb(run);
+        ProgramRun.Sql(db, @"
+INSERT INTO FAHRER_AKT_DETAIL (FAHRER_ID, REC_DATUM_START_UTC, REC_DATUM_ENDE_UTC, ACTIVITY, STECKPLATZ, STATUS, KARTENSTATUS) VALUES
+ (1,'2026-03-02 06:00:00','2026-03-02 08:00:00',3,0,0,0), (1,'2026-03-02 08:00:00','2026-03-02 08:10:00',0,0,0,0),
+ (1,'2026-03-02 08:40:00','2026-03-02 12:00:00',3,0,0,0);");
+
+        run.Start();
+
+        Assert.True(ProgramRun.WaitFor(() => ProgramRun.Query(db, "select BIS from ZE_SCHICHT").Count == 1), run.Output);
+        Assert.Equal(["1|2026-03-02 08:00:00|2026-03-02 08:40:00"], ProgramRun.Query(db, "select ZTYP, VON, BIS from ZE_SCHICHT_ZEIT"));
+    }
+
+    [Fact]
+    public void AFailingCalculation_WaitsForTheNextCheckBeforeItTriesAgain()
+    {
+        using var run = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 60, ["ComsConnectMode"] = 0 });
+        File.WriteAllBytes(Path.Combine(run.Dir, "zeitservice.db"), []);
+
+        run.Start();
+
+        string logs = Path.Combine(run.Dir, "logs");
+        int Fehler() => Directory.GetFiles(logs, "*", SearchOption.AllDirectories)
+            .Sum(f => File.ReadLines(f).Count(l => l.Contains("(Error) ZeitCalcService.WorkerTask")));
+        Assert.True(ProgramRun.WaitFor(() => Fehler() > 0), run.Output);
+        Thread.Sleep(3000);
+        Assert.Equal(1, Fehler());
+    }
+}
+
 public class ZeitServiceRestTests
 {
     [Fact]

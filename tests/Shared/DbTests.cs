@@ -1,7 +1,9 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using CYBERO.Utils;
 using Xunit;
 
@@ -37,16 +39,34 @@ namespace CYBERO.Tests
         [InlineData(DbUtils.ctPostgres)]
         public void SqlHelper_InsertsSelectsUpdatesAndDeletesRows(int aType)
         {
-            var sql = new SQLHelper(Database(aType, "create table artikel (id integer primary key, name varchar(40), preis double precision)"));
+            var sql = new SQLHelper(Database(aType, "create table artikel (notiz varchar(40), id integer primary key, name varchar(40), preis double precision)"));
+            var andere = new SQLHelper(Database(aType, "create table artikel (id integer)"));
 
             Assert.Equal(1, sql.INSERT(aType, "artikel", "id, name, preis", "1, 'Schraube', 0.5"));
             Assert.Equal(1, sql.INSERT(aType, "artikel", new Artikel { id = 2, name = "O'Ring", preis = 1.25 }));
+            Assert.Empty(andere.SELECT(aType, "artikel").Rows);
             DataTable teuer = sql.SELECT(aType, "artikel", "id, name", "preis > 0.1", "id desc", 1);
             Assert.Equal("O'Ring", Assert.Single(teuer.Rows.Cast<DataRow>())[1]);
             Assert.Equal(1.75, Convert.ToDouble(sql.SELECT_AGGREGATE(aType, "artikel", "sum", "preis")));
 
             Assert.Equal(1, sql.UPDATE(aType, "artikel", new Artikel { id = 2, name = "Mutter", preis = 2 }, "id=2"));
             Assert.True(sql.EXISTS(aType, "artikel", "name='Mutter' and preis=2"));
+            Assert.Equal(1, sql.UPDATE(aType, "artikel", new Artikel { id = 2, name = "Mutter", preis = 3 }, typeof(Artikel).GetField("name")));
+            var tabelle = new DataTable();
+            tabelle.Columns.Add("name", typeof(string));
+            tabelle.Columns.Add("preis", typeof(double));
+            tabelle.Rows.Add("Mutter", 2.5);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-AT");
+            try
+            {
+                Assert.Equal(1, sql.UPDATE(aType, "artikel", tabelle, tabelle.Columns["name"]));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.True(sql.EXISTS(aType, "artikel", "id=2 and preis=2.5"));
             Assert.Equal(1, sql.DELETE(aType, "artikel", "id=1"));
             Assert.False(sql.EXISTS(aType, "artikel", "id=1"));
         }
@@ -56,7 +76,7 @@ namespace CYBERO.Tests
         {
             string db = Firebird.CreateDatabase("create table kunde (id integer not null primary key, name varchar(40), seit date, notiz blob sub_type 1)");
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cybero-" + Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(dir, "paket.xml"), "<Paket><Script filename=\"tabellen.xml\" /><Import filename=\"daten.xml\" /></Paket>");
+            File.WriteAllText(Path.Combine(dir, "paket.xml"), "<Paket><!-- Tabellen, dann Daten --><Script filename=\"tabellen.xml\" /><Import filename=\"daten.xml\" /></Paket>");
             File.WriteAllText(Path.Combine(dir, "tabellen.xml"), "<Script><SQL>create table ort (plz varchar(10))</SQL><SQL>insert into kunde (id, name) values (2, 'Alt')</SQL></Script>");
             File.WriteAllText(Path.Combine(dir, "notiz.txt"), "Grüße aus Wien");
             File.WriteAllText(Path.Combine(dir, "daten.xml"),
@@ -64,7 +84,7 @@ namespace CYBERO.Tests
                 "<Column name=\"SEIT\" type=\"date\" /><Column name=\"NOTIZ\" type=\"memo\" /></Table></Definition>" +
                 "<Data><Table name=\"KUNDE\">" +
                 "<Row><Column name=\"ID\" value=\"1\" /><Column name=\"NAME\" value=\"Huber &amp; O'Brien\" /><Column name=\"SEIT\" value=\"2020-01-02\" /><Column name=\"NOTIZ\" value=\"notiz.txt\" /></Row>" +
-                "<Row><Column name=\"ID\" value=\"2\" /><Column name=\"NAME\" value=\"Neu\" /></Row>" +
+                "<Row><Column name=\"ID\" value=\"2\" /><Column name=\"NAME\" value=\"C:\\Neu\" /></Row>" +
                 "</Table></Data></Import>");
 
             var script = new DBScript(Path.Combine(dir, "paket.xml")) { CnStr = db, DB_Type = DbUtils.ctFirebird };
@@ -74,7 +94,7 @@ namespace CYBERO.Tests
             Assert.Equal("Huber & O'Brien", Firebird.Scalar(db, "select name from kunde where id = 1"));
             Assert.Equal(new DateTime(2020, 1, 2), Firebird.Scalar(db, "select seit from kunde where id = 1"));
             Assert.Equal("Grüße aus Wien", Firebird.Scalar(db, "select notiz from kunde where id = 1"));
-            Assert.Equal("Neu", Firebird.Scalar(db, "select name from kunde where id = 2"));
+            Assert.Equal("C:\\Neu", Firebird.Scalar(db, "select name from kunde where id = 2"));
             Assert.Equal(DBNull.Value, Firebird.Scalar(db, "select notiz from kunde where id = 2"));
             Assert.Equal(2, Convert.ToInt32(Firebird.Scalar(db, "select count(*) from kunde")));
         }
@@ -102,6 +122,46 @@ namespace CYBERO.Tests
             DataTable rows = new SQLHelper(cnStr).SELECT(aType, "artikel", "name, preis", "", "id");
             Assert.Equal(new object[] { "Teil 2", 3.0 }, rows.Rows[1].ItemArray);
             Assert.Equal(2, rows.Rows.Count);
+
+            // ein Fehler in der Transaktion: sie ist zurückgerollt, Close schließt trotzdem
+            var fehler = new DbWorker(cnStr, (ConnectionType)aType, true, IsolationLevel.ReadCommitted, 0);
+            fehler.Append("insert into artikel (id, name, preis) values (1, 'doppelt', 0)");
+            fehler.OpenConnection();
+            fehler.Prepare();
+            Assert.ThrowsAny<Exception>(() => fehler.ExecuteNonQuery());
+            fehler.Close(true);
+        }
+
+        [Fact]
+        public void DbUtils_ReadsTimeColumnsAsTheirTimeOfDay()
+        {
+            string db = Firebird.CreateDatabase("create table schicht (beginn time)", "insert into schicht values ('06:30:00')");
+            using (IDbConnection con = DbUtils.GetDbConnection(DbUtils.ctFirebird, db))
+            {
+                con.Open();
+                using (IDataReader reader = DbUtils.GetDbCommand("select beginn from schicht", con).ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(new TimeSpan(6, 30, 0), DbUtils.GetTimeSpan(reader, "beginn"));
+                }
+                var table = new DataTable();
+                using (IDataReader reader = DbUtils.GetDbCommand("select beginn from schicht", con).ExecuteReader())
+                {
+                    table.Load(reader);
+                }
+                Assert.Equal(new TimeSpan(6, 30, 0), DbUtils.GetTimeSpan(table.Rows[0], "beginn"));
+            }
+        }
+
+        [Fact]
+        public void DbPool_DescriptionHidesThePassword_AndAResetEndsWhenTheDatabaseCannotBeOpened()
+        {
+            var pool = new DbPool(1, DbUtils.ctFirebird, Firebird.CreateDatabase());
+            pool.ReleaseConnection(pool.GetDbConnection());
+            Assert.DoesNotContain("password=cybero", pool.ToString().ToLower());
+
+            var weg = new DbPool(1, DbUtils.ctFirebird, "Server=localhost;Database=/nicht/da.fdb;User=CYBERO;Password=cybero;Dialect=3");
+            Assert.True(Task.Run(() => weg.ResetDbPool()).Wait(30000));
         }
 
         [Theory]

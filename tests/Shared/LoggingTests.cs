@@ -53,6 +53,10 @@ namespace CYBERO.Tests
             Assert.Contains("NEUES LOGFILE WURDE ERSTELLT", w);
             Assert.DoesNotContain("Fahrzeug eins", w);
             Assert.Contains("nach dem Limit", w);
+#if NET
+            log.WriteLog("allgemein", 1);
+            Assert.Contains("allgemein", File.ReadAllText(log.GetCurrentLogFilename()));
+#endif
         }
 
         [Fact]
@@ -67,6 +71,21 @@ namespace CYBERO.Tests
             string file = Path.Combine(dir, "global_Cache_" + Today + ".log");
             Assert.False(File.Exists(file));
 
+            for (int i = 0; i < 50 && !File.Exists(file); i++) Thread.Sleep(100);
+            Assert.Contains("gesammelt", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void CachedMode_PerVehicleFiles_AVehicleThatCannotBeWrittenDoesNotStopTheOthers()
+        {
+            string dir = NewDir();
+            var log = new Logging(dir, 10, "Fz", true, 0, true, 5);
+            log.AktivateCachedMode();
+
+            log.WriteLog("ohne/ordner", "Info", "Test", "geht nicht", 1);
+            log.WriteLog("W-123", "Info", "Test", "gesammelt", 1);
+
+            string file = Path.Combine(dir, "W-123_Fz_" + DateTime.Now.ToString("yyyy-MM") + ".log");
             for (int i = 0; i < 50 && !File.Exists(file); i++) Thread.Sleep(100);
             Assert.Contains("gesammelt", File.ReadAllText(file));
         }

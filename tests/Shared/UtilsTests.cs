@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using CYBERO.Utils;
 using Xunit;
 
@@ -24,6 +26,26 @@ namespace CYBERO.Tests
             Assert.True(parser.ParseBoolean("double(21) = 42 or :speed < 10"));
             Assert.False(parser.ParseBoolean(":SPEED in (50;70) or count(a;b;c) < 2"));
             Assert.True(parser.ParseBoolean("count(b in a;b;b) = 2 and (sum(1;2) * 2 = 6)"));
+
+            // Namen, die mit einem anderen beginnen; innere Funktionen; Suchwerte mit "in" im Wort; Punkt vor Strich
+            parser.AddPara("SPEEDMAX", "100");
+            Assert.True(parser.ParseBoolean(":SPEEDMAX = 100 and max(count(a;b;c);1) = 3"));
+            Assert.True(parser.ParseBoolean("count(Linz in (Graz;Linz;Linz)) = 2 and first(Linz in (Graz;Linz)) = 1 and last(Linz in (Linz;Graz;Linz)) = 2"));
+            Assert.True(parser.ParseBoolean("1 + 2 * 3 = 7 and 10 - 2 * 3 = 4"));
+            var expression = new Expression();
+            Assert.True(expression.ParseBool("1 = 1"));
+            Assert.True(expression.ParseBool("2 > 1"));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-AT");
+            try
+            {
+                Assert.True(parser.ParseBoolean("sum(1.5;1) = 2.5 and 0,5 < 1"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -62,6 +84,12 @@ namespace CYBERO.Tests
 
             parser.ReadFromHex(dump.Substring(0, 6) + "00" + dump.Substring(8));
             Assert.False(parser.GetUid(ref uid));
+
+            // NDEF-TLV mit dreistelliger Länge (FF 00 0E), nach dem Terminator ein zweiter NDEF-Block
+            parser.ReadFromHex(dump.Substring(0, 32) + "03FF000ED1010A5402656E4772C3BCC39F65" + "FE" + "0309D101055402656E4869" + "FE00");
+            msg = new NdefMessage();
+            Assert.True(parser.GetNdefMessage(ref msg));
+            Assert.Equal(new[] { "Grüße", "Hi" }, msg.records.ConvertAll(r => r.decoded_data));
         }
 
         [Fact]
@@ -74,12 +102,15 @@ namespace CYBERO.Tests
                 table.Columns.Add(col, typeof(object));
             table.Rows.Add(2026, 3, 1.5, 6, 30, 15, DBNull.Value);
             table.Rows.Add(0, 0, 0, 0, 0, 0, new DateTime(2020, 1, 2));
+            table.Rows.Add(2026, 3, 31.5, 6, 30, 15, DBNull.Value);
             using (IDataReader reader = table.CreateDataReader())
             {
                 reader.Read();
                 Assert.Equal(new DateTime(2026, 3, 2, 6, 30, 15), TachoUtils.getTachoDateTime(reader));
                 reader.Read();
                 Assert.Equal(new DateTime(2020, 1, 2), TachoUtils.getTachoDateTime(reader));
+                reader.Read();
+                Assert.Equal(new DateTime(2026, 4, 1, 6, 30, 15), TachoUtils.getTachoDateTime(reader));
             }
 
             Assert.Equal(new byte[] { 0xB2, 0xC0 }, ParseUtils.ConvertHexStrToByteBuffer("B2C0"));
@@ -92,6 +123,13 @@ namespace CYBERO.Tests
 
             Assert.Equal("hallo", ShellUtils.GetProcessOutput("echo hallo"));
             Assert.Equal("a\nb\n", ShellUtils.GetProcessOutputAll("printf 'a\\nb\\n'"));
+            // mehr Ausgabe, als die Pipe fasst
+            Task<string> viel = Task.Run(() => ShellUtils.GetProcessOutput("seq 1 100000"));
+            Assert.True(viel.Wait(30000));
+            Assert.Equal("1", viel.Result);
+#if NET
+            Assert.Equal("a  \\ b", ShellUtils.GetProcessOutput("echo \"a  \\\\ b\""));
+#endif
         }
     }
 }

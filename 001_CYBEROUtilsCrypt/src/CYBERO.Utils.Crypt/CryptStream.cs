@@ -82,7 +82,11 @@ namespace CYBERO.Utils.Crypt
                 if (aSource != "")
                     lData = System.Text.Encoding.UTF8.GetBytes(aSource);
                 else
-                    lData = GenerateEmptyBlock();
+                {
+                    // leerer Text: nur der Längenblock (Länge 0)
+                    lData = new byte[0];
+                    InsertEmptyBlock();
+                }
             }
             else
             {

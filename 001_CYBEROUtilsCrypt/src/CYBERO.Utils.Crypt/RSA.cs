@@ -123,7 +123,8 @@ namespace CYBERO.Utils.Crypt
                 if (tempdata[tempdata.Length - 1] == 0 && tempdata.Length > mod)
                     Array.Resize<byte>(ref tempdata, tempdata.Length - 1);
                 Array.Reverse(tempdata);
-                Array.Copy(tempdata, 0, ret, i, tempdata.Length);
+                // ein kürzeres Ergebnis (führende Nullbytes) rechtsbündig in den Block
+                Array.Copy(tempdata, 0, ret, UseCryptBugfix ? i : i + mod - tempdata.Length, tempdata.Length);
             }
             return ret;
         }

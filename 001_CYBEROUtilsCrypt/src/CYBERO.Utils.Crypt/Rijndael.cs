@@ -16,7 +16,7 @@ namespace CYBERO.Utils.Crypt
         /// <returns>string with data</returns>
         public string Encrypt(string aData)
         {
-            Byte[] lData = System.Text.Encoding.ASCII.GetBytes(aData);
+            Byte[] lData = System.Text.Encoding.UTF8.GetBytes(aData);
             byte[] lResultData = Encrypt(lData);
             return Convert.ToBase64String(lResultData);
         }

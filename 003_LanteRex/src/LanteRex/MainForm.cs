@@ -968,8 +968,8 @@ namespace LanteRex
 					{
 						if (con.State == ConnectionState.Open)
 							con.Close();
-						if (users > 0)
-							Thread.Sleep(10000);
+						if (!exit)
+							Thread.Sleep(10000);	// auch nach einem Fehler warten
 					}
 				}
 			}

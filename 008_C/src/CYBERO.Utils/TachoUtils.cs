@@ -30,7 +30,7 @@ namespace CYBERO.Utils
                 int hours = Convert.ToInt32(aReader["TACHO_HOURS"]);
                 int minutes = Convert.ToInt32(aReader["TACHO_MINUTES"]);
                 int seconds = Convert.ToInt32(aReader["TACHO_SECONDS"]);
-                retDateTime = new DateTime(year, month, day, hours, minutes, seconds);
+                retDateTime = new DateTime(year, month, 1, hours, minutes, seconds).AddDays(day - 1); // aufgerundeter Monatsletzter -> Erster des Folgemonats
             }
             else
             {

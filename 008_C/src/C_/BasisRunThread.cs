@@ -37,6 +37,7 @@ namespace CYBERO.Utils
         public override void Start()
         {
             WriteLog("Starte Thread... ", 1);
+            Running = true;
             thread = new Thread(this.RunMain);
             thread.IsBackground = true;
             thread.Start();
@@ -56,7 +57,6 @@ namespace CYBERO.Utils
 
         private void RunMain()
         {
-            Running = true;
             StartTime = DateTime.Now;
             WriteLog("Thread wurde gestarted... ", 1);
             while (Running)

@@ -58,7 +58,7 @@ namespace CYBERO.Utils
             {
                 try
                 {
-                    FileStream lfs = new FileStream(this.fFilename, FileMode.Open);
+                    FileStream lfs = new FileStream(this.fFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     StreamReader lsr = new StreamReader(lfs, _encoding);
                     try
                     {
@@ -109,7 +109,7 @@ namespace CYBERO.Utils
                 string ls = "";
                 try
                 {
-                    _fs = new FileStream(this.fFilename, FileMode.Open);
+                    _fs = new FileStream(this.fFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     _sr = new StreamReader(_fs, _encoding);
                     if (this.HasHeader)
                     {

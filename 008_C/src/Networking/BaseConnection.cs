@@ -81,7 +81,7 @@ namespace CYBERO.Utils.Networking
 
         public BaseConnection(TcpClient connection, long aConnectionID, string aSslCertFile) : this(connection,  aConnectionID)
         {
-            if(File.Exists(aSslCertFile))
+            if(!String.IsNullOrEmpty(aSslCertFile))
             {
                 SslCertificateFile = aSslCertFile;
             }
@@ -269,10 +269,8 @@ namespace CYBERO.Utils.Networking
         {
             WriteLog("Error", "BaseConnection.ValidateClient", "Certificate error: " + sslPolicyErrors.ToString(), 10);
             
-            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
-                return false;
-            else
-                return true;
+            // der Server verlangt kein Client-Zertifikat
+            return sslPolicyErrors == SslPolicyErrors.None || (IsServer && sslPolicyErrors == SslPolicyErrors.RemoteCertificateNotAvailable);
         }
 
         protected virtual bool ReadInput()

@@ -245,6 +245,7 @@ namespace CYBERO.Utils.Networking
                     if (c.Name == aName && c != aExcept)
                     {
                         pool.Remove(c);
+                        abort_cons.Add(c);
                         b_conn_closed = true;
                     }
                 }

@@ -277,7 +277,7 @@ namespace CYBERO.Utils
                             result = false;
                             break;
                         }
-                        ndfeDataLength = (BitConverter.ToInt16(buffer, ndfeBlockStart + 2));
+                        ndfeDataLength = (short)((buffer[ndfeBlockStart + 2] << 8) | buffer[ndfeBlockStart + 3]); // big-endian
                     }
                     else
                     {
@@ -312,7 +312,7 @@ namespace CYBERO.Utils
                 }
 
                 //Check for further NFDEF message blocks
-                lastPosition = Array.IndexOf(buffer, TLV_TERMINATOR, ndfeBlockStart + ndfeDataLength);
+                lastPosition = Array.IndexOf(buffer, (byte)TLV_TERMINATOR, ndfeBlockStart + ndfeDataLength);
                 if (lastPosition < 0)
                 {
                     break;

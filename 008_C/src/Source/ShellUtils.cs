@@ -26,6 +26,7 @@ namespace CYBERO.Utils
             pProcess.Start();
 
             string strResults = pProcess.StandardOutput.ReadLine();
+            pProcess.StandardOutput.ReadToEnd(); // Rest lesen, sonst wartet der Prozess auf die volle Pipe
             pProcess.WaitForExit();
 
             return strResults;

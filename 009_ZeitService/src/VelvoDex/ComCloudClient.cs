@@ -195,7 +195,7 @@ namespace VelvoDex
                 try
                 {
                     Directory.CreateDirectory(file_path);
-                    file_path = Path.Combine(file_path, request.Params.FileName);
+                    file_path = Path.Combine(file_path, Path.GetFileName(request.Params.FileName)); // nur der Dateiname: bleibt im Ordner des Mandanten
                     int i = 1;
                     while (File.Exists(file_path))
                     {
@@ -266,6 +266,7 @@ namespace VelvoDex
                     .AsNoTracking()
                     .Where(e => e.ZeSchichtId == request.Params.SchichtId)
                     .Where(e => e.ZulageId == request.Params.ZulageId)
+                    .Where(e => lres.FahrerID == null || zcontext.ZeSchicht.Any(s => s.Id == e.ZeSchichtId && s.FahrerId == lres.FahrerID))    // nur Schichten des Fahrers
                     .FirstOrDefaultAsync();
 
                 if (assignment == null)

@@ -144,9 +144,9 @@ namespace CYBERO.ComCloud {
         public static CrossPacket CreateFunctionResult(string aSource, string aDest, string aResultIdent, byte aCode, byte[] aData) {
             var result = new CrossPacket(cmdFunctionResult);
 
-            if (aSource.Length > 256) aSource = aSource[..256];
-            if (aDest.Length > 256) aDest = aDest[..256];
-            if (aResultIdent.Length > 256) aResultIdent = aResultIdent[..256];
+            if (aSource.Length > 255) aSource = aSource[..255];
+            if (aDest.Length > 255) aDest = aDest[..255];
+            if (aResultIdent.Length > 255) aResultIdent = aResultIdent[..255];
 
             var srce = Encoding.ASCII.GetBytes(aSource);
             var dest = Encoding.ASCII.GetBytes(aDest);
@@ -185,8 +185,8 @@ namespace CYBERO.ComCloud {
         }
 
         public static CrossPacket CreateSendData(string aSrc, string aDest, byte[] aData) {
-            if (aSrc.Length > 256) aSrc = aSrc[..256];
-            if (aDest.Length > 256) aDest = aDest[..256];
+            if (aSrc.Length > 255) aSrc = aSrc[..255];
+            if (aDest.Length > 255) aDest = aDest[..255];
 
             var result = new CrossPacket(cmdSendData);
             var src = Encoding.ASCII.GetBytes(aSrc);
@@ -210,10 +210,10 @@ namespace CYBERO.ComCloud {
 
         public static CrossPacket CreateCallOnEndpoint(string aSrc, string aDest, string aFunction, byte[] aData, string aResultIdent) {
             var result = new CrossPacket(cmdCallOnEndpoint);
-            if (aSrc.Length > 256) aSrc = aSrc[..256];
-            if (aDest.Length > 256) aDest = aDest[..256];
-            if (aFunction.Length > 256) aFunction = aFunction[..256];
-            if (aResultIdent.Length > 256) aResultIdent = aResultIdent[..256];
+            if (aSrc.Length > 255) aSrc = aSrc[..255];
+            if (aDest.Length > 255) aDest = aDest[..255];
+            if (aFunction.Length > 255) aFunction = aFunction[..255];
+            if (aResultIdent.Length > 255) aResultIdent = aResultIdent[..255];
 
             var src = Encoding.ASCII.GetBytes(aSrc);
             var dest = Encoding.ASCII.GetBytes(aDest);

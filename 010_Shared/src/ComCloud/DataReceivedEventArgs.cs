@@ -108,6 +108,7 @@ namespace CYBERO.ComCloud {
             Source = aSource;
             ResultIdent = aResultIdent;
             StatusCode = aCode;
+            Data = new byte[0];
         }
     }
 

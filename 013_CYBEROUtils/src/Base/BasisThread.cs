@@ -186,6 +186,7 @@ namespace CYBERO.Utils
         public override void Start()
         {
             WriteLog("Starte Thread... ", 1);
+            Running = true;
             thread = new Thread(new ThreadStart(RunMain));
             thread.IsBackground = true;
             thread.Start();
@@ -200,7 +201,7 @@ namespace CYBERO.Utils
                 Stop();
                 if (aNow)
                 {
-                    thread.Abort();
+                    thread.Interrupt();
                 }
                 thread.Join();
             }
@@ -208,7 +209,6 @@ namespace CYBERO.Utils
 
         private void RunMain()
         {
-            Running = true;
             StartTime = DateTime.Now;
             WriteLog("Thread wurde gestarted... ", 1);
             while (Running)
@@ -217,7 +217,7 @@ namespace CYBERO.Utils
                 {
                     Run();
                 }
-                catch (ThreadAbortException)
+                catch (ThreadInterruptedException)
                 {
                     Running = false;
                 }

@@ -234,7 +234,6 @@ namespace CYBERO.Utils
 
                 if (cur_pos >= buffer.Length)
                 {
-                    returnvalue = false;
                     break;
                 }
 
@@ -264,7 +263,7 @@ namespace CYBERO.Utils
                             returnvalue = false;
                             break;
                         }
-                        datablock_length = (short) BitConverter.ToInt16(buffer, cur_pos + 2);
+                        datablock_length = (short)((buffer[cur_pos + 2] << 8) | buffer[cur_pos + 3]); // big-endian
                     }
                     else
                     {
@@ -293,7 +292,7 @@ namespace CYBERO.Utils
 
                 }
 
-                last_pos = Array.IndexOf(buffer, TLV_TERMINATOR, cur_pos + datablock_length);
+                last_pos = Array.IndexOf(buffer, (byte)TLV_TERMINATOR, cur_pos + datablock_length);
 
             }
             while (last_pos >= 0);

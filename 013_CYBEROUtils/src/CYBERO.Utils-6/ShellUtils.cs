@@ -12,13 +12,14 @@ namespace CYBERO.Utils
             {
                 StartInfo = {
                 FileName = "/bin/bash",
-                Arguments = $"-c \"{aCommand}\"", 
+                ArgumentList = { "-c", aCommand }, 
                 UseShellExecute = false,
                 RedirectStandardOutput = true
                 }
             };
             process.Start();
             string result = process.StandardOutput.ReadLine();//get the output
+            process.StandardOutput.ReadToEnd();//read the rest, else the process waits on the full pipe
             process.WaitForExit();
             return result;
         }
@@ -29,7 +30,7 @@ namespace CYBERO.Utils
             {
                 StartInfo = {
                 FileName = "/bin/bash",
-                Arguments = $"-c \"{aCommand}\"",
+                ArgumentList = { "-c", aCommand },
                 UseShellExecute = false,
                 RedirectStandardOutput = true
                 }
@@ -46,7 +47,7 @@ namespace CYBERO.Utils
             {
                 StartInfo = {
                 FileName = "/bin/bash",
-                Arguments = $"-c \"{aCommand}\"",
+                ArgumentList = { "-c", aCommand },
                 UseShellExecute = false
                 }
             };

@@ -222,6 +222,7 @@ namespace CYBERO.Utils.Networking
                     if (cur.Name == aName && cur != aExcept)
                     {
                         pool.Remove(cur);
+                        remove_list.Add(cur);
                         do_broad = true;
                     }
                 }
@@ -367,7 +368,11 @@ namespace CYBERO.Utils.Networking
             lock (pool)
             {
                 var client = GetConnectionByNameWithoutLock(aident);
-                if (client != null) client.EnqueuePacket(aPacket);
+                if (client != null)
+                {
+                    client.EnqueuePacket(aPacket);
+                    ReleaseConnection(client);
+                }
             }
         }
 

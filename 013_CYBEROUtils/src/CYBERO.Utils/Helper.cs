@@ -102,7 +102,7 @@ namespace CYBERO.Utils
         /// <returns></returns>
         public static long DateTimeMilli(this DateTime dt)
         {
-            return (long)(dt - Jan1st1970).TotalMilliseconds;
+            return (long)((dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt) - Jan1st1970).TotalMilliseconds;
         }
 
     }

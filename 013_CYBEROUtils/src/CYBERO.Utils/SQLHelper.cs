@@ -190,7 +190,7 @@ namespace CYBERO.Utils
     /// <param name="order"></param>
     /// <param name="join"></param>
     /// <returns></returns>
-    private static DataTable pselect(int DBType, string table, string columns, string where, string order, int limit, string join)
+    private DataTable pselect(int DBType, string table, string columns, string where, string order, int limit, string join)
     {
       DataTable tbl = new DataTable();
       StringBuilder sql = new StringBuilder();
@@ -236,7 +236,7 @@ namespace CYBERO.Utils
       return ExecuteQuery(DBType, sql.ToString());
     }
 
-    private static DataTable ExecuteQuery(int DBType, string aSQL)
+    private DataTable ExecuteQuery(int DBType, string aSQL)
     {
       DataTable ret = new DataTable();
       try
@@ -310,7 +310,7 @@ namespace CYBERO.Utils
     /// <param name="column"></param>
     /// <param name="where"></param>
     /// <returns></returns>
-    private static System.Object pselect_agg(int DBType, string table, string aggregate, string column, string where)
+    private System.Object pselect_agg(int DBType, string table, string aggregate, string column, string where)
     {
       System.Object ret = new System.Object();
       StringBuilder sql = new StringBuilder();
@@ -541,7 +541,7 @@ namespace CYBERO.Utils
     /// <param name="columns"></param>
     /// <param name="all_values"></param>
     /// <returns></returns>
-    private static int pinsert(int DBType, string table, string columns, string values, bool RetNew)
+    private int pinsert(int DBType, string table, string columns, string values, bool RetNew)
     {
       int ret = 0;
 
@@ -694,13 +694,13 @@ namespace CYBERO.Utils
       if (table_columns.Rows.Count > 0)
       {
         string updatestr = uselectObj(obj, table_columns);
-        string where = match.Name.ToString() + "=" + match.GetValue(obj).ToString();
+        string where = match.Name.ToString() + "=@match";
 
         if (where.Length > 0)
         {
           if (updatestr.Length > 0)
           {
-            ret = pupdate(DBType, table, updatestr, where);
+            ret = pupdate(DBType, table, updatestr, where, match.GetValue(obj) ?? DBNull.Value);
           }
           else
           {
@@ -732,12 +732,12 @@ namespace CYBERO.Utils
       for (int i = 0; i < tbl.Rows.Count; i++)
       {
         string updatestr = uselectRow(tbl.Rows[i]);
-        string where = match.Caption.ToString() + "=" + tbl.Rows[i][match.Caption.ToString()]?.ToString();
+        string where = match.Caption.ToString() + "=@match";
         if (where.Length > 0)
         {
           if (updatestr.Length > 0)
           {
-            ret += pupdate(DBType, table, updatestr, where);
+            ret += pupdate(DBType, table, updatestr, where, tbl.Rows[i][match.Caption.ToString()]);
           }
           else
           {
@@ -838,7 +838,7 @@ namespace CYBERO.Utils
         }
         else
         {
-          stmt += row[i].ToString();
+          stmt += Convert.ToString(row[i], System.Globalization.CultureInfo.InvariantCulture);
         }
       }
       return stmt;
@@ -853,7 +853,7 @@ namespace CYBERO.Utils
     /// <param name="updatestr"></param>
     /// <param name="where"></param>
     /// <returns></returns>
-    private static int pupdate(int DBType, string table, string updatestr, string where)
+    private int pupdate(int DBType, string table, string updatestr, string where, object aMatchValue = null)
     {
       int ret = 0;
 
@@ -877,7 +877,9 @@ namespace CYBERO.Utils
       Connection.Open();
       try
       {
-        ret = DbUtils.GetDbCommand(sql.ToString(), Connection).ExecuteNonQuery();
+        IDbCommand cmd = DbUtils.GetDbCommand(sql.ToString(), Connection);
+        if (aMatchValue != null) DbUtils.SetParam(cmd, "@match", aMatchValue);
+        ret = cmd.ExecuteNonQuery();
       }
       catch (Exception ex)
       {
@@ -911,7 +913,7 @@ namespace CYBERO.Utils
     /// <param name="table"></param>
     /// <param name="where"></param>
     /// <returns></returns>
-    private static int pdelete(int DBType, string table, string where)
+    private int pdelete(int DBType, string table, string where)
     {
       int ret = 0;
 
@@ -1000,7 +1002,7 @@ namespace CYBERO.Utils
       {
         o = DbUtils.GetDbCommand(sql.ToString(), Connection).ExecuteScalar();
 
-        if (!Convert.IsDBNull(o) && (o != null))
+        if (o != null)
         { ret = true; }
         else
         { ret = false; }
@@ -1033,6 +1035,6 @@ namespace CYBERO.Utils
       }
     }
 
-    private static string CnStr = "";
+    private string CnStr = "";
   }
 }

@@ -25,7 +25,7 @@ namespace CYBERO.Utils
         int minutes = Convert.ToInt32(aReader["TACHO_MINUTES"]);
         int seconds = Convert.ToInt32(aReader["TACHO_SECONDS"]);
 
-        ret = new DateTime(year, month, day, hour, minutes, seconds);
+        ret = new DateTime(year, month, 1, hour, minutes, seconds).AddDays(day - 1); // aufgerundeter Monatsletzter -> Erster des Folgemonats
       }
       else
       {

@@ -196,7 +196,7 @@ namespace CYBERO.Utils
         {
             StringBuilder lwInfo = new();
 
-            lwInfo.Append("CnStr: ").AppendLine(CnStr);
+            lwInfo.Append("CnStr: ").AppendLine(DbPool.MaskConnectionString(CnStr));
             lwInfo.Append("CnType: ").AppendLine(CnType.ToString());
             lwInfo.Append("CnPool: ").AppendLine(CnPool.ToString());
             lwInfo.AppendLine();

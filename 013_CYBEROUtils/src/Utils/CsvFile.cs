@@ -35,7 +35,7 @@ namespace CYBERO.Utils
             {
                 try
                 {
-                    StreamReader lwSr = new(new FileStream(fFilename, FileMode.Open), _encoding);
+                    StreamReader lwSr = new(new FileStream(fFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), _encoding);
                     try
                     {
                         bool lwFirstLine = true;
@@ -86,7 +86,7 @@ namespace CYBERO.Utils
                 string lwLine = "";
                 try
                 {
-                    _fs = new FileStream(fFilename, FileMode.Open);
+                    _fs = new FileStream(fFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     _sr = new StreamReader(_fs, _encoding);
 
                     if (HasHeader)

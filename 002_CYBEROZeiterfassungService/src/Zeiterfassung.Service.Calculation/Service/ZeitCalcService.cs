@@ -59,12 +59,12 @@ namespace CYBERO.Zeiterfassung.Service
                     }
 
                     _logging.WriteLog("Performacne", "ZeitCalcService.WorkerTask", $"Calculation duration: {DateTime.Now-start}", LogLevels.Performance);
-                    await Task.Delay(_settings.CheckDelay * 1000, _cancelationToken);
                 }
                 catch(Exception ex)
                 {
                     _logging.WriteLog("Error", "ZeitCalcService.WorkerTask", $"{ex.Message}{System.Environment.NewLine}{ex.StackTrace}", LogLevels.ERROR);
                 }                        
+                await Task.Delay(_settings.CheckDelay * 1000, _cancelationToken);   // auch nach einem Fehler warten
             }
         }
     }

@@ -40,7 +40,7 @@ namespace CYBERO.Base
                     cn.Open();
                     var cmd = DbUtils.GetDbCommand(sql.ToString(), cn);
                     object dummy = cmd.ExecuteScalar();
-                    if (!Convert.IsDBNull(dummy))
+                    if (dummy != null && !Convert.IsDBNull(dummy))
                         erg = dummy.ToString();
                     retVal = 1;
                 }

@@ -15,7 +15,7 @@ namespace CYBERO.Utils
         public const int ctPostgres = 3;
         public const int ctOdbc = 4;
 
-        static string CnStr = "";
+        string CnStr = "";
 
         public SQLHelper(string aCnStr) {
             CnStr = aCnStr;
@@ -107,7 +107,7 @@ namespace CYBERO.Utils
             return ret;
         }
 
-        private static DataTable pselect(int DBType, string table, string columns, string where, string order, int limit, string join) {
+        private DataTable pselect(int DBType, string table, string columns, string where, string order, int limit, string join) {
             DataTable ret = new DataTable();
 
             StringBuilder sb = new StringBuilder();
@@ -149,7 +149,7 @@ namespace CYBERO.Utils
             return ret;
         }
 
-        private static DataTable ExecuteQuery(int DBType, string aSQL)
+        private DataTable ExecuteQuery(int DBType, string aSQL)
         {
             DataTable ret = new DataTable();
             try
@@ -197,7 +197,7 @@ namespace CYBERO.Utils
             return ret;
         }
 
-        private static object pselect_agg(int DBType, string table, string aggregate, string column, string where) {
+        private object pselect_agg(int DBType, string table, string aggregate, string column, string where) {
             object val = new object();
             StringBuilder sb = new StringBuilder();
             try {
@@ -384,7 +384,7 @@ namespace CYBERO.Utils
             return pinsert(DBType, table, columns, values, true);
         }
 
-        private static int pinsert(int DBType, string table, string columns, string values, bool RetNew) {
+        private int pinsert(int DBType, string table, string columns, string values, bool RetNew) {
             int ret = 0;
             StringBuilder sb = new StringBuilder();
 
@@ -515,13 +515,13 @@ namespace CYBERO.Utils
             }
             if (table_columns.Rows.Count > 0) { 
                 string updatestr = uselectObj(obj, table_columns);
-                string awhere = match.Name.ToString() + "=" + match.GetValue(obj).ToString();
+                string awhere = match.Name.ToString() + "=@match";
 
                 if (awhere.Length > 0)
                 {
                     if (updatestr.Length > 0)
                     {
-                        ret = pupdate(DBType, table, updatestr, awhere);
+                        ret = pupdate(DBType, table, updatestr, awhere, match.GetValue(obj) ?? DBNull.Value);
                     }
                     else
                     {
@@ -540,11 +540,11 @@ namespace CYBERO.Utils
             int ret = 0;
             for(int i=0;i<tbl.Rows.Count;i++){
                 string updatestr = uselectRow(tbl.Rows[i]);
-                string awhere = match.Caption.ToString() + "=" + tbl.Rows[i][match.Caption.ToString()];
+                string awhere = match.Caption.ToString() + "=@match";
 
                 if (awhere.Length > 0){
                     if (updatestr.Length > 0)
-                        ret+=pupdate(DBType, table, updatestr, awhere);
+                        ret+=pupdate(DBType, table, updatestr, awhere, tbl.Rows[i][match.Caption.ToString()]);
                     else{
                         WriteLog("SQL-Update: ungültiger SQL-Code DataTable (updatestr)", LogLevels.Debug);
                     }
@@ -622,13 +622,13 @@ namespace CYBERO.Utils
                 }else if (row[i].GetType().ToString().ToLower() == "system.datetime" || row[i].GetType().ToString().ToLower() == "system.string"){
                     uselectstr = uselectstr + "'" + row[i].ToString().Replace("'", "''") + "'";
                 }else{
-                    uselectstr += row[i].ToString();
+                    uselectstr += Convert.ToString(row[i], System.Globalization.CultureInfo.InvariantCulture);
                 }                
             }
             return uselectstr;
         }
 
-        private static int pupdate(int DBType, string table, string updatestr, string where) {
+        private int pupdate(int DBType, string table, string updatestr, string where, object aMatchValue = null) {
             int ret = 0;
             StringBuilder sb = new StringBuilder();
             try {
@@ -653,6 +653,7 @@ namespace CYBERO.Utils
             sqlConn.Open();
             try {
                 IDbCommand cmd = DbUtils.GetDbCommand(sb.ToString(), sqlConn);
+                if (aMatchValue != null) DbUtils.SetParam(cmd, "@match", aMatchValue);
                 ret = cmd.ExecuteNonQuery();
             }
             catch (Exception e) {
@@ -672,7 +673,7 @@ namespace CYBERO.Utils
             return ret;
         }
 
-        private static int pdelete(int DBType, string table, string where) {
+        private int pdelete(int DBType, string table, string where) {
             int ret = 0;
             StringBuilder sb = new StringBuilder();
             try {
@@ -743,7 +744,7 @@ namespace CYBERO.Utils
                 IDbCommand cmd = DbUtils.GetDbCommand(sb.ToString(), sqlConn);
                 Val = cmd.ExecuteScalar();
 
-                if (!Convert.IsDBNull(Val) && Val!=null) {
+                if (Val != null) {
                     ret = true;
                 }
                 else {

@@ -324,6 +324,9 @@ namespace CYBERO.Utils
             if (IsDigit(FExpression[FPos]) || (FExpression[FPos] == '-'))
             {
                 ForwardZahl = GetZahl();
+                // Punkt vor Strich: ForwardZahl ist das laufende Produkt, Summe die Summe davor
+                double Summe = 0;
+                string SummeOp = "+";
 
                 CalcOp = IsCalcOp();
                 while ((CalcOp) != "")
@@ -334,7 +337,6 @@ namespace CYBERO.Utils
                         CalcZahl = ParseCalcExpression();
                         if (FExpression[FPos] == ')')
                         {
-                            ForwardZahl = CalcOperation(ForwardZahl, CalcZahl, CalcOp);
                             FPos++;
                         }
                         else
@@ -345,11 +347,20 @@ namespace CYBERO.Utils
                     else
                     {
                         CalcZahl = GetZahl();
+                    }
+                    if (CalcOp == "+" || CalcOp == "-")
+                    {
+                        Summe = CalcOperation(Summe, ForwardZahl, SummeOp);
+                        SummeOp = CalcOp;
+                        ForwardZahl = CalcZahl;
+                    }
+                    else
+                    {
                         ForwardZahl = CalcOperation(ForwardZahl, CalcZahl, CalcOp);
                     }
                     CalcOp = IsCalcOp();
                 }
-                Result = ForwardZahl;
+                Result = CalcOperation(Summe, ForwardZahl, SummeOp);
             }
             else
             {
@@ -422,7 +433,7 @@ namespace CYBERO.Utils
                 cnt++;
             }
             FPos += cnt;
-            result = double.Parse(ScanStr);
+            result = double.Parse(ScanStr.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             return result;
         }
         public bool ParseBool(string aExp)
@@ -431,6 +442,7 @@ namespace CYBERO.Utils
             {
                 FExpression = aExp.Replace(" ", "");
                 FMax = FExpression.Length;
+                FPos = 0;
                 return ParseBoolExpression();
             }
             else

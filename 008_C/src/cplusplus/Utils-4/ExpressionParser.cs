@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -104,7 +105,8 @@ namespace CYBERO.Utils
         private string ReplaceParams(string aString)
         {
             string result = aString;
-            for (int i = 0; i < FParaNames.Count; i++)
+            // längere Namen zuerst, damit :SPEED nicht einen Teil von :SPEEDMAX ersetzt
+            foreach (int i in Enumerable.Range(0, FParaNames.Count).OrderByDescending(x => FParaNames[x].Length))
             {
                 result = StrReplace(result, FParaNames[i], FParaValues[i], StringComparison.OrdinalIgnoreCase);
             }
@@ -156,7 +158,7 @@ namespace CYBERO.Utils
                     {
                         Result = aString.Substring(0, iFuncStart);
                         Para = aString.Substring(iParaStart, (iParaEnd - iParaStart) + 1);
-                        Result += FParseFunctions[i].Fu(Para);
+                        Result += FParseFunctions[i].Fu(ParseFunctions(Para)); // innere Funktionen zuerst
                         Result += aString.Substring(iParaEnd + 2);
                         aString = Result;
                         retValue = true;
@@ -174,12 +176,12 @@ namespace CYBERO.Utils
             string[] ss;
             int i, cnt;
             string retVal = "";
-            fuEL = aParam.Split(new string[] { "in" }, StringSplitOptions.None);
+            fuEL = aParam.Split(new string[] { " in " }, StringSplitOptions.None);
             cnt = 0;
             if (fuEL.Length == 2)
             {
                 s = fuEL[0].Trim().Replace("\"", "");
-                fuEL[1] = fuEL[1].Replace("\"", "");
+                fuEL[1] = fuEL[1].Replace("\"", "").Trim().TrimStart('(').TrimEnd(')');
                 ss = fuEL[1].Split(';');
                 for (i = 0; i < ss.Length; i++)
                 {
@@ -205,12 +207,12 @@ namespace CYBERO.Utils
             ss = aParam.Split(';');
             for (i = 0; i < ss.Length; i++)
             {
-                if (double.TryParse(ss[i].Trim(), out rtmp))
+                if (double.TryParse(ss[i].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out rtmp))
                 {
                     r += rtmp;
                 }
             }
-            return r.ToString();
+            return r.ToString(CultureInfo.InvariantCulture);
         }
         string Fu_Max(string aParam)
         {
@@ -221,7 +223,7 @@ namespace CYBERO.Utils
             ss = aParam.Split(';');
             for (int i = 0; i < ss.Length; i++)
             {
-                if (double.TryParse(ss[i].Trim(), out double tmpdbl))
+                if (double.TryParse(ss[i].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double tmpdbl))
                 {
                     if (tmpdbl > r)
                     {
@@ -229,7 +231,7 @@ namespace CYBERO.Utils
                     }
                 }
             }
-            return r.ToString();
+            return r.ToString(CultureInfo.InvariantCulture);
         }
         string Fu_Min(string aParam)
         {
@@ -238,7 +240,7 @@ namespace CYBERO.Utils
             ss = aParam.Split(';');
             for (int i = 0; i < ss.Length; i++)
             {
-                if (double.TryParse(ss[i].Trim(), out double tmpdbl))
+                if (double.TryParse(ss[i].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double tmpdbl))
                 {
                     if (tmpdbl < r)
                     {
@@ -246,7 +248,7 @@ namespace CYBERO.Utils
                     }
                 }
             }
-            return r.ToString();
+            return r.ToString(CultureInfo.InvariantCulture);
         }
         string Fu_Avg(string aParam)
         {
@@ -258,14 +260,14 @@ namespace CYBERO.Utils
             {
                 for (int i = 0; i < ss.Length; i++)
                 {
-                    if (double.TryParse(ss[i].Trim(), out double tmpdbl))
+                    if (double.TryParse(ss[i].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double tmpdbl))
                     {
                         r += tmpdbl;
                     }
                 }
                 r = r / ss.Length;
             }
-            return r.ToString();
+            return r.ToString(CultureInfo.InvariantCulture);
         }
         string Fu_Last(string aParam)
         {
@@ -274,12 +276,12 @@ namespace CYBERO.Utils
             string[] ss;
             int i;
             double res;
-            fuEL = aParam.Split(new string[] { "in" }, StringSplitOptions.None);
+            fuEL = aParam.Split(new string[] { " in " }, StringSplitOptions.None);
             res = -1;
             if (fuEL.Length == 2)
             {
                 s = fuEL[0].Trim().Replace("\"", "");
-                fuEL[1] = fuEL[1].Replace("\"", "");
+                fuEL[1] = fuEL[1].Replace("\"", "").Trim().TrimStart('(').TrimEnd(')');
                 ss = fuEL[1].Split(';');
                 for (i = ss.Length - 1; i >= 0; i--)
                 {
@@ -297,9 +299,9 @@ namespace CYBERO.Utils
                 ss = aParam.Trim().Split(';');
                 if (ss.Length > 0)
                 {
-                    if (double.TryParse(ss[ss.Length - 1].Trim(), out double tmpdbl))
+                    if (double.TryParse(ss[ss.Length - 1].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double tmpdbl))
                     {
-                        return tmpdbl.ToString();
+                        return tmpdbl.ToString(CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -312,12 +314,12 @@ namespace CYBERO.Utils
             string[] ss;
             int i;
             double res;
-            fuEL = aParam.Split(new string[] { "in" }, StringSplitOptions.None);
+            fuEL = aParam.Split(new string[] { " in " }, StringSplitOptions.None);
             res = -1;
             if (fuEL.Length == 2)
             {
                 s = fuEL[0].Trim().Replace("\"", "");
-                fuEL[1] = fuEL[1].Replace("\"", "");
+                fuEL[1] = fuEL[1].Replace("\"", "").Trim().TrimStart('(').TrimEnd(')');
                 ss = fuEL[1].Split(';');
                 for (i = 0; i < ss.Length; i++)
                 {
@@ -335,9 +337,9 @@ namespace CYBERO.Utils
                 ss = aParam.Trim().Split(';');
                 if (ss.Length > 0)
                 {
-                    if (double.TryParse(ss[0].Trim(), out double tmpdbl))
+                    if (double.TryParse(ss[0].Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double tmpdbl))
                     {
-                        return tmpdbl.ToString();
+                        return tmpdbl.ToString(CultureInfo.InvariantCulture);
                     }
                 }
             }

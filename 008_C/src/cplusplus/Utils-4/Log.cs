@@ -187,14 +187,21 @@ namespace CYBERO.Utils
                         foreach (KeyValuePair<string,LogObjekt> ll in templocks)
                         {
                             LogObjekt ref_lock = ll.Value;
-                            lock (ref_lock.LockObj)
+                            try
                             {
-                                if (ref_lock.Cache.Length > 0)
+                                lock (ref_lock.LockObj)
                                 {
-                                    _WriteFile(ref_lock, ref_lock.Cache.ToString());
-                                    ref_lock.Cache.Clear();
-                                }
+                                    if (ref_lock.Cache.Length > 0)
+                                    {
+                                        _WriteFile(ref_lock, ref_lock.Cache.ToString());
+                                        ref_lock.Cache.Clear();
+                                    }
 
+                                }
+                            }
+                            catch (Exception)
+                            {
+                                // die anderen Fahrzeuge trotzdem schreiben
                             }
                         }
                     }

@@ -680,10 +680,11 @@ private async Task Rest_GetQueuedPackets()
         }
     }
 
-    private async Task Rest_setFirebaseToken(string aInfo)
+    private async Task<bool> Rest_setFirebaseToken(string aInfo)
     {
         var b = $"setPushInfo/{OwnGUID}?AppType={AppType.ToString()}";
-        await MakeRestCall_Put(b, aInfo);
+        var response = await MakeRestCall_Put(b, aInfo);
+        return response?.IsSuccessStatusCode == true;
     }
     private async Task Rest_sendData(string aDest, string aData)
     {
@@ -762,9 +763,9 @@ private async Task Rest_GetQueuedPackets()
             body = await x.Content.ReadAsStringAsync();
             if (byte.TryParse(body, out var code))
             {
+                // Status der Übertragung eines Ergebnisses: kein Ergebnis eines eigenen Aufrufs
                 var p = CrossPacket.CreateFunctionResult(OwnGUID, OwnGUID, aResultIdent, code,new Byte[0]);
                 WriteLog("Info", "ComCloudConnection.Rest_sendFunctionResult", "REST-Result: " + p.ToString(),11);
-                await ProcessPacketAsync(p);
             }
         }
     }
@@ -801,9 +802,9 @@ private async Task Rest_GetQueuedPackets()
                 var p= CrossPacket.CreatePushInformation(info2);
                 await SendPacketAsync(p);
             }
-            else
+            else if (!await Rest_setFirebaseToken(info2))
             {
-                await Rest_setFirebaseToken(info2);  
+                return; // nicht übertragen: beim nächsten Hello noch einmal
             }
             FcmData.Transferred= true;
         }

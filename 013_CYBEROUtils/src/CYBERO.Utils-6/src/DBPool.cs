@@ -270,7 +270,7 @@ namespace CYBERO.Utils
                 for (int i = 0; i < pool.Count; i++)
                 {
                     sb.Append("CnStr:\t");
-                    sb.Append(pool[i].ConnectionString);
+                    sb.Append(MaskConnectionString(pool[i].ConnectionString));
                     sb.Append("\tStatus:\t");
                     sb.Append(pool[i].State.ToString());
                     sb.AppendLine();
@@ -295,18 +295,24 @@ namespace CYBERO.Utils
                 int i = 0;
                 while (i < pool.Count)
                 {
-                    IDbConnection dbcon = pool[i];
+                    IDbConnection dbcon;
+                    DateTime ts;
+                    lock (LockArray)
+                    {
+                        dbcon = pool[i];
+                        ts = tsArray[i];
+                    }
                     
                     try
                     {
                         WriteLog("Debug", "DbPool.ResetDbPool", "Reset connection " + i.ToString(), LogLevels.DebugInfo1);
                         if (Monitor.TryEnter(dbcon, 1000))                        
                         {
-                            if ((tsArray[i].AddSeconds(CnTimeout) > DateTime.Now) || (CnTimeout <= 0))
+                            if ((ts.AddSeconds(CnTimeout) > DateTime.Now) || (CnTimeout <= 0))
                             {
                                 try
                                 {
-                                    LockArray[i] = true;
+                                    lock (LockArray) LockArray[i] = true;
                                     dbcon.Close();
                                     dbcon.ConnectionString = CnStr;
                                     dbcon.Open();
@@ -314,7 +320,7 @@ namespace CYBERO.Utils
                                 finally
                                 {
                                     Monitor.Exit(dbcon);
-                                    LockArray[i] = false;
+                                    lock (LockArray) LockArray[i] = false;
                                 }
                                 WriteLog("Debug", "DbPool.ResetDbPool", "Connection " + i.ToString() + " resetted", LogLevels.DebugInfo2);
                                 i++;
@@ -340,6 +346,7 @@ namespace CYBERO.Utils
                     catch (Exception e)
                     {
                         WriteLog("Error", "DbPool.ResetDbPool", e.Message + Environment.NewLine + e.StackTrace, LogLevels.ERROR);
+                        i++;
                     }
                 }
             }
@@ -417,28 +424,31 @@ namespace CYBERO.Utils
         public void RefreshAll()
         {
             int i = 0;
-            while (i < PoolList.Count)
+            lock (PoolList)
             {
-                WriteLog("Verbose", "DbPool.RefreshAll", "Refresh pool " + i.ToString(), LogLevels.Verbose1);
-                
-                DbPoolListItem p = PoolList[i];
-                if (p != null)
+                while (i < PoolList.Count)
                 {
-                    if (p.LastUse.AddSeconds(fReleaseTimeout) < DateTime.Now)
+                    WriteLog("Verbose", "DbPool.RefreshAll", "Refresh pool " + i.ToString(), LogLevels.Verbose1);
+                
+                    DbPoolListItem p = PoolList[i];
+                    if (p != null)
                     {
-                        p.dbpool.CloseConnections();
-                        PoolList.Remove(p);
-                        WriteLog("Verbose", "DbPool.RefreshAll", "DB pool released", LogLevels.Verbose1);
+                        if (p.LastUse.AddSeconds(fReleaseTimeout) < DateTime.Now)
+                        {
+                            p.dbpool.CloseConnections();
+                            PoolList.Remove(p);
+                            WriteLog("Verbose", "DbPool.RefreshAll", "DB pool released", LogLevels.Verbose1);
+                        }
+                        else
+                        {
+                            p.dbpool.ResetDbPool();
+                            WriteLog("Verbose", "DbPool.RefreshAll", "DB pool resetted", LogLevels.Verbose1);
+                            i++;
+                        }
                     }
                     else
-                    {
-                        p.dbpool.ResetDbPool();
-                        WriteLog("Verbose", "DbPool.RefreshAll", "DB pool resetted", LogLevels.Verbose1);
                         i++;
-                    }
                 }
-                else
-                    i++;
             }
         }
 

@@ -38,6 +38,9 @@ namespace CYBERO.Utils
 				String fname = "";
 				foreach(XmlNode n in lst)
 				{
+					// Kommentare und andere Knoten überspringen
+					if (!n.Name.ToUpper().Equals("SCRIPT") && !n.Name.ToUpper().Equals("IMPORT"))
+						continue;
 					Success = false;
 					// SQL-Skript
 					if (n.Name.ToUpper().Equals("SCRIPT"))
@@ -533,7 +536,7 @@ namespace CYBERO.Utils
 			if (aCol.Typ.Equals("string"))
 			{
 				sb.Append("'");
-				sb.Append(aCol.Value.Replace("'", "''").Replace("\\", "\\\\"));
+				sb.Append(aCol.Value.Replace("'", "''"));
 				sb.Append("'");
 			}
             else

@@ -478,6 +478,7 @@ namespace CYBERO.Utils
       {
         if (!Convert.IsDBNull(aReader[aField]))
         {
+          if (aReader[aField] is TimeSpan time) return time;
           DateTime d = Convert.ToDateTime(aReader[aField]);
           return d.TimeOfDay;
         }
@@ -499,6 +500,7 @@ namespace CYBERO.Utils
       {
         if (!Convert.IsDBNull(aRow[aField]))
         {
+          if (aRow[aField] is TimeSpan time) return time;
           DateTime d = Convert.ToDateTime(aRow[aField]);
           return d.TimeOfDay;
         }

@@ -268,7 +268,10 @@ namespace CYBERO.Utils
 				catch(Exception ex)
 				{
 					if(this.UseTransaktion)
+					{
 						this.Transaktion.Rollback();
+						this.Transaktion = null;
+					}
 					RaiseFehler("Ausführungsfehler: " + ex.Message,ex);
 				}
 				
@@ -290,7 +293,10 @@ namespace CYBERO.Utils
 				catch(Exception ex)
 				{
 					if(this.UseTransaktion)
+					{
 						this.Transaktion.Rollback();
+						this.Transaktion = null;
+					}
 					RaiseFehler("Ausführungsfehler: " + ex.Message,ex);
 				}
 				
@@ -312,7 +318,10 @@ namespace CYBERO.Utils
 				catch(Exception ex)
 				{
 					if(this.UseTransaktion)
+					{
 						this.Transaktion.Rollback();
+						this.Transaktion = null;
+					}
 					RaiseFehler("Ausführungsfehler: " + ex.Message,ex);
 				}
 				

@@ -161,6 +161,8 @@ namespace CYBERO.AutoUpdate
                                         Thread.Sleep(1000);
                                     }
                                 }
+                                else // der Dienst liefert den Teil nicht (z.B. abgelehnt): Download abbrechen
+                                    throw new Exception("Status " + GetMD5response.data.status.ToString() + " bei Part " + paketnr.ToString());
                             }
                         }//while pos<Len
                         WriteLog("Download abgeschlossen", 3);

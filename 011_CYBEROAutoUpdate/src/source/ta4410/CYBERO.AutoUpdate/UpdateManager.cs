@@ -99,7 +99,7 @@ namespace CYBERO.AutoUpdate
             BasePath = aSettings.BasePath;
             PaketPath = aSettings.PackagePath;
             TempPath = aSettings.WorkPath;
-            ClientPath = aSettings.BasePath;
+            ClientPath = aSettings.ClientPath;
             cnstr = aSettings.CnStr;
             DB_Type = aSettings.CnType;
             NoVersionCheck = aSettings.NoVersionCheck;

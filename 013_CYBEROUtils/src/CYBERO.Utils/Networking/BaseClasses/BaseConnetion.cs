@@ -89,6 +89,9 @@ namespace CYBERO.Utils.Networking
 
         public OnAbortConnectionDelegate OnAbortConnection;
 
+        // Name, unter dem der Server verbunden wurde (Prüfung seines Zertifikats)
+        protected string TargetHost = "";
+
         public BaseConnection()
         {
         }
@@ -101,7 +104,7 @@ namespace CYBERO.Utils.Networking
 
         public BaseConnection(TcpClient connection, long aConnectionID, string aSslCertFile) : this(connection, aConnectionID)
         {
-            if (File.Exists(aSslCertFile))
+            if (!String.IsNullOrEmpty(aSslCertFile))
             {
                 SslCertificateFile = aSslCertFile;
             }
@@ -109,7 +112,7 @@ namespace CYBERO.Utils.Networking
 
         public BaseConnection(TcpClient connection, long aConnectionID, string aSslCertFile, string aSslCertificatePwd) : this(connection, aConnectionID)
         {
-            if (File.Exists(aSslCertFile))
+            if (!String.IsNullOrEmpty(aSslCertFile))
             {
                 SslCertificateFile = aSslCertFile;
                 SslCertificatePwd = aSslCertificatePwd;
@@ -128,6 +131,7 @@ namespace CYBERO.Utils.Networking
             try
             {
                 Client = new TcpClient();
+                TargetHost = aHost;
                 try
                 {
                     LastConnected = DateTime.Now;
@@ -153,6 +157,7 @@ namespace CYBERO.Utils.Networking
             try
             {
                 Client = new TcpClient();
+                TargetHost = aHost;
                 try
                 {
                     LastConnected = DateTime.Now;
@@ -292,7 +297,7 @@ namespace CYBERO.Utils.Networking
                         }
                         else
                         {
-                            sslAuthTask = sslStream.AuthenticateAsClientAsync(((IPEndPoint)Client.Client.RemoteEndPoint!).Address.ToString());
+                            sslAuthTask = sslStream.AuthenticateAsClientAsync(TargetHost != "" ? TargetHost : ((IPEndPoint)Client.Client.RemoteEndPoint!).Address.ToString());
                         }
                         WriteLog("Debug", "BaseConnection.InitStream", "SSL auth task (" + sslAuthTask.Id + ") started in: " + (DateTime.Now - sslAuthStarted), LogLevels.DebugInfo1);
 
@@ -403,7 +408,7 @@ namespace CYBERO.Utils.Networking
                         }
                         else
                         {
-                            await sslStream.AuthenticateAsClientAsync(((IPEndPoint)Client.Client.RemoteEndPoint!).Address.ToString());
+                            await sslStream.AuthenticateAsClientAsync(TargetHost != "" ? TargetHost : ((IPEndPoint)Client.Client.RemoteEndPoint!).Address.ToString());
                         }
 
                         ClientStream = sslStream;
@@ -435,12 +440,8 @@ namespace CYBERO.Utils.Networking
         public bool ValidateClient(object sender, X509Certificate? certificate, X509Chain? chain, SslPolicyErrors sslPolicyErrors)
         {
             WriteLog("Debug", "BaseConnection.ValidateClient", sslPolicyErrors.ToString(), LogLevels.DebugInfo1);
-            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
-            {
-                return false;
-            }
-
-            return true;
+            // der Server verlangt kein Client-Zertifikat
+            return sslPolicyErrors == SslPolicyErrors.None || (IsServer && sslPolicyErrors == SslPolicyErrors.RemoteCertificateNotAvailable);
         }
 
         protected virtual bool ReadInput()

@@ -118,7 +118,10 @@ namespace CYBERO.Utils.Networking
                 {
                     WriteLog("Info", "BasePacketConnection.Process", "Send queued packet. Count: " + sendQueue.Count, LogLevels.DebugInfo1);
                     var packet = sendQueue.Dequeue();
-                    SendPacket(packet);
+                    if (!SendPacket(packet))
+                    {
+                        OnSendQueuedPacketFailed(packet);
+                    }
                 }
             }
             finally
@@ -304,7 +307,7 @@ namespace CYBERO.Utils.Networking
                 }
             }
 
-            return newpkg.Buffer.Length;
+            return Math.Min(newpkg.Buffer.Length, commandbuffer_len);
         }
     }
 }

@@ -121,7 +121,7 @@ namespace CYBERO.Zeiterfassung.Service
 					}
 					else
 					{
-						pause.Bis = activity.Bis;
+						pause.Bis = activity.Von;
 					}
 				}
 
