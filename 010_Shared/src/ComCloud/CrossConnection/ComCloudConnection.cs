@@ -764,8 +764,7 @@ private async Task Rest_GetQueuedPackets()
             if (byte.TryParse(body, out var code))
             {
                 // Status der Übertragung eines Ergebnisses: kein Ergebnis eines eigenen Aufrufs
-                var p = CrossPacket.CreateFunctionResult(OwnGUID, OwnGUID, aResultIdent, code,new Byte[0]);
-                WriteLog("Info", "ComCloudConnection.Rest_sendFunctionResult", "REST-Result: " + p.ToString(),11);
+                WriteLog("Info", "ComCloudConnection.Rest_sendFunctionResult", "REST-Result: " + aResultIdent + " -> " + code,11);
             }
         }
     }
