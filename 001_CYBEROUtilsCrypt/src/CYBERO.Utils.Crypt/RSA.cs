@@ -65,10 +65,10 @@ namespace CYBERO.Utils.Crypt
             {
                 byte[] lTemp = System.Text.Encoding.UTF8.GetBytes(aData);
                 byte[] rsadata = this.Crypt(lTemp);
-                byte[] lombined = new byte[rsadata.Length + 4];
-                Array.Copy(rsadata, 0, lombined, 0, rsadata.Length);
-                Array.Copy(System.BitConverter.GetBytes(lTemp.Length), 0, lombined, rsadata.Length, 4);
-                s = Convert.ToBase64String(lombined);
+                byte[] lCombined = new byte[rsadata.Length + 4];
+                Array.Copy(rsadata, 0, lCombined, 0, rsadata.Length);
+                Array.Copy(System.BitConverter.GetBytes(lTemp.Length), 0, lCombined, rsadata.Length, 4);
+                s = Convert.ToBase64String(lCombined);
             }
             return s;
         }
@@ -86,9 +86,9 @@ namespace CYBERO.Utils.Crypt
                 byte[] data = Convert.FromBase64String(aData);
                 byte[] temp = new byte[data.Length - 4];
                 Array.Copy(data, 0, temp, 0, temp.Length);
-                byte[] stillrsa = this.Crypt(temp);
-                int pointer = BitConverter.ToInt32(data, data.Length - 4);
-                s = System.Text.Encoding.UTF8.GetString(stillrsa, 0, pointer);
+                byte[] lDecrypted = this.Crypt(temp);
+                int lLength = BitConverter.ToInt32(data, data.Length - 4);
+                s = System.Text.Encoding.UTF8.GetString(lDecrypted, 0, lLength);
             }
             return s;
         }
