@@ -32,16 +32,16 @@ namespace CYBERO.Base
             int retVal = 0;
             string erg = "";
             string sql = "select first 1 version from CC$VERSION order by up_datum desc";
-            var cn = DbUtils.GetDbConnection(2, CnStr);
+            var cn = DbUtils.GetDbConnection(DbUtils.ctFirebird, CnStr);
             while (retVal != 1)
             {
                 try
                 {
                     cn.Open();
-                    var cmd = DbUtils.GetDbCommand(sql.ToString(), cn);
-                    object dummy = cmd.ExecuteScalar();
-                    if (dummy != null && !Convert.IsDBNull(dummy))
-                        erg = dummy.ToString();
+                    var cmd = DbUtils.GetDbCommand(sql, cn);
+                    object version = cmd.ExecuteScalar();
+                    if (version != null && !Convert.IsDBNull(version))
+                        erg = version.ToString();
                     retVal = 1;
                 }
                 catch (Exception f)
