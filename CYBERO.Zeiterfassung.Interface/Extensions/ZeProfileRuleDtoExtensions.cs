@@ -3,7 +3,7 @@ using CYBERO.Zeiterfassung.Models;
 
 namespace CYBERO.Zeiterfassung.Interface.Extensions
 {
-    public static class ZeProfileRuleExtensions
+    public static class ZeProfileRuleDtoExtensions
     {
         public static void CopyFrom(this ZeProfileRuleDto rule, IProfileRule aSource)
         {
