@@ -41,7 +41,7 @@ namespace CYBERO.ComCloud.EF
 
 		public async Task<ComsLoginResult> CheckLogin(BaseComCloudDbContext aDbContext, FunctionCallDescriptor aDescriptor, Access aAccess)
         {
-			ComsLoginResult result = new ComsLoginResult { Code = 24 };
+			ComsLoginResult result = new ComsLoginResult { Code = CrossPacket.frAccessDenied };
             if (aAccess == null)
             {
 				return result;
@@ -58,7 +58,7 @@ namespace CYBERO.ComCloud.EF
 				{
 					return result;
 				}
-				result.Code = 1;
+				result.Code = CrossPacket.frOK;
 				result.FahrerID = pairing.FahrerID;
 				result.HasLenkprotokoll = pairing.FlLenkprotokoll != 0;
 				result.HasFahrerakte = pairing.FlFahrerakte != 0;
@@ -73,7 +73,7 @@ namespace CYBERO.ComCloud.EF
                 }
                 if (settings.LocalAccessToken.ToUpper() == aAccess.local_access_token.ToUpper())
                 {
-					result.Code = 1;
+					result.Code = CrossPacket.frOK;
 					result.LocalLogin = true;
 					result.HasLenkprotokoll = true;
 					result.HasFahrerakte = true;
