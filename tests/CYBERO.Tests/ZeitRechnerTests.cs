@@ -2,7 +2,6 @@ using CYBERO.Zeiterfassung;
 using CYBERO.Zeiterfassung.Common;
 using CYBERO.Zeiterfassung.Extensions;
 using CYBERO.Zeiterfassung.Service.Entities;
-using CYBERO.Zeiterfassung_6.Common;
 using CYBERO.Zeiterfassung.Interface.Extensions;
 using CYBERO.Zeiterfassung.Interface.Models;
 

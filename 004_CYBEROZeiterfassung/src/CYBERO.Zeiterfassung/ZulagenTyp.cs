@@ -1,4 +1,4 @@
-namespace CYBERO.Zeiterfassung_6.Common
+namespace CYBERO.Zeiterfassung.Common
 {
     public enum ZulagenTyp
     {

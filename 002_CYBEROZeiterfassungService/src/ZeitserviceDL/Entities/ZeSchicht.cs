@@ -213,7 +213,7 @@ namespace CYBERO.Zeiterfassung.Service.Entities
             return loLand;
         }
 
-        public ISchichtZulage SetZulage(Zeiterfassung_6.Common.ZulagenTyp aZulageId, decimal aBetrag)
+        public ISchichtZulage SetZulage(ZulagenTyp aZulageId, decimal aBetrag)
         {
             var loZul = Zulagen.Where(e => e.ZulageId == (int) aZulageId).FirstOrDefault();
             if (loZul != null)
@@ -230,7 +230,7 @@ namespace CYBERO.Zeiterfassung.Service.Entities
             return loZul;
         }
 
-        public void DeleteZulage(Zeiterfassung_6.Common.ZulagenTyp aTyp)
+        public void DeleteZulage(ZulagenTyp aTyp)
         {
             var loZul = Zulagen.Where(e => e.ZulageId == (int)aTyp).FirstOrDefault();
             if (loZul != null)

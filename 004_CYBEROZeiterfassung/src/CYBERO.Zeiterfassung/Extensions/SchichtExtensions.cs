@@ -47,8 +47,8 @@ namespace CYBERO.Zeiterfassung.Extensions
             int elapsed = 0;
             foreach (var zeit in schicht.Zeiten)
             {
-                TimeSpan vergangenseZeit = zeit.Von - result;
-                elapsed = (int)vergangenseZeit.TotalMinutes;
+                TimeSpan vergangeneZeit = zeit.Von - result;
+                elapsed = (int)vergangeneZeit.TotalMinutes;
                 if (zeit.Typ == Zeittyp.Ruhepause)
                 {
                     if (zeit.Bis != null)
@@ -85,7 +85,7 @@ namespace CYBERO.Zeiterfassung.Extensions
         public static List<Zeitraum> GetArbeitszeiten(this ISchicht schicht)
         {
             var result = new List<Zeitraum> { };
-            DateTime Von = schicht.Von; ;
+            DateTime Von = schicht.Von;
             foreach (var zeit in schicht.Zeiten)
             {
                 if (zeit.Typ == Zeittyp.Ruhepause)

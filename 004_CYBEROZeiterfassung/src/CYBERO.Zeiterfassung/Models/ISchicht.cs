@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CYBERO.Zeiterfassung.Common;
-using CYBERO.Zeiterfassung_6.Common;
 
 namespace CYBERO.Zeiterfassung.Models
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CYBERO.Zeiterfassung.Extensions;
 using CYBERO.Zeiterfassung.Models;
-using CYBERO.Zeiterfassung_6.Common;
+using CYBERO.Zeiterfassung.Common;
 
 namespace CYBERO.Zeiterfassung
 {
@@ -19,19 +19,18 @@ namespace CYBERO.Zeiterfassung
             int? mehrzeit = (aSchicht.GetNettoDauer() - normalarbeitszeit);
             if(mehrzeit != null && mehrzeit > 0)
             {
-                DateTime? l_von = aSchicht.GetZeitpunkt(normalarbeitszeit);
-                von = l_von == null ? aSchicht.Bis : l_von;
+                von = aSchicht.GetZeitpunkt(normalarbeitszeit) ?? aSchicht.Bis;
             }
 
-            aSchicht.SetZeitgruppe(10, aSchicht.Von, von, normalarbeitszeit);
+            aSchicht.SetZeitgruppe((int)Zeitgruppen.Normalarbeitszeit, aSchicht.Von, von, normalarbeitszeit);
 
             if (mehrzeit != null && mehrzeit > 0)
             {
                 // Mehrzeit vorhanden, Normalarbeitszeit abgeschlossen
-                aSchicht.SetZeitgruppe(20, von, aSchicht.Bis, mehrzeit.GetValueOrDefault());
+                aSchicht.SetZeitgruppe((int)Zeitgruppen.UebstAllgemein, von, aSchicht.Bis, mehrzeit.GetValueOrDefault());
             }
             else {
-                aSchicht.SetZeitgruppe(20, null, null, mehrzeit.GetValueOrDefault());
+                aSchicht.SetZeitgruppe((int)Zeitgruppen.UebstAllgemein, null, null, mehrzeit.GetValueOrDefault());
             }
 
             ProcessRules(aSchicht);

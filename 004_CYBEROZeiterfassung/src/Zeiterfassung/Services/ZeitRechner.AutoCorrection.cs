@@ -15,7 +15,7 @@ namespace CYBERO.Zeiterfassung
             
             if (aSchicht.Laender.Count == 0 && aSchicht.Bis != null)
             {
-                aSchicht.AddLand(_profile.IsoCode, (DateTime)aSchicht.Von, (DateTime)aSchicht.Bis);
+                aSchicht.AddLand(_profile.IsoCode, aSchicht.Von, (DateTime)aSchicht.Bis);
             }
             else
             {

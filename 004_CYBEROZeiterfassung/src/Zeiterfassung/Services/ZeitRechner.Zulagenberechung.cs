@@ -1,6 +1,6 @@
 using System.Linq;
 using CYBERO.Zeiterfassung.Models;
-using CYBERO.Zeiterfassung_6.Common;
+using CYBERO.Zeiterfassung.Common;
 
 namespace CYBERO.Zeiterfassung
 {

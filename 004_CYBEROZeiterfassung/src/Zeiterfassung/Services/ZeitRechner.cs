@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using CYBERO.Zeiterfassung.Extensions;
 using CYBERO.Zeiterfassung.Models;
-using CYBERO.Zeiterfassung_6.Common;
+using CYBERO.Zeiterfassung.Common;
 
 namespace CYBERO.Zeiterfassung
 {
