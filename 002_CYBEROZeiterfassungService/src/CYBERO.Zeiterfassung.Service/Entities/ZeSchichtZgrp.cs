@@ -7,7 +7,7 @@ namespace CYBERO.Zeiterfassung.Service.Data.Configurations;
 /// <summary>
 ///     EF Core Mapping
 /// </summary>
-public class ZeSchichtZGrpConfiguration : IEntityTypeConfiguration<ZeSchichtZgrp>
+public class ZeSchichtZgrpConfiguration : IEntityTypeConfiguration<ZeSchichtZgrp>
 {
     /// <summary>
     ///     Configure method

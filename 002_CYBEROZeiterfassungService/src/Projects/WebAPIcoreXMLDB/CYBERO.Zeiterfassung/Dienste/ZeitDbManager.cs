@@ -28,7 +28,7 @@ namespace CYBERO.Zeiterfassung.Service
 
 		public async Task CalculateDriver(ZeitDbContext context, Fahrer fahrer)
 		{
-			var _start = DateTime.Now;
+			var start = DateTime.Now;
 			_logging.WriteLog(fahrer.Id.ToString(), "Info", "ZeitCalcService.CalculateDriver", $"Driver: {fahrer.FullName}", LogLevels.StatusMsg1);
 
 			DateTime calculateFrom = DateTime.MinValue;
@@ -96,7 +96,7 @@ namespace CYBERO.Zeiterfassung.Service
 			await context.SaveChangesAsync();
 
 			_logging.WriteLog(fahrer.Id.ToString(), "Info", "ZeitCalcService.CalculateDriver", $"finished", LogLevels.StatusMsg1);
-			_logging.WriteLog(fahrer.Id.ToString(), "Info", "ZeitCalcService.CalculateDriver", $"duration: {(DateTime.Now - _start).ToString()}", LogLevels.Performance);
+			_logging.WriteLog(fahrer.Id.ToString(), "Info", "ZeitCalcService.CalculateDriver", $"duration: {(DateTime.Now - start).ToString()}", LogLevels.Performance);
 		}
 
 		private List<WorkSchicht> DetectSchichtzeiten(Fahrer aFahrer, IConfigProfile aProfile, List<FahrerAktDetail> aActivities)
@@ -141,7 +141,7 @@ namespace CYBERO.Zeiterfassung.Service
 						// Pause zu schichtzeit addieren
 						if (schicht != null)
 						{
-							schicht.AddActivityZeit(2, pause_minuten);
+							schicht.AddActivityZeit((int)Zeitgruppen.Arbeit, pause_minuten);
 						}
 					}
 					else
@@ -209,7 +209,7 @@ namespace CYBERO.Zeiterfassung.Service
 			{
 				if (ws.Bis != null)
 				{
-					ws.SetActivityZeit(0, (int)((ws.Bis - ws.Von)?.TotalMinutes ?? 0) - ws.GetZeitgruppenZeit(1)- ws.GetZeitgruppenZeit(2) - ws.GetZeitgruppenZeit(3));
+					ws.SetActivityZeit((int)Zeitgruppen.Pause, (int)((ws.Bis - ws.Von)?.TotalMinutes ?? 0) - ws.GetZeitgruppenZeit((int)Zeitgruppen.Bereitschaft) - ws.GetZeitgruppenZeit((int)Zeitgruppen.Arbeit) - ws.GetZeitgruppenZeit((int)Zeitgruppen.Lenkzeit));
 				}
 			}
 
@@ -297,7 +297,7 @@ namespace CYBERO.Zeiterfassung.Service
 				if (pause.TotalMinutes > aProfile.MinPause)
 				{
 					aBaseSchicht.AddZeit(Zeittyp.RZP_NACHT, aBaseSchicht.Bis.Value, aAddSchicht.Von);
-					ISchichtZgrp zgrp = aBaseSchicht.GetZeitgruppe(0, true);
+					ISchichtZgrp zgrp = aBaseSchicht.GetZeitgruppe((int)Zeitgruppen.Pause, true);
 					if (zgrp != null)
 					{
 						zgrp.Dauer += (int)pause.TotalMinutes;
@@ -415,9 +415,9 @@ namespace CYBERO.Zeiterfassung.Service
 			int tries = 0;
 			const int maxTries = 3;
 
-			var aDbSchichtID = 0;
+			var dbSchichtID = 0;
 			ZeSchicht? retValue = null;
-			while (aDbSchichtID == 0 && tries < maxTries)
+			while (dbSchichtID == 0 && tries < maxTries)
 			{
 				tries++;
 				using (var transaction = await context.Database.BeginTransactionAsync(IsolationLevel.Snapshot))
@@ -425,11 +425,11 @@ namespace CYBERO.Zeiterfassung.Service
 					try
 					{
 						bool isnew = false;
-						ZeSchicht? aSchichtInDb = null;
+						ZeSchicht? schichtInDb = null;
 
 						if (aSchicht.Id > 0)
 						{
-							aSchichtInDb = await context.ZeSchicht
+							schichtInDb = await context.ZeSchicht
 								.Where(e => e.Id == aSchicht.Id)
 								.Include(e => e.Zeitgruppen.Where(z => z.Deleted == null))
 								.Include(e => e.Zulagen.Where(z => z.Deleted == null))
@@ -439,54 +439,54 @@ namespace CYBERO.Zeiterfassung.Service
 								.AsSplitQuery()
 								.FirstOrDefaultAsync();
 						}
-						if (aSchichtInDb == null)
+						if (schichtInDb == null)
 						{
-							aSchichtInDb = new ZeSchicht();
+							schichtInDb = new ZeSchicht();
 							if (aFahrerID.HasValue)
 							{
-								aSchichtInDb.FahrerId = aFahrerID.Value;
+								schichtInDb.FahrerId = aFahrerID.Value;
 							}
 							isnew = true;
 						}
 						else
 						{
-							aSchichtInDb.RowVersion++;
+							schichtInDb.RowVersion++;
 						}
-						aSchichtInDb.FromSource(aSchicht);
+						schichtInDb.FromSource(aSchicht);
 						if (aFahrerID.HasValue)
 						{
-							aSchichtInDb.EditFahrerId = aFahrerID;
+							schichtInDb.EditFahrerId = aFahrerID;
 						}
 
-						foreach (var x in aSchichtInDb.Zeiten)
+						foreach (var x in schichtInDb.Zeiten)
 						{
 							if (x.Id < 0)
 							{
 								x.Id = 0;
 							}
 						}
-						foreach (var x in aSchichtInDb.Zeitgruppen)
+						foreach (var x in schichtInDb.Zeitgruppen)
 						{
 							if (x.Id < 0)
 							{
 								x.Id = 0;
 							}
 						}
-						foreach (var x in aSchichtInDb.Zulagen)
+						foreach (var x in schichtInDb.Zulagen)
 						{
 							if (x.Id < 0)
 							{
 								x.Id = 0;
 							}
 						}
-						foreach (var x in aSchichtInDb.Laender)
+						foreach (var x in schichtInDb.Laender)
 						{
 							if (x.Id < 0)
 							{
 								x.Id = 0;
 							}
 						}
-						foreach (var x in aSchichtInDb.Fahrzeuge)
+						foreach (var x in schichtInDb.Fahrzeuge)
 						{
 							if (x.Id < 0)
 							{
@@ -496,16 +496,16 @@ namespace CYBERO.Zeiterfassung.Service
 
 						if (isnew == true)
 						{
-							await context.ZeSchicht.AddAsync(aSchichtInDb);
+							await context.ZeSchicht.AddAsync(schichtInDb);
 						}
 
 						await context.SaveChangesAsync();
 
-						await ClearAttachments(context, aSchichtInDb);
+						await ClearAttachments(context, schichtInDb);
 
 						await transaction.CommitAsync();
-						aDbSchichtID = aSchichtInDb.Id;
-						aSchichtInDb = null;
+						dbSchichtID = schichtInDb.Id;
+						schichtInDb = null;
 					}
 					catch (DbUpdateConcurrencyException ex)
 					{
@@ -520,7 +520,7 @@ namespace CYBERO.Zeiterfassung.Service
 							_logging.WriteLog("Warning", "ZeitDbManager.SetSchicht", $"Update conflict -> skip", LogLevels.StatusMsg1);
 							if (aSchicht.Id > 0)
 							{
-								aDbSchichtID = aSchicht.Id;
+								dbSchichtID = aSchicht.Id;
 							}
 						}
 
@@ -541,11 +541,11 @@ namespace CYBERO.Zeiterfassung.Service
 				}
 			}
 
-			if (aDbSchichtID > 0)
+			if (dbSchichtID > 0)
 			{
 				retValue = await context.ZeSchicht
 								.AsNoTracking()
-								.Where(e => e.Id == aDbSchichtID)
+								.Where(e => e.Id == dbSchichtID)
 								.Include(e => e.Zeitgruppen.Where(z => z.Deleted == null))
 								.Include(e => e.Zulagen.Where(z => z.Deleted == null))
 								.Include(e => e.Zeiten.Where(z => z.Deleted == null))
