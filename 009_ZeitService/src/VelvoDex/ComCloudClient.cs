@@ -14,6 +14,8 @@ using CYBERO.ComCloud.EF;
 using CYBERO.ComCloud.EF.Data;
 using CYBERO.ComCloud.EF.Models;
 using CYBERO.Utils;
+using CYBERO.Zeiterfassung;
+using CYBERO.Zeiterfassung.Interface;
 using CYBERO.Zeiterfassung.Interface.Common;
 using CYBERO.Zeiterfassung.Interface.Models;
 using CYBERO.Zeiterfassung.Models;
@@ -36,14 +38,14 @@ namespace VelvoDex
         {
             bool result = base.Init();
 
-            _connection.RegisterFunction("Zeiterfassung_GetSchicht", On_GetSchichtRequest, null);
-            _connection.RegisterFunction("Zeiterfassung_SetSchicht", On_SetSchichtRequest, null);
-            _connection.RegisterFunction("Zeiterfassung_GetProfile", On_GetProfileRequest, null);
+            _connection.RegisterFunction(ZeiterfassungFunctions.CmdGetSchicht, On_GetSchichtRequest, null);
+            _connection.RegisterFunction(ZeiterfassungFunctions.CmdSetSchicht, On_SetSchichtRequest, null);
+            _connection.RegisterFunction(ZeiterfassungFunctions.CmdGetProfile, On_GetProfileRequest, null);
 
-            _connection.RegisterFunction("Zeiterfassung_GetReports", On_GetSchichtReports, null);
+            _connection.RegisterFunction(ZeiterfassungFunctions.CmdGetReports, On_GetSchichtReports, null);
 
-            _connection.RegisterFunction("Zeiterfassung_AddAttachment", On_AddSchichtAttachment, null);
-            _connection.RegisterFunction("Zeiterfassung_GetAttachment", On_GetSchichtAttachment, null);
+            _connection.RegisterFunction(ZeiterfassungFunctions.CmdAddSchichtAttachment, On_AddSchichtAttachment, null);
+            _connection.RegisterFunction(ZeiterfassungFunctions.CmdGetSchichtAttachment, On_GetSchichtAttachment, null);
             
             _connection.RegisterFunction("GenerateReport", null, On_GenerateReportResponse);
 
@@ -81,7 +83,7 @@ namespace VelvoDex
                 var response = new GetSchichtResponse();
                 response.Data.AddRange(schichten);
 
-                await _connection.SendFunctionResult(aDescriptor, 1, response);
+                await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK, response);
             });
         }
 
@@ -101,11 +103,11 @@ namespace VelvoDex
                 response.SourceSchichtId = source_schicht.Id;
                 response.Schicht = res_schicht?.Adapt<ZeSchichtDto>();
 
-                await _connection.SendFunctionResult(aDescriptor, 1, response);
+                await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK, response);
 
-                if (source_schicht.Source == 20)
+                if (source_schicht.Source == (int)ZeiterfassungSources.LpFahrerApp)
                 {
-                    if (res_schicht != null ? res_schicht.FlFixiert != 0 : false)
+                    if (res_schicht != null && res_schicht.FlFixiert != 0)
                     {
                         if (fahrer_id != null)
                         {
@@ -139,7 +141,7 @@ namespace VelvoDex
                 {
                     if (lres.FahrerID != null)
                     {
-                        if (schicht.Source == 20 && schicht.FlFixiert != 0)
+                        if (schicht.Source == (int)ZeiterfassungSources.LpFahrerApp && schicht.FlFixiert != 0)
                         {
                             await Request_LpGeneration(lres.FahrerID.GetValueOrDefault(), schicht.Id, request.Access.access_token);
                             await Task.Delay(1000);
@@ -147,7 +149,7 @@ namespace VelvoDex
                     }
                 }
 
-                await _connection.SendFunctionResult(aDescriptor, 1, "");
+                await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK, "");
             });
         }
 
@@ -160,19 +162,17 @@ namespace VelvoDex
                 if (lres.FahrerID == null)
                 {
                     // no profile available for calling user
-                    await _connection.SendFunctionResult(aDescriptor, 21, "");
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frInvalidParameters, "");
                     return;
                 }
 
-                IConfigProfile configProfile = new ZeConfigProfile();
-
                 ZeitDbManager manager = new ZeitDbManager(Logging);
-                configProfile = await manager.GetConfigProfile(zcontext, lres.FahrerID.Value);
+                IConfigProfile configProfile = await manager.GetConfigProfile(zcontext, lres.FahrerID.Value);
 
                 GetProfileResponse response = new GetProfileResponse();
                 response.Profile = configProfile.Adapt<ZeProfileDto>();
 
-                await _connection.SendFunctionResult(aDescriptor, 1, response);
+                await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK, response);
             });
         }
 
@@ -211,7 +211,7 @@ namespace VelvoDex
                 catch (Exception ex)
                 {
                     Logging?.WriteLog("Error", "ComCloudClient.On_AddSchichtAttachment", ex.Message + Environment.NewLine + ex.StackTrace, LogLevels.ERROR);
-                    await _connection.SendFunctionResult(aDescriptor, 23, "");
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frErrorOnProcessing, "");
                     return;
                 }
 
@@ -240,11 +240,11 @@ namespace VelvoDex
                 {
                     await transaction.RollbackAsync();
                     Logging?.WriteLog("Error", "ComCloudClient.On_AddSchichtAttachment", ex.Message + Environment.NewLine + ex.StackTrace, LogLevels.ERROR);
-                    await _connection.SendFunctionResult(aDescriptor, 23, "");
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frErrorOnProcessing, "");
                     return;
                 }
 
-                await _connection.SendFunctionResult(aDescriptor, (byte)1, new AddAttachmentResponse()
+                await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK, new AddAttachmentResponse()
                 {
                     SchichtId = request.Params.SchichtId,
                     ZulageId = request.Params.ZulageId
@@ -272,7 +272,7 @@ namespace VelvoDex
                 if (assignment == null)
                 {
                     // not found
-                    await _connection.SendFunctionResult(aDescriptor, 1,
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK,
                         new GetAttachmentResponse()
                         {
                             Status = 0    // not found
@@ -288,7 +288,7 @@ namespace VelvoDex
                 if (attachment == null)
                 {
                     // not found (dead link)
-                    await _connection.SendFunctionResult(aDescriptor, 1,
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK,
                         new GetAttachmentResponse()
                         {
                             Status = 0    // not found
@@ -300,7 +300,7 @@ namespace VelvoDex
                 {
                     byte[] bytes = await File.ReadAllBytesAsync(attachment.Dateiname);
 
-                    await _connection.SendFunctionResult(aDescriptor, 1,
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frOK,
                         new GetAttachmentResponse()
                         {
                             Status = 1,    // ok
@@ -313,7 +313,7 @@ namespace VelvoDex
                 catch (Exception ex)
                 {
                     Logging.WriteLog("Error", "ComCloudClient.On_GetSchichtAttachment", ex.Message + Environment.NewLine + ex.StackTrace, LogLevels.ERROR);
-                    await _connection.SendFunctionResult(aDescriptor, 23, "");
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frErrorOnProcessing, "");
                 }
             });
         }
@@ -324,7 +324,7 @@ namespace VelvoDex
             T? request = ParseRequest<T>(aDescriptor);
             if (request == null)
             {
-                await _connection.SendFunctionResult(aDescriptor, 21, "");    // invalid arguments
+                await _connection.SendFunctionResult(aDescriptor, CrossPacket.frInvalidParameters, "");    // invalid arguments
                 return;
             }
 
@@ -335,7 +335,7 @@ namespace VelvoDex
 
                 ComsLoginResult login_res = await CheckLogin(context, aDescriptor, request.Access);
 
-                if (login_res.Code != 1)    // not logged in?
+                if (login_res.Code != CrossPacket.frOK)    // not logged in?
                 {
                     await _connection.SendFunctionResult(aDescriptor, login_res.Code, "");
                     return;
@@ -343,7 +343,7 @@ namespace VelvoDex
 
                 if (!login_res.HasZeiterfassung && !login_res.HasLenkprotokoll)
                 {
-                    await _connection.SendFunctionResult(aDescriptor, 25, "");    // inssuficient license rights
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frNoPermission, "");    // insufficient license rights
                     return;
                 }
 
@@ -359,7 +359,7 @@ namespace VelvoDex
                         Logging?.WriteLog("Error", "ComCloudClient.DefaultHandler", ex.InnerException.Message + Environment.NewLine + ex.InnerException.StackTrace, LogLevels.ERROR);
                     }
 
-                    await _connection.SendFunctionResult(aDescriptor, 23, "");                          // unexpected error
+                    await _connection.SendFunctionResult(aDescriptor, CrossPacket.frErrorOnProcessing, "");                          // unexpected error
                 }
             }
         }
@@ -368,13 +368,13 @@ namespace VelvoDex
         {
             Logging?.WriteLog("Info", "ComCloudClient.On_GenerateReportResponse", $"called (StatusCode: {aDescriptor.StatusCode})", LogLevels.StatusMsg1);
 
-            if (aDescriptor.StatusCode == 1)
+            if (aDescriptor.StatusCode == CrossPacket.frOK)
             {
                 try
                 {
                     if (aCalledFunction.Options.TagString == "Lenkprotokoll")
                     {
-                        var request = JsonSerializer.Deserialize<List<VelvoDex.Models.GenerateReportResponse>>(aDescriptor.GetDataString(),
+                        var request = JsonSerializer.Deserialize<List<GenerateReportResponse>>(aDescriptor.GetDataString(),
                             new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseUpper });
 
                         if (request != null && (request.Count >= 1))
@@ -392,7 +392,7 @@ namespace VelvoDex
 
         private async Task Request_LpGeneration(int aFahrerID, int aSchichtID, string aAccessToken)
         {
-            var request = new VelvoDex.Models.GenerateReportRequest();
+            var request = new GenerateReportRequest();
             request.report_id = 6001;
             request.access.access_token = aAccessToken;
 
@@ -431,7 +431,7 @@ $@"{{
             FahrerAppRequestEnvelope<ZeSchichtDto> envelope = new FahrerAppRequestEnvelope<ZeSchichtDto>(aSchicht);
             string json = JsonSerializer.Serialize(envelope);
 
-            await SendFahrerAppNotification(aContext, aFahrerID, aExcludeEndpoint, "Zeiterfassung_NotifySchichtChanged", json);
+            await SendFahrerAppNotification(aContext, aFahrerID, aExcludeEndpoint, ZeiterfassungFunctions.NotifySchichtChanged, json);
         }
 
         private async Task Notify_SchichtReportChanged(int aSchichtID, string aContent)
@@ -456,7 +456,7 @@ $@"{{
 
                 string json = JsonSerializer.Serialize(payload);
 
-                await SendFahrerAppNotificationA(context, entity.FahrerId, "", "Zeiterfassung_NotifySchichtReportChanged", json);
+                await SendFahrerAppNotificationA(context, entity.FahrerId, "", ZeiterfassungFunctions.NotifySchichtReportChanged, json);
             }
         }
 
@@ -472,7 +472,7 @@ $@"{{
 
             string json = JsonSerializer.Serialize(payload);
 
-            await SendFahrerAppNotification(aContext, aFahrerID, aExcludeEndpoint, "Zeiterfassung_NotifySchichtAttachmentAdded", json);
+            await SendFahrerAppNotification(aContext, aFahrerID, aExcludeEndpoint, ZeiterfassungFunctions.NotifySchichtAttachmentAdded, json);
         }
     }
 }

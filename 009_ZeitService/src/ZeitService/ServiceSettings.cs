@@ -17,8 +17,8 @@ namespace VelvoDex
 
             CheckDelay = Convert.ToInt32( ReadConfigParam("CheckDelay", CheckDelay) );
 
-            string ath = System.IO.Path.Combine(ProgramDataPath, "Attachments");
-            AttachmentPath = ReadConfigParam("AttachmentPath", ath).ToString() ?? ath;
+            string defaultPath = System.IO.Path.Combine(ProgramDataPath, "Attachments");
+            AttachmentPath = ReadConfigParam("AttachmentPath", defaultPath).ToString() ?? defaultPath;
         }
 
         public override string ToString()
