@@ -21,7 +21,7 @@ public sealed class ZeitServiceFixture : IDisposable
     public ZeitServiceFixture()
     {
         Relay = ComCloudServiceTests.StartService();
-        Zeit = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 3600 });
+        Zeit = new ProgramRun("ZeitService", "ZeitService", new() { ["CheckDelay"] = 3600 });
         string db = ZeitServiceTests.CreateDb(Zeit);
         ProgramRun.Sql(db, @"
 INSERT INTO ZE_CONFIG_PROFILE VALUES (1, 'Testprofil', 420, 15, 2400, 480, 480, 480, 480, 480, 0, 0, 2, 1, 180, NULL, 180);

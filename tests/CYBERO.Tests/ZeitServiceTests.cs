@@ -10,14 +10,14 @@ INSERT INTO FAHRER VALUES (1,'Max','Muster',-1,1,NULL);";
     internal static string CreateDb(ProgramRun aRun)
     {
         string db = Path.Combine(aRun.Dir, "zeitservice.db");
-        ProgramRun.Sql(db, File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "009_ZeitService", "zeitservice.sql")) + Stammdaten);
+        ProgramRun.Sql(db, File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "ZeitService", "zeitservice.sql")) + Stammdaten);
         return db;
     }
 
     [Fact]
     public void CalculatesShiftsOfDrivers_AndMergesLaterActivitiesIntoTheLastShift()
     {
-        using var run = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 1, ["ComsConnectMode"] = 0 });
+        using var run = new ProgramRun("ZeitService", "ZeitService", new() { ["CheckDelay"] = 1, ["ComsConnectMode"] = 0 });
         string db = CreateDb(run);
         ProgramRun.Sql(db, @"
 INSERT INTO FAHRER VALUES (2,'Eva','Extern',0,1,NULL);
@@ -55,7 +55,7 @@ public class ZeitServiceCalculationTests
     [Fact]
     public void IgnoredTimeAndTheGapAfterIt_MakeOnePause_ThatEndsWhereTheNextActivityStarts()
     {
-        using var run = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 1, ["ComsConnectMode"] = 0 });
+        using var run = new ProgramRun("ZeitService", "ZeitService", new() { ["CheckDelay"] = 1, ["ComsConnectMode"] = 0 });
         string db = ZeitServiceTests.CreateDb(run);
         ProgramRun.Sql(db, @"
 INSERT INTO FAHRER_AKT_DETAIL (FAHRER_ID, REC_DATUM_START_UTC, REC_DATUM_ENDE_UTC, ACTIVITY, STECKPLATZ, STATUS, KARTENSTATUS) VALUES
@@ -71,7 +71,7 @@ INSERT INTO FAHRER_AKT_DETAIL (FAHRER_ID, REC_DATUM_START_UTC, REC_DATUM_ENDE_UT
     [Fact]
     public void AFailingCalculation_WaitsForTheNextCheckBeforeItTriesAgain()
     {
-        using var run = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 60, ["ComsConnectMode"] = 0 });
+        using var run = new ProgramRun("ZeitService", "ZeitService", new() { ["CheckDelay"] = 60, ["ComsConnectMode"] = 0 });
         File.WriteAllBytes(Path.Combine(run.Dir, "zeitservice.db"), []);
 
         run.Start();
@@ -92,7 +92,7 @@ public class ZeitServiceRestTests
     {
         using var relay = ComCloudServiceTests.StartService();
         ProgramRun.Sql(Path.Combine(relay.Dir, "comcloud.db"), "insert into endpoint (ident, app_type) values ('ZeitService', 2), ('APP-R', 3)");
-        using var zeit = new ProgramRun("009_ZeitService", "ZeitService", new() { ["CheckDelay"] = 3600, ["ComsConnectMode"] = 4 });
+        using var zeit = new ProgramRun("ZeitService", "ZeitService", new() { ["CheckDelay"] = 3600, ["ComsConnectMode"] = 4 });
         ProgramRun.Sql(ZeitServiceTests.CreateDb(zeit), @"
 INSERT INTO COMS_PAIRING VALUES (1, 'pair-1', 1, 1, 1, 0, 1);
 INSERT INTO COMS_PAIRING_DETAIL VALUES (1, 1, 'APP-R', 'tok-r');
