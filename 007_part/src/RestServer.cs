@@ -95,7 +95,7 @@ namespace ComCloudService
 
             webApp.MapPost("/confirmReceipt/{aSource}/{aDest}/{aResultIdent}", (string aSource, string aDest, string aResultIdent, int aOriginalPacket, ulong aMessageID) => {
                 WriteLog("Debug", "POST/confirmReceipt", "Receiver: " + aDest +" Message: "+ aMessageID.ToString()+" ("+aResultIdent+")", LogLevels.StatusMsg3);
-                if (aOriginalPacket == 52 || aOriginalPacket == 62) // only send Confirmation as HBF result in this case
+                if (aOriginalPacket == CrossPacket.cmdCallOnEndpointAsync || aOriginalPacket == CrossPacket.cmdCallOnEndpointQueued) // only send Confirmation as HBF result in this case
                 {
                     CrossPacket packet = CrossPacket.CreateFunctionResultAsync(aSource, aDest, aResultIdent, (byte)ResultCodes.rcConfirmation, new byte[0]);
                     clientRegister.RedirectPacket(packet, true, true);
