@@ -13,13 +13,13 @@ public class ComCloudInstanceTests
         using var con = new NpgsqlConnection(PgCnStr);
         con.Open();
         new NpgsqlCommand("DROP TABLE IF EXISTS endpoint, packet_queue, coms_settings, service_instance;" +
-            File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "007_part", "comcloud_postgres.sql")), con).ExecuteNonQuery();
+            File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "ComCloudService", "comcloud_postgres.sql")), con).ExecuteNonQuery();
     }
 
     private static ProgramRun StartInstance(Dictionary<string, object?> aSettings)
     {
-        var run = new ProgramRun("007_part", "ComCloudService", aSettings);
-        ProgramRun.Sql(Path.Combine(run.Dir, "comcloud.db"), File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "007_part", "comcloud.sql")));
+        var run = new ProgramRun("ComCloudService", "ComCloudService", aSettings);
+        ProgramRun.Sql(Path.Combine(run.Dir, "comcloud.db"), File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "ComCloudService", "comcloud.sql")));
         run.Start();
         Assert.True(ProgramRun.WaitFor(() => run.Output.Contains("Now listening on")), run.Output);
         return run;

@@ -8,8 +8,8 @@ public class ComCloudServiceTests
 {
     internal static ProgramRun StartService(Dictionary<string, object?>? aSettings = null)
     {
-        var run = new ProgramRun("007_part", "ComCloudService", aSettings ?? new());
-        ProgramRun.Sql(Path.Combine(run.Dir, "comcloud.db"), File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "007_part", "comcloud.sql")));
+        var run = new ProgramRun("ComCloudService", "ComCloudService", aSettings ?? new());
+        ProgramRun.Sql(Path.Combine(run.Dir, "comcloud.db"), File.ReadAllText(Path.Combine(ProgramRun.RepoRoot, "ComCloudService", "comcloud.sql")));
         run.Start();
         Assert.True(ProgramRun.WaitFor(() => run.Output.Contains("Now listening on")), run.Output);
         return run;
