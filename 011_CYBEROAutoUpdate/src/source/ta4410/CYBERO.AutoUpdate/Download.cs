@@ -145,8 +145,8 @@ namespace CYBERO.AutoUpdate
                                             dbg_info = "0x24";
                                             if (GetMD5response.data.fertig == 1) Neu = true;
                                             dbg_info = "0x25";
-                                            if (pos % 1048576 == 0) //ca alle 1x MB
-                                                WriteLog((pos / 1048576).ToString() + " MB geladen", 4);
+                                            if (pos % LogPaketSize == 0) //ca alle 1x MB
+                                                WriteLog((pos / LogPaketSize).ToString() + " MB geladen", 4);
                                             dbg_info = "0x26";
                                             if (OnProgress != null)
                                                 OnProgress(Index, pos, Len);

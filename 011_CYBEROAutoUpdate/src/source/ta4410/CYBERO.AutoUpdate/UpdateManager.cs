@@ -7,6 +7,7 @@ using System.Configuration;
 
 using CYBERO.Delegates;
 using CYBERO.Base;
+using CYBERO.Utils;
 
 namespace CYBERO.AutoUpdate
 {
@@ -49,7 +50,7 @@ namespace CYBERO.AutoUpdate
         public string TempPath = "";
         public string ClientPath = "";
         public String cnstr = "";
-        public int DB_Type = 2;
+        public int DB_Type = DbUtils.ctFirebird;
         public string ExeVersion = "";
         public bool DoServiceHandling = true;
         public bool NoVersionCheck = false;
@@ -91,7 +92,7 @@ namespace CYBERO.AutoUpdate
             if (ConfigurationSettings.AppSettings["DB_TYPE"] != null)
                 DB_Type = Convert.ToInt32(ConfigurationSettings.AppSettings["DB_TYPE"]);
             else
-                DB_Type = 2;
+                DB_Type = DbUtils.ctFirebird;
         }
 
         public UpdateManager(AutoUpdateSettings aSettings)
