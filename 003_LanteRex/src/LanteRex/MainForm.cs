@@ -38,7 +38,7 @@ namespace LanteRex
 		private int LogLevel = 1;
 		private object lockLog = new object();
 		private string CnStr = "";
-		private int DB_Type = 2;
+		private int DB_Type = DbUtils.ctFirebird;
 		private string start_app = "";
 		private string lock_path = "";
 		private bool check_con = false;
@@ -109,7 +109,7 @@ namespace LanteRex
 				if (ConfigurationSettings.AppSettings["DB_TYPE"] != null)
 					DB_Type = Convert.ToInt32(ConfigurationSettings.AppSettings["DB_TYPE"]);
 				else
-					DB_Type = 2;
+					DB_Type = DbUtils.ctFirebird;
 
 				if (ConfigurationSettings.AppSettings["EXE_VERSION"] != null)
 					ExeVersion = ConfigurationSettings.AppSettings["EXE_VERSION"];
@@ -417,7 +417,7 @@ namespace LanteRex
 				StringBuilder Cmd = new StringBuilder();
 
 				IDbConnection con = DbUtils.GetDbConnection(DB_Type, CnStr);
-				IDbCommand command = null; ;
+				IDbCommand command = null;
 
 				try
 				{

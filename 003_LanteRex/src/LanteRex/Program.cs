@@ -13,7 +13,7 @@ namespace LanteRex
           string version = "";
           string lang = "en-GB";
           bool script = false;
-          string script_base = "";
+          string script_file = "";
           // Parameter /BASEPATH <C:\SELNERO>
           string basePath = "";
           // Parameter /TEMPPATH <C:\TEMP>
@@ -67,7 +67,7 @@ namespace LanteRex
             {
               script = true;
               if (args.Length > i + 1)
-                 script_base = args[i+1];
+                 script_file = args[i+1];
               i++;
             }
             else if (args[i].ToUpper().Equals("/BASEPATH"))
@@ -95,7 +95,7 @@ namespace LanteRex
             Application.Run(frm);
           else
           {
-            frm.Updater.AddUpdateScript(script_base);
+            frm.Updater.AddUpdateScript(script_file);
             // Start Updatethread
             frm.Updater.StartUpdate();
             // Warte auf Beendigung
