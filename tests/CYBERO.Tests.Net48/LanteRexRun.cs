@@ -54,12 +54,12 @@ namespace CYBERO.Tests.Net48
             return dir;
         }
 
-        /// <summary>Eine neue Firebird-Datenbank mit dem Schema von LanteRex (003_LanteRex/lanterex.sql), dann aSql</summary>
+        /// <summary>Eine neue Firebird-Datenbank mit dem Schema von LanteRex (LanteRex/lanterex.sql), dann aSql</summary>
         public static string CreateDatabase(params string[] aSql)
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "CYBERO.slnx"))) dir = dir.Parent;
-            string schema = string.Join("\n", File.ReadAllLines(Path.Combine(dir.FullName, "003_LanteRex", "lanterex.sql")).Where(l => !l.StartsWith("--")));
+            string schema = string.Join("\n", File.ReadAllLines(Path.Combine(dir.FullName, "LanteRex", "lanterex.sql")).Where(l => !l.StartsWith("--")));
             return Firebird.CreateDatabase(schema.Split(';').Where(s => s.Trim() != "").Concat(aSql).ToArray());
         }
 
