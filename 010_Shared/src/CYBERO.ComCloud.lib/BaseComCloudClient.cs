@@ -82,11 +82,10 @@ namespace CYBERO.ComCloud
         }
         protected virtual void OnFunctionCalledDefault(FunctionCallDescriptor aDescriptor)
         {
-            _connection.SendFunctionResult(aDescriptor.Source, aDescriptor.ResultIdent, 0x14, new byte[0]);
+            _connection.SendFunctionResult(aDescriptor.Source, aDescriptor.ResultIdent, CrossPacket.frUnknownFunction, new byte[0]);
         }
         protected virtual void OnFunctionResultDefault(FunctionResultDescriptor aDescriptor, CalledFunction aCalledFunction)
         {
-            var code = aDescriptor.StatusCode;
         }
         public virtual async Task InitPush()
         {

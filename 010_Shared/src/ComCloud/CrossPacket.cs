@@ -148,15 +148,15 @@ namespace CYBERO.ComCloud {
             if (aDest.Length > 255) aDest = aDest[..255];
             if (aResultIdent.Length > 255) aResultIdent = aResultIdent[..255];
 
-            var srce = Encoding.ASCII.GetBytes(aSource);
+            var src = Encoding.ASCII.GetBytes(aSource);
             var dest = Encoding.ASCII.GetBytes(aDest);
             var resultIdent = Encoding.ASCII.GetBytes(aResultIdent);
 
-            var buf = new byte[8 + srce.Length + dest.Length + aData.Length + resultIdent.Length];
+            var buf = new byte[8 + src.Length + dest.Length + aData.Length + resultIdent.Length];
 
-            buf[0] = (byte)srce.Length;
-            Array.Copy(srce, 0, buf, 1, srce.Length);
-            var i = 1 + srce.Length;
+            buf[0] = (byte)src.Length;
+            Array.Copy(src, 0, buf, 1, src.Length);
+            var i = 1 + src.Length;
 
             buf[i] = (byte)dest.Length;
             Array.Copy(dest, 0, buf, i + 1, dest.Length);
@@ -580,11 +580,11 @@ namespace CYBERO.ComCloud {
         }
 
         public int PrepareSrcForRouting(string aGUID) {
-            int result = 1;
-            string curScr = SrcIdentifier;
-            if (curScr != "") {
-                curScr = aGUID + ">" + curScr;
-                var bytes = Encoding.ASCII.GetBytes(curScr);
+            int result = frOK;
+            string curSrc = SrcIdentifier;
+            if (curSrc != "") {
+                curSrc = aGUID + ">" + curSrc;
+                var bytes = Encoding.ASCII.GetBytes(curSrc);
                 if (bytes.Length <= Byte.MaxValue) {
                     byte newLen = (byte)(bytes.Length - buffer[5]);
                     var buf = new byte[DataLength + newLen];
@@ -600,7 +600,7 @@ namespace CYBERO.ComCloud {
         }
 
         public int PrepareDestForRouting() {
-            var result = 1;
+            var result = frOK;
             var curDest = DestIdentifier;
             if (curDest != "") {
                 var p = curDest.IndexOf('>');

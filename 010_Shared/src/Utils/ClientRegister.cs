@@ -239,11 +239,11 @@ namespace CYBERO.ComCloud
                         if (aPacket.IsDestinationRoute())
                         {
                             _ = aPacket.PrepareDestForRouting();
-                            answ = 7;
+                            answ = CrossPacket.frRouted;
                         }
                         else
                         {
-                            answ = 5;
+                            answ = CrossPacket.frTransmitted;
                         }
 
                         info.connection.EnqueuePacket(aPacket);
@@ -255,7 +255,7 @@ namespace CYBERO.ComCloud
                     {
                         WriteLog("Debug", "ClientRegister.RedirectPacket", "Redirect to " + info.ServiceID.ToString(), LogLevels.DebugInfo3);
                         info.connection.EnqueuePacket(aPacket);
-                        answ = 5;
+                        answ = CrossPacket.frTransmitted;
                     }
                 }
             }
@@ -277,7 +277,7 @@ namespace CYBERO.ComCloud
                         WriteLog("Debug", "ClientRegister.RedirectPacket", "PUSH packet -> Add to Queue", LogLevels.DebugInfo1);
                         ulong DbPacketKey = 0;
                         answ = dbManager!.EnqueuePacket(aPacket, ref DbPacketKey);
-                        if (answ == 6)
+                        if (answ == ComCloudConst.ACK_ASYNC_SUCCESS)
                         {
                             if (aPacket.IsDestinationRoute())
                             {
@@ -294,20 +294,20 @@ namespace CYBERO.ComCloud
                 else if ((this.Settings.operationMode == OperationMode.Hub) && (!aPacket.IsFromGateway))
                 {
                     // Hub-Betrieb: alternativ - falls nicht von einem Gateway gekommen - Default-Gateway als Endpunkt nehmen
-                    if (dbManager!.CheckEndpoint(dest) == 13)
+                    if (dbManager!.CheckEndpoint(dest) == ComCloudConst.ACK_ASYNC_DEST_NOT_EXIST)
                     {
                         WriteLog("Debug", "ClientRegister.RedirectPacket", "Redirect to Default-Gateway", LogLevels.DebugInfo3);
                         answ = aPacket.PrepareSrcForRouting(Settings.GUID);
-                        if (answ == 1)
+                        if (answ == CrossPacket.frOK)
                         {
                             if (GatewayPool!.Broadcast(aPacket) > 0)
                             {
-                                answ = 7;
+                                answ = CrossPacket.frRouted;
                             }
                             else
                             {
                                 // Record already in EmergencyEpTable
-                                answ = 15;
+                                answ = CrossPacket.frRoutingError;
                             }
                         }
                     }

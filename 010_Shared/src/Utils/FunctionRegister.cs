@@ -60,7 +60,7 @@ namespace CYBERO.ComCloud
 
         public CalledFunction? SetStatus(string aResIdent, int aStatus)
         {
-            if (aStatus == 11)
+            if (aStatus == CrossPacket.frTimeout)
             {
                 return null;
             }
@@ -158,7 +158,7 @@ namespace CYBERO.ComCloud
                             {
                                 CrossPacket packet = CrossPacket.CreateFunctionResult(_connection.OwnGUID,
                                     _connection.OwnGUID, // b.z. will man die Verarbeitung nicht vorbei am ClientRegister machen
-                                    item.ResultIdent, 11, Array.Empty<byte>());
+                                    item.ResultIdent, CrossPacket.frTimeout, Array.Empty<byte>());
                                 await _connection.PubProcessPacketAsync(packet);
                             }
                             _list.Remove(item.ResultIdent);
@@ -178,7 +178,7 @@ namespace CYBERO.ComCloud
                                 {
                                     CrossPacket packet = CrossPacket.CreateFunctionResult(_connection.OwnGUID,
                                         _connection.OwnGUID,
-                                        item.ResultIdent, 11, Array.Empty<byte>());
+                                        item.ResultIdent, CrossPacket.frTimeout, Array.Empty<byte>());
                                     await _connection.PubProcessPacketAsync(packet);
                                 }
                                 _list.Remove(item.ResultIdent);
@@ -196,7 +196,7 @@ namespace CYBERO.ComCloud
                             {
                                 CrossPacket packet = CrossPacket.CreateFunctionResult(_connection.OwnGUID,
                                     _connection.OwnGUID,
-                                    item.ResultIdent, 11, Array.Empty<byte>());
+                                    item.ResultIdent, CrossPacket.frTimeout, Array.Empty<byte>());
                                 await _connection.PubProcessPacketAsync(packet);
                             }
                             _list.Remove(item.ResultIdent);
@@ -226,11 +226,11 @@ namespace CYBERO.ComCloud
             try
             {
                 // Semaphore, damit kein weiterer Zugriff auf die Datei erfolgt
-                List<CalledFunction> list1 = _list.Values.ToList();
+                List<CalledFunction> items = _list.Values.ToList();
                 try
                 {
                     using FileStream createStream = File.Create(FilePath);
-                    await JsonSerializer.SerializeAsync(createStream, list1, jos);
+                    await JsonSerializer.SerializeAsync(createStream, items, jos);
                     createStream.Flush();
                 } 
                 catch (Exception ex)
@@ -251,11 +251,11 @@ namespace CYBERO.ComCloud
                 var jsonString = await File.ReadAllTextAsync(FilePath);
                 try
                 {
-                    var list1 = JsonSerializer.Deserialize<List<CalledFunction>>(jsonString);
+                    var items = JsonSerializer.Deserialize<List<CalledFunction>>(jsonString);
                     await _semaphore.WaitAsync();
                     try
                     {
-                        foreach (var item in list1!)
+                        foreach (var item in items!)
                         {
                             _list.Add(item.ResultIdent, item);
                         }
@@ -278,9 +278,9 @@ namespace CYBERO.ComCloud
             _semaphore.Wait();
             try
             {
-                foreach (var item1 in _list)
+                foreach (var item in _list)
                 {
-                    sb.AppendLine(item1.ToString());
+                    sb.AppendLine(item.ToString());
                 }
             }
             finally

@@ -182,30 +182,30 @@ public class ComCloudConnection : BaseComCloudConnection
             
             switch (packet.Command)
             {
-                case 2:
+                case CrossPacket.cmdSayHelloResponse:
                     WriteLog("Debug", "ComCloudConnection.ProcessPacket", "SayHallo: Server Response OK", LogLevels.DebugInfo1);
                     SayHelloSendingState = SendingState.Sent;
                     SendPushInformation();
   
                     break;
-                case 3:
+                case CrossPacket.cmdHeartbeat:
                     WriteLog("Debug", "ComCloudConnection.ProcessPacket", "cmdHeartbeat", LogLevels.DebugInfo1);
                     SendPacket(CrossPacket.CreateHearbeatResponse());
                     break;
-                case 50:
-                case 60:
+                case CrossPacket.cmdSendData:
+                case CrossPacket.cmdSendDataQueued:
                     WriteLog("Debug", "ComCloudConnection.ProcessPacket", "SendData", LogLevels.DebugInfo1);
-                    if (packet.Command == 60)
+                    if (packet.Command == CrossPacket.cmdSendDataQueued)
                     {
                         await ConfirmPacket(packet);
                     }
                     OnDataReceived?.Invoke(this, new DataReceivedEventArgs(packet));
                     break;
-                case 51:
-                case 52:
-                case 62:
+                case CrossPacket.cmdCallOnEndpoint:
+                case CrossPacket.cmdCallOnEndpointAsync:
+                case CrossPacket.cmdCallOnEndpointQueued:
                     WriteLog("Debug", "ComCloudConnection.ProcessPacket", $"CallOnEndpoint {packet.FunctionName}", LogLevels.DebugInfo1);
-                    if (packet.Command == 62)
+                    if (packet.Command == CrossPacket.cmdCallOnEndpointQueued)
                     {
                         await ConfirmPacket(packet);
                     }
@@ -223,11 +223,11 @@ public class ComCloudConnection : BaseComCloudConnection
                         WriteLog("Error", "ComCloudConnection.ProcessPacket", ex.Message, LogLevels.ERROR);
                     }
                     break;
-                case 53:
-                case 54:
-                case 64:
+                case CrossPacket.cmdFunctionResult:
+                case CrossPacket.cmdFunctionResultAsync:
+                case CrossPacket.cmdFunctionResultQueued:
                     WriteLog("Debug", "ComCloudConnection.ProcessPacket", $"FunctionResult", LogLevels.DebugInfo1);
-                    if (packet.Command == 64)
+                    if (packet.Command == CrossPacket.cmdFunctionResultQueued)
                     {
                         await ConfirmPacket(packet);
                     }
@@ -264,7 +264,7 @@ public class ComCloudConnection : BaseComCloudConnection
     }
     protected async Task ConfirmPacket(CrossPacket packet)
     {
-        WriteLog("Debug", "ConCloudConnection.ConfirmPacket", "Confirm: " + packet.ToString(),10);
+        WriteLog("Debug", "ComCloudConnection.ConfirmPacket", "Confirm: " + packet.ToString(),10);
         if (IsConnected())
         { // send over TCP if possible
             SendPacket(packet.CreateConfirmation(OwnGUID));
@@ -427,7 +427,7 @@ public class ComCloudConnection : BaseComCloudConnection
     }
     public async Task SendFunctionResult(FunctionCallDescriptor aDescriptor, byte aCode, String aData)
     {
-        if (aDescriptor.OriginalPacketType == 51)
+        if (aDescriptor.OriginalPacketType == CrossPacket.cmdCallOnEndpoint)
         {
             await SendFunctionResult(aDescriptor.Source, aDescriptor.ResultIdent, aCode, aData);
         }
@@ -438,7 +438,7 @@ public class ComCloudConnection : BaseComCloudConnection
     }
     public async Task SendFunctionResult(FunctionCallDescriptor aDescriptor, byte aCode, byte[] aData)
     {
-        if (aDescriptor.OriginalPacketType == 51)
+        if (aDescriptor.OriginalPacketType == CrossPacket.cmdCallOnEndpoint)
         {
             await SendFunctionResult(aDescriptor.Source, aDescriptor.ResultIdent, aCode, aData);
         }
@@ -611,7 +611,7 @@ public class ComCloudConnection : BaseComCloudConnection
         }
         catch (Exception ex)
         {
-            WriteLog("Error", "ComCloudConnection.MakeRestCall_Post", ex.Message, LogLevels.ERROR);
+            WriteLog("Error", "ComCloudConnection.MakeRestCall_Put", ex.Message, LogLevels.ERROR);
             return null;
         }
     }
@@ -705,7 +705,7 @@ private async Task Rest_GetQueuedPackets()
         await MakeRestCall_Post(call, "", p);
     }
 
-    private async Task _Rest_collOnEndpoint(string aMethod, string aDest, string aResultIdent, String aFunction, String aData)
+    private async Task _Rest_callOnEndpoint(string aMethod, string aDest, string aResultIdent, String aFunction, String aData)
     {
         var call = $"{aMethod}/{OwnGUID}/{aDest}/";
         var payload = new
@@ -723,28 +723,28 @@ private async Task Rest_GetQueuedPackets()
             if(byte.TryParse(body,out var code))
             {
                 var p = CrossPacket.CreateFunctionResult(OwnGUID, OwnGUID, aResultIdent, code, new Byte[0]);
-                WriteLog("Info", "ComCloudConnection._Rest_collOnEndpoint", "REST-Result: " + p.ToString(),11);
+                WriteLog("Info", "ComCloudConnection._Rest_callOnEndpoint", "REST-Result: " + p.ToString(),11);
                 await ProcessPacketAsync(p);
             }
         }
     }
     private async Task Rest_callOnEndpoint(string aDest, string aResultIdent, String aFunction, String aData)
     {
-        await _Rest_collOnEndpoint("callOnEndpointPlain", aDest,aResultIdent, aFunction, aData);
+        await _Rest_callOnEndpoint("callOnEndpointPlain", aDest,aResultIdent, aFunction, aData);
     }
 
     private async Task Rest_callOnEndpoint(string aDest, string aResultIdent, String aFunction, byte[] aData)
     {    
-        await _Rest_collOnEndpoint("callOnEndpoint", aDest,aResultIdent, aFunction, Convert.ToBase64String(aData));
+        await _Rest_callOnEndpoint("callOnEndpoint", aDest,aResultIdent, aFunction, Convert.ToBase64String(aData));
     }
     private async Task Rest_callOnEndpointA(string aDest, string aResultIdent, String aFunction, String aData)
     {
-        await _Rest_collOnEndpoint("callOnEndpointAsyncPlain", aDest, aResultIdent, aFunction, aData);
+        await _Rest_callOnEndpoint("callOnEndpointAsyncPlain", aDest, aResultIdent, aFunction, aData);
     }
 
     private async Task Rest_callOnEndpointA(string aDest, string aResultIdent, String aFunction, byte[] aData)
     {
-        await _Rest_collOnEndpoint("callOnEndpointAsync", aDest, aResultIdent, aFunction, Convert.ToBase64String(aData));
+        await _Rest_callOnEndpoint("callOnEndpointAsync", aDest, aResultIdent, aFunction, Convert.ToBase64String(aData));
     }
 
     private async Task Rest_sendFunctionResult(string aMethod, string aDest, string aResultIdent, byte aCode, String aData)
@@ -795,13 +795,13 @@ private async Task Rest_GetQueuedPackets()
             {
                 FirebaseToken = FcmData.DeviceToken
             };
-            var info2 = JsonSerializer.Serialize(info);
+            var infoJson = JsonSerializer.Serialize(info);
             if(await IsConnectedAsync(true))
             {
-                var p= CrossPacket.CreatePushInformation(info2);
+                var p= CrossPacket.CreatePushInformation(infoJson);
                 await SendPacketAsync(p);
             }
-            else if (!await Rest_setFirebaseToken(info2))
+            else if (!await Rest_setFirebaseToken(infoJson))
             {
                 return; // nicht übertragen: beim nächsten Hello noch einmal
             }

@@ -19,16 +19,16 @@ public class CloudPushSender : BaseObject
 
     public CloudPushSender() : base()
     {
-        var configurationBuilder1 = new ConfigurationBuilder();
-        configurationBuilder1.AddJsonFile("appsettings.json").AddJsonFile("appsettings.local.json", true);
-        IConfigurationRoot configFile1 = configurationBuilder1.Build();
+        var settingsBuilder = new ConfigurationBuilder();
+        settingsBuilder.AddJsonFile("appsettings.json").AddJsonFile("appsettings.local.json", true);
+        IConfigurationRoot settingsFile = settingsBuilder.Build();
 
-        var configurationBuilder2 = new ConfigurationBuilder();
-        configurationBuilder2.AddJsonFile("sa-private-key.json");
-        IConfigurationRoot configFile2 = configurationBuilder2.Build();
+        var keyBuilder = new ConfigurationBuilder();
+        keyBuilder.AddJsonFile("sa-private-key.json");
+        IConfigurationRoot keyFile = keyBuilder.Build();
 
 
-        IConfigurationSection fcmSetting = configFile1.GetSection("FcmSettings");
+        IConfigurationSection fcmSetting = settingsFile.GetSection("FcmSettings");
         if (fcmSetting["SenderID"] != null)
         {
             FcmSenderID = fcmSetting["SenderID"].ToString();

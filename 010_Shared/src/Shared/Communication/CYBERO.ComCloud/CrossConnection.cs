@@ -21,9 +21,9 @@ namespace CYBERO.ComCloud
         {
             base.SetSettings(aSettings);
 
-            if (aSettings is ComCloudServiceSettings)
+            if (aSettings is ComCloudServiceSettings serviceSettings)
             {
-                ClientInfoInterval = ((ComCloudServiceSettings)aSettings).ClientInfoInterval;
+                ClientInfoInterval = serviceSettings.ClientInfoInterval;
             }
         }
         protected override void WriteLog(string aType, string aFunction, string aMsg, int aLogLevel)

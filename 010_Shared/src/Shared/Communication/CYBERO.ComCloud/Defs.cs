@@ -87,7 +87,7 @@ namespace CYBERO.ComCloud
         public string access_token { get; set; } = "";
 
         [JsonPropertyName("public_key")]
-        public string public_ky { get; set; } = "";
+        public string public_key { get; set; } = "";
     }
 
     public class PushData

@@ -92,9 +92,9 @@ namespace CYBERO.ComCloud
         {
             base.SetSettings(aSettings);
 
-            if (aSettings is ComCloudServiceSettings)
+            if (aSettings is ComCloudServiceSettings serviceSettings)
             {
-                OwnGUID = ((ComCloudServiceSettings)aSettings).GUID;
+                OwnGUID = serviceSettings.GUID;
             }
         }
     }

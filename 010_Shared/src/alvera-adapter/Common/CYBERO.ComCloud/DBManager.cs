@@ -128,7 +128,7 @@ namespace CYBERO.ComCloud
 
         public int EnqueuePacket(CrossPacket aPacket, ref ulong aMsgID)
         {
-            int ret = 12;
+            int ret = CrossPacket.frQueueError;
             aMsgID = 0;
             string destIdent = aPacket.DestIdentifier;
             
@@ -434,7 +434,7 @@ namespace CYBERO.ComCloud
                     }
                     else
                     {
-                        ret = 10;
+                        ret = ComCloudConst.ACK_ASYNC_DEST_OFFLINE;
                     }
                 }
                 finally

@@ -166,8 +166,8 @@ namespace CYBERO.ComCloud
 
                 // Respond with a function result
 
-                byte subtype = 5;
-                if(AppType == 2) subtype = 8;
+                byte subtype = CrossPacket.frTransmitted;
+                if(AppType == CrossPacket.atHub) subtype = CrossPacket.frConfirmedByHub;
 
                 // Handle Outbound messages...
                 if(packet.OriginalPacketType == CrossPacket.CrossPacketTypes.CrossCallOnEndpointAsync 
