@@ -136,12 +136,12 @@ namespace CYBERO.Utils
 
                 DirectoryInfo di = new DirectoryInfo(LogPath);
 
-                foreach (DirectoryInfo subdi in di.GetDirectories("*" + Filename + "*", SearchOption.TopDirectoryOnly))
+                foreach (DirectoryInfo subdir in di.GetDirectories("*" + Filename + "*", SearchOption.TopDirectoryOnly))
                 {
                     try
                     {
-                        if (subdi.CreationTime < dtDelete)
-                            subdi.Delete(true);
+                        if (subdir.CreationTime < dtDelete)
+                            subdir.Delete(true);
                     }
                     catch 
                     {
@@ -243,12 +243,12 @@ namespace CYBERO.Utils
                 {
                     if (CreateNewVehilceFile)
                     {
-                        Dictionary<string, LogObjekt> locks2;
+                        Dictionary<string, LogObjekt> templocks;
                         lock (locks)
-                            locks2 = new Dictionary<string, LogObjekt>(locks);
-                        foreach (var loentr in locks2)
+                            templocks = new Dictionary<string, LogObjekt>(locks);
+                        foreach (var ll in templocks)
                         {
-                            LogObjekt lo = loentr.Value;
+                            LogObjekt lo = ll.Value;
                             try
                             {
                                 lock (lo.LockObj)

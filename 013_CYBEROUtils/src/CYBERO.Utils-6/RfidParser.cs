@@ -325,8 +325,8 @@ namespace CYBERO.Utils
 
             int cur_pos_type_length = 6;
             int cur_pos_type = 7;
-            int cur_pos_playload_type = 8;
-            int cur_pos_playload = 9;
+            int cur_pos_payload_type = 8;
+            int cur_pos_payload = 9;
 
             type_length = (byte)aDataBlock[1];
 
@@ -334,8 +334,8 @@ namespace CYBERO.Utils
             {
                 cur_pos_type_length -= 3;
                 cur_pos_type -= 3;
-                cur_pos_playload_type -= 3;
-                cur_pos_playload -= 3;
+                cur_pos_payload_type -= 3;
+                cur_pos_payload -= 3;
 
                 payload_length = (byte)aDataBlock[0x2];
             }
@@ -362,30 +362,30 @@ namespace CYBERO.Utils
 
                 if (id_length == 0)
                 {
-                    cur_pos_playload--;
+                    cur_pos_payload--;
                 }
                 else
                 {
                     cur_pos_type += (id_length - 1);
-                    cur_pos_playload_type += (id_length - 1);
-                    cur_pos_playload += (id_length - 1);
+                    cur_pos_payload_type += (id_length - 1);
+                    cur_pos_payload += (id_length - 1);
                 }
             }
             else
             {
                 cur_pos_type--;
-                cur_pos_playload -= 2;
+                cur_pos_payload -= 2;
             }
 
             if (type_length == 0)
             {
-                cur_pos_playload_type--;
-                cur_pos_playload--;
+                cur_pos_payload_type--;
+                cur_pos_payload--;
             }
             else
             {
-                cur_pos_playload_type += (type_length - 1);
-                cur_pos_playload += (type_length - 1);
+                cur_pos_payload_type += (type_length - 1);
+                cur_pos_payload += (type_length - 1);
 
                 if (cur_pos_type >= aDataBlock.Length)
                 {
@@ -394,20 +394,20 @@ namespace CYBERO.Utils
                 type = (byte)aDataBlock[cur_pos_type];
             }
 
-            if ((long)cur_pos_playload + payload_length > aDataBlock.Length)
+            if ((long)cur_pos_payload + payload_length > aDataBlock.Length)
             {
                 return false;
             }
-            byte[] ndef_playload = new byte[payload_length];
+            byte[] ndef_payload = new byte[payload_length];
 
-            Array.Copy(aDataBlock, (cur_pos_playload), ndef_playload, 0, payload_length);
+            Array.Copy(aDataBlock, (cur_pos_payload), ndef_payload, 0, payload_length);
 
             NdefRecord rec = new NdefRecord();
 
             rec.raw_data = aDataBlock;
             rec.type = type;
-            rec.payload = ndef_playload;
-            rec.playload_hex = ConvertHex(ByteArrayToString(ndef_playload));
+            rec.payload = ndef_payload;
+            rec.payload_hex = ConvertHex(ByteArrayToString(ndef_payload));
 
             if (Convert.ToChar(rec.type) == RTD_TEXT[0])
             {
@@ -448,9 +448,9 @@ namespace CYBERO.Utils
             byte[] lang = new byte[langLength];
             Array.Copy(aNdefRec.payload, (1), lang, 0, langLength);
 
-            int contenLength = aNdefRec.payload.Length - langLength - 1;
-            byte[] content = new byte[contenLength];
-            Array.Copy(aNdefRec.payload, (langLength + 1), content, 0, contenLength);
+            int contentLength = aNdefRec.payload.Length - langLength - 1;
+            byte[] content = new byte[contentLength];
+            Array.Copy(aNdefRec.payload, (langLength + 1), content, 0, contentLength);
 
             aNdefRec.language = ConvertHex(ByteArrayToString(lang));
             aNdefRec.decoded_data = System.Text.Encoding.UTF8.GetString(content);

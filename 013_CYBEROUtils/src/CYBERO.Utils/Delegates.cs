@@ -11,7 +11,7 @@ namespace CYBERO.Delegates
     public delegate void LoggingDelegateEx(string aVehicle, string aMsg, int aLevel);
 
     public delegate void LoggingDelegateV2(string aType, string aFunction, string aMsg, int aLogLevel);
-    public delegate void LoggingDelegateExV2(string aVehicle, string aType, string aFunctiion, string aMsg, int aLogLevel);
+    public delegate void LoggingDelegateExV2(string aVehicle, string aType, string aFunction, string aMsg, int aLogLevel);
 
     public delegate void NotifyBoolDelegate(bool aValue);
     public delegate void NotifyIntDelegate(int value);

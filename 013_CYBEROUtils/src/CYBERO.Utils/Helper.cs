@@ -90,7 +90,7 @@ namespace CYBERO.Utils
             Trace.WriteLine("(" + aType + ") " + aFunction + ": " + aMessage, aLogLevel.ToString());
         }
     }
-    static class DateTimeExentions
+    static class DateTimeExtensions
     {
         private static readonly DateTime Jan1st1970 = new DateTime
             (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -114,7 +114,7 @@ namespace CYBERO.Utils
         public byte type;
         public byte[] payload;
 
-        public string playload_hex;
+        public string payload_hex;
         public string? decoded_data;
 
         public string? language;

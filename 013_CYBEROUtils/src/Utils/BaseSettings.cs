@@ -334,15 +334,15 @@ namespace CYBERO.Utils
             {
                 CnType = pcode switch
                 {
-                    ProductCodes.tacholog2 or ProductCodes.tacholog2Terminal or ProductCodes.zaarcNext or ProductCodes.zaarcNextTerminal or ProductCodes.kiArcDesk => 5,
-                    _ => 2,
+                    ProductCodes.tacholog2 or ProductCodes.tacholog2Terminal or ProductCodes.zaarcNext or ProductCodes.zaarcNextTerminal or ProductCodes.kiArcDesk => DbUtils.ctSQLite,
+                    _ => DbUtils.ctFirebird,
                 };
-                if (CnType == 5)
+                if (CnType == DbUtils.ctSQLite)
                 {
                     CnStr = "Data Source = " + Path.Combine(dataPath, "data", "work.db");
                 }
                 else
-                if (CnType == 2)
+                if (CnType == DbUtils.ctFirebird)
                 {
                     string lwPort = "";
                     string lwPwd = "";

@@ -447,15 +447,15 @@ namespace CYBERO.Utils.Networking
         protected virtual bool ReadInput()
         {
             bool f = false;
-            bool flag = false;
+            bool abort = false;
             _semaphore.Wait();
 
             try
             {
-                if (InitStream(ref flag) && Client!.Client!.Poll(0, SelectMode.SelectRead))
+                if (InitStream(ref abort) && Client!.Client!.Poll(0, SelectMode.SelectRead))
                 {
-                    byte[] array = new byte[1024];
-                    int num = -1;
+                    byte[] buffer = new byte[1024];
+                    int read = -1;
 
                     if (ClientStream is SslStream ssl)
                     {
@@ -464,48 +464,48 @@ namespace CYBERO.Utils.Networking
                             using var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(10));
                             try
                             {
-                                num = ssl.ReadAsync(array, 0, array.Length, cts.Token).GetAwaiter().GetResult();
+                                read = ssl.ReadAsync(buffer, 0, buffer.Length, cts.Token).GetAwaiter().GetResult();
                             }
                             catch (OperationCanceledException)
                             {
-                                num = 0;
+                                read = 0;
                             }
 
-                            if (num > 0)
+                            if (read > 0)
                             {
-                                if (commandbuffer_len + num > commandbuffer.Length)
+                                if (commandbuffer_len + read > commandbuffer.Length)
                                 {
-                                    Array.Resize(ref commandbuffer, commandbuffer_len + num + commandbuffer_delta);
+                                    Array.Resize(ref commandbuffer, commandbuffer_len + read + commandbuffer_delta);
                                     WriteLog("Debug", "BaseConnection.ReadInput", "Inputbuffer too short -> resized (" + commandbuffer.Length + " b)", LogLevels.ERROR);
                                 }
 
-                                Array.Copy(array, 0, commandbuffer, commandbuffer_len, num);
-                                commandbuffer_len += num;
+                                Array.Copy(buffer, 0, commandbuffer, commandbuffer_len, read);
+                                commandbuffer_len += read;
                                 f = true;
                                 LastSuccessfulIO = DateTime.Now;
                             }
-                        } while (num > 0);
+                        } while (read > 0);
 
                     }
                     else
                     {
                         while (Client.Available > 0)
                         {
-                            if (array.Length < Client.Available)
+                            if (buffer.Length < Client.Available)
                             {
-                                Array.Resize(ref array, Client.Available);
+                                Array.Resize(ref buffer, Client.Available);
                             }
 
-                            num = ClientStream.Read(array, 0, array.Length);
+                            read = ClientStream.Read(buffer, 0, buffer.Length);
 
-                            if (commandbuffer_len + num > commandbuffer.Length)
+                            if (commandbuffer_len + read > commandbuffer.Length)
                             {
-                                Array.Resize(ref commandbuffer, commandbuffer_len + num + commandbuffer_delta);
+                                Array.Resize(ref commandbuffer, commandbuffer_len + read + commandbuffer_delta);
                                 WriteLog("Debug", "BaseConnection.ReadInput", "Inputbuffer too short -> resized (" + commandbuffer.Length + " b)", LogLevels.ERROR);
                             }
 
-                            Array.Copy(array, 0, commandbuffer, commandbuffer_len, num);
-                            commandbuffer_len += num;
+                            Array.Copy(buffer, 0, commandbuffer, commandbuffer_len, read);
+                            commandbuffer_len += read;
                             f = true;
                             LastSuccessfulIO = DateTime.Now;
                         }
@@ -514,14 +514,14 @@ namespace CYBERO.Utils.Networking
             }
             catch (Exception)
             {
-                flag = true;
+                abort = true;
             }
             finally
             {
                 _semaphore.Release();
             }
 
-            if (flag)
+            if (abort)
             {
                 AbortConnection();
                 f = false;

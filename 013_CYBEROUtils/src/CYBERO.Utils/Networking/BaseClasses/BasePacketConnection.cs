@@ -40,13 +40,11 @@ namespace CYBERO.Utils.Networking
             _sendQueueSemaphore.Wait();
             try
             {
-                bool flag = true;
-                if (sendQueue.Count > 0 && flag)
+                if (sendQueue.Count > 0)
                 {
                     WriteLog("Info", "BasePacketConnection.Process", "Send queued packet. Count: " + sendQueue.Count, LogLevels.DebugInfo1);
                     var packet = sendQueue.Dequeue();
-                    flag = SendPacket(packet);
-                    if (!flag)
+                    if (!SendPacket(packet))
                     {
                         OnSendQueuedPacketFailed(packet);
                     }
@@ -230,37 +228,37 @@ namespace CYBERO.Utils.Networking
         {
             if (base.ReadInput())
             {
-                bool flag = false;
+                bool newpacket_rcvd = false;
 
                 DateTime dtStart = DateTime.Now;
-                int num = ParseInputBuffer();
-                int num2 = 0;
-                while (num > 0)
+                int parsedext = ParseInputBuffer();
+                int packets = 0;
+                while (parsedext > 0)
                 {
-                    num2++;
-                    for (int i = 0; i < commandbuffer_len - num; i++)
+                    packets++;
+                    for (int i = 0; i < commandbuffer_len - parsedext; i++)
                     {
-                        commandbuffer[i] = commandbuffer[i + num];
+                        commandbuffer[i] = commandbuffer[i + parsedext];
                     }
 
-                    commandbuffer_len -= num;
+                    commandbuffer_len -= parsedext;
 
-                    flag = true;
+                    newpacket_rcvd = true;
                     if (commandbuffer_len > 0)
                     {
-                        num = ParseInputBuffer();
+                        parsedext = ParseInputBuffer();
                     }
                     else
                     {
-                        num = 0;
+                        parsedext = 0;
                     }
                 }
                 if (IgnorePacketBuffer)
                 {
-                    WriteLog("Debug", "BasePacketConnection.ReadInput", "Packets processed: " + num2 + " in " + (DateTime.Now - dtStart), LogLevels.DebugInfo1);
+                    WriteLog("Debug", "BasePacketConnection.ReadInput", "Packets processed: " + packets + " in " + (DateTime.Now - dtStart), LogLevels.DebugInfo1);
                 }
 
-                return flag;
+                return newpacket_rcvd;
             }
 
             return false;
