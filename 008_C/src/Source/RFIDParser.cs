@@ -251,10 +251,10 @@ namespace CYBERO.Utils
                 }
 
                 //ndef block start marker?
-                byte ndfe_marker = buffer[ndfeBlockStart];
+                byte ndef_marker = buffer[ndfeBlockStart];
                 short ndfeDataLength = 0;
 
-                if (ndfe_marker == TLV_NDEF_MSG)
+                if (ndef_marker == TLV_NDEF_MSG)
                 {
                     //Next block is ndef block
                     WriteLog("NDEF-Block erkannt.", 20);
@@ -338,7 +338,7 @@ namespace CYBERO.Utils
             bool message_begin = ((hb_one_byte & 0x80) == 0x80); //mb
             bool message_end = ((hb_one_byte & 0x40) == 0x40); //me
             bool chunck = ((hb_one_byte & 0x20) == 0x20); //cf
-            bool short_playload_length = ((hb_one_byte & 0x10) == 0x10); //sr - if true then single byte else 4 byte payload length
+            bool short_payload_length = ((hb_one_byte & 0x10) == 0x10); //sr - if true then single byte else 4 byte payload length
             bool id_length = ((hb_one_byte & 0x08) == 0x08);  //il
             byte tnf = (byte)(hb_one_byte & 0x07);
 
@@ -353,7 +353,7 @@ namespace CYBERO.Utils
             int id_field_pos = 9; //Position of id value in byte array if id-field exists
 
             id_length_value = aDataBlock[1];
-            if (short_playload_length) //Is single byte payload
+            if (short_payload_length) //Is single byte payload
             {
                 type_length_fieldpos -= 3;
                 type_field_pos -= 3;
@@ -428,7 +428,7 @@ namespace CYBERO.Utils
             rec.raw_data = aDataBlock;
             rec.type = type;
             rec.payload = payload;
-            rec.playload_hex = ConvertHex(ByteArrayToString(payload));
+            rec.payload_hex = ConvertHex(ByteArrayToString(payload));
 
             if (rec.type == RTD_TEXT[0]) //ascii T
             {

@@ -276,12 +276,12 @@ namespace CYBERO.Utils
                 if (FileForMonth)
                     date = date.AddMonths(-1);
                 DirectoryInfo info = new DirectoryInfo(LogPath);
-                foreach (DirectoryInfo dir_1 in info.GetDirectories("*" + Filename + "*", SearchOption.TopDirectoryOnly))
+                foreach (DirectoryInfo subdir in info.GetDirectories("*" + Filename + "*", SearchOption.TopDirectoryOnly))
                 {
                     try
                     {
-                        if (dir_1.CreationTime < date)
-                            dir_1.Delete(true);
+                        if (subdir.CreationTime < date)
+                            subdir.Delete(true);
                     }
                     catch
                     {
