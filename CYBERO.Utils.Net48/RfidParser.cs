@@ -251,10 +251,10 @@ namespace CYBERO.Utils
                 }
 
                 //ndef block start marker?
-                byte ndef_marker = buffer[ndfeBlockStart];
+                byte ndfe_marker = buffer[ndfeBlockStart];
                 short ndfeDataLength = 0;
 
-                if (ndef_marker == TLV_NDEF_MSG)
+                if (ndfe_marker == TLV_NDEF_MSG)
                 {
                     //Next block is ndef block
                     WriteLog("NDEF-Block erkannt.", 20);
